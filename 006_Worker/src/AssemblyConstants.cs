@@ -1,0 +1,4 @@
+internal static class AssemblyConstants
+{
+    public const string CompanyShort = "Brironix";
+}

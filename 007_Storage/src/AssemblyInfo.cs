@@ -1,0 +1,4 @@
+using System.Reflection;
+
+[assembly: AssemblyCompany(AssemblyConstants.CompanyShort)]
+[assembly: AssemblyVersion("4.610.0.0")]

@@ -1,0 +1,132 @@
+using System;
+namespace DalteVik.Helper
+{
+    public static class FileTransferFactory
+    {
+        internal static int ErrorCount = 0;
+        internal static bool RestartInitiated = false;
+        public enum ConnectTo
+        {
+            Eagle,
+            Mothership
+        }
+
+
+        static object Locker = new object();
+        public static bool UseSecureFtp = false;
+        public static IFileTransfer GetFileTransferObject()
+        {
+            return GetFileTransferObject(ConnectTo.Eagle);
+        }
+
+        public static IFileTransfer GetFileTransferObject(ConnectTo connectTo)
+        {
+
+            lock (Locker)
+            {
+                IFileTransfer fileTransfer = null;
+                EagleConfiguration config = new EagleConfiguration();
+                string whichProtocol = "";
+
+                switch (connectTo)
+                {
+                    case ConnectTo.Eagle:
+                        whichProtocol = config.Get3appsValue("eConnect", "LastProtocol", "FTP").Trim().ToUpper();
+                       break;
+                    case ConnectTo.Mothership:
+                        whichProtocol = config.Get3appsValue("eConnect", "LastMothershipProtocol", "FTP").Trim().ToUpper();
+                        break;
+                }
+               
+               
+               
+
+                var useFTPS = whichProtocol != "FTP";
+
+              
+                fileTransfer = CreateFileTransferObject(useFTPS, connectTo);
+
+                if (fileTransfer.Connect())
+                {
+
+                    //Connect Worked now save preference
+                    switch (connectTo)
+                    {
+                        case ConnectTo.Eagle:
+                            config.Write3appsValue("eConnect", "LastProtocol", useFTPS ? "SFTP" : "FTP");
+                            break;
+                        case ConnectTo.Mothership:
+                            config.Write3appsValue("eConnect", "LastMothershipProtocol", useFTPS ? "SFTP" : "FTP");
+                            break;
+                    }
+                    return fileTransfer;
+
+                }
+                else
+                {
+
+                    //connect Failed
+
+                    fileTransfer.Disconnect();
+                    fileTransfer = null;
+                    if (connectTo == ConnectTo.Eagle)
+                    {
+                        DateTime lastGoodDT;
+                        if (ErrorCount > 10 || !DateTime.TryParse(config.Get3appsValue("eConnect", "LastConnectionSuccessDateTime", ""), out lastGoodDT))
+                        {
+                            fileTransfer = CreateFileTransferObject(!useFTPS);
+
+                            if (fileTransfer.Connect())
+                            {
+
+                                //Connect Worked now save preference
+                                config.Write3appsValue("eConnect", "LastProtocol", !useFTPS ? "SFTP" : "FTP");
+                                return fileTransfer;
+
+                            }
+                            else
+                            {
+                                //connect Failed
+
+                                fileTransfer.Disconnect();
+                                fileTransfer = null;
+
+                            }
+                        }
+
+                        if (ErrorCount > 50 && !RestartInitiated)
+                        {
+                            RestartInitiated = true;
+                            EagleLog.Write("Restarting Task Service after 50 consecutive connection errors.", EagleLog.LogEntryType.Warning);
+                            ServiceStatus.RestartTaskService();
+                        }
+                    }
+
+
+                    return null;
+                }
+
+            }
+        }
+
+        private static IFileTransfer CreateFileTransferObject(bool secure)
+        {
+            return CreateFileTransferObject(secure, ConnectTo.Eagle);
+        }
+
+
+        private static IFileTransfer CreateFileTransferObject(bool secure, ConnectTo connectTo)
+        {
+            if (secure)
+            {
+                return new FileTransferSftp(connectTo);
+
+            }
+            else
+            {
+                return new FileTransferFtp(connectTo);
+            }
+        }
+
+    }
+}

@@ -1,0 +1,11 @@
+using DalteVik.Helper;
+
+namespace DalteVik.VelmeDex
+{
+    public interface IManifestHeler
+    {
+        Manifest GetDefaultManifest();
+
+        string GetProductVersion(string productId);
+    }
+}
