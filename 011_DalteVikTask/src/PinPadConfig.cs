@@ -204,7 +204,7 @@ namespace DalteVik.Task
             }
             catch (Exception e)
             {
-                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Error);
+                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Exception);
             }
             finally
             {
@@ -297,7 +297,7 @@ namespace DalteVik.Task
             }
             catch (Exception e)
             {
-                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Error);
+                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Exception);
             }
 
             return (Result);
@@ -324,7 +324,7 @@ namespace DalteVik.Task
             }
             catch (Exception e)
             {
-                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Error);
+                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Exception);
             }
         }
 
@@ -366,7 +366,7 @@ namespace DalteVik.Task
             }
             catch (Exception e)
             {
-                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Error);
+                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Exception);
                 bResult = false;
             }
 
@@ -391,7 +391,7 @@ namespace DalteVik.Task
             }
             catch (Exception e)
             {
-                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Error);
+                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Exception);
                 bResult = false;
             }
 
@@ -427,7 +427,7 @@ namespace DalteVik.Task
             }
             catch (Exception e)
             {
-                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Error);
+                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Exception);
                 bResult = false;
             }
 
@@ -453,7 +453,7 @@ namespace DalteVik.Task
             }
             catch (Exception e)
             {
-                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Error);
+                Helper.EagleLog.Write(string.Format("{0}, Task: {1}, Action : {2}, Exception : {3}", sTaskName, sTaskID, sAction, e.ToString()), Helper.EagleLog.LogEntryType.Exception);
             }
 
             return strBuffer;

@@ -24,7 +24,7 @@ namespace DalteVik.Task
 
         public override TaskListMessage DoWork()
         {
-            DalteVik.Helper.EagleLog.Write("CSOA: Task CSOA License is running.", DalteVik.Helper.EagleLog.LogEntryType.Error);
+            DalteVik.Helper.EagleLog.Write("CSOA: Task CSOA License is running.", DalteVik.Helper.EagleLog.LogEntryType.Exception);
             Helper.EagleConfiguration.CSOA_LICENSE = base.boTaskListEntry.CustomAction;
 
             return new TaskListMessage(base.boTaskListEntry, "Delete");

@@ -802,13 +802,13 @@ namespace DalteVik.Task
                         string newTask = String.Join("|",taskinfos);
                         ec.Write3appsValue(slist, task, newTask);
                         string logmsg = "Takeover of task \"" + task + "\" " + bo.TaskName + " - Complete";
-                        EagleLog.Write(logmsg, EagleLog.LogEntryType.TaskMessage);
+                        EagleLog.Write(logmsg, EagleLog.LogEntryType.Information);
                         ZZLog.LogRequest("AuditLog", logmsg);
                     }
                 }
                 catch (Exception ex)
                 {
-                    EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.TaskException);
+                    EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Exception);
                 }
             }
             return count;

@@ -66,7 +66,7 @@ namespace DalteVik.Task
 
 							if (nextRun <= DateTime.Now)
 							{
-								EagleLog.Write("Scheduler sets the task " +  _bo.TaskName + " to start.", EagleLog.LogEntryType.ApplicationEvent);
+								EagleLog.Write("Scheduler sets the task " +  _bo.TaskName + " to start.", EagleLog.LogEntryType.Information);
 								_bo.PendingAction = boTaskListEntry.PendingActionEnum.Start;
 							}
 						}

@@ -33,7 +33,7 @@ namespace DalteVik.Task
             {
                 BusinessObject.boTaskListSchedule msg = boTaskListEntry.GetScheduleObject();
                 string s = "%%% Rebooting Station per schedule at " + msg.StartTime.ToString("hh:mmtt").ToLower() + " (+ up to " + (msg.RandomDelayEnabled ? msg.RandomDelayValue : 0) + " minutes) %%%";
-                DalteVik.Helper.EagleLog.Write(s, EagleLog.LogEntryType.Info);
+                DalteVik.Helper.EagleLog.Write(s, EagleLog.LogEntryType.Information);
 
                 Catapult.EagleTcp eagleTcp = null;
                 eagleTcp = VelmeDex.ZZConnection.Connect();

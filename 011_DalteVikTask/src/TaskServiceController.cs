@@ -52,7 +52,7 @@ namespace DalteVik.Task
             }
             catch (Exception e)
             {
-                EagleLog.Write(e.ToString(), EagleLog.LogEntryType.Error);
+                EagleLog.Write(e.ToString(), EagleLog.LogEntryType.Exception);
             }
 
             return null;

@@ -75,7 +75,7 @@ namespace DalteVik.Task
                 else
                 {
                     boTaskListEntry.StatusString = "eListener not found";
-                    EagleLog.Write("eListener: lhelper not found.", EagleLog.LogEntryType.Error);
+                    EagleLog.Write("eListener: lhelper not found.", EagleLog.LogEntryType.Exception);
                 }
             }
 

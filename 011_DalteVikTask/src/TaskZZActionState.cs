@@ -111,13 +111,13 @@ namespace DalteVik.Task
                         List<ProcessKillResult> results = killer.CloseEagleApps(true);
                         if (results.Count == 0)
                         {
-                            EagleLog.Write("%%% No Eagle tasks to terminate %%%", EagleLog.LogEntryType.UPDATE);
+                            EagleLog.Write("%%% No Eagle tasks to terminate %%%", EagleLog.LogEntryType.Information);
                             zzLog.AuditLog("%%% No Eagle tasks to terminate %%%");
                         }
                         foreach (ProcessKillResult result in results)
                         {
                             string message = string.Format("%%% Terminate Eagle {0} {1} - {2} %%%", result.type, result.name, (result.isKilled) ? "Successed" : "Failed");
-                            EagleLog.Write(message, EagleLog.LogEntryType.UPDATE);
+                            EagleLog.Write(message, EagleLog.LogEntryType.Information);
                             zzLog.AuditLog(message);
                         }
                     }
@@ -174,8 +174,8 @@ namespace DalteVik.Task
                                     installer = installer.Replace(CPS, parameters);
                                 }
 
-                                EagleLog.Write("%%% Launching installation of " + product_id + " " + version + " %%%", EagleLog.LogEntryType.UPDATE);
-                                EagleLog.Write("%%% Command Line = (" + actionFile + " " + installer + ") %%%", EagleLog.LogEntryType.DEBUG);
+                                EagleLog.Write("%%% Launching installation of " + product_id + " " + version + " %%%", EagleLog.LogEntryType.Information);
+                                EagleLog.Write("%%% Command Line = (" + actionFile + " " + installer + ") %%%", EagleLog.LogEntryType.Debug);
                                 zzLog.AuditLog("%%% Launching installation of " + product_id + " " + version + " %%%");
                                 ok = RunProcess(actionFile, installer, res.fail_after_minutes);
                                 if (!ok)
@@ -209,8 +209,8 @@ namespace DalteVik.Task
                                         parameters = string.Format("/qn /i \"{0}\" REBOOT=ReallySuppress", actionFile);
                                     }
 
-                                    EagleLog.Write("%%% Launching installation of " + product_id + " " + version + " %%%", EagleLog.LogEntryType.UPDATE);
-                                    EagleLog.Write("%%% Command Line = (msiexec " + parameters + ") %%%", EagleLog.LogEntryType.DEBUG);
+                                    EagleLog.Write("%%% Launching installation of " + product_id + " " + version + " %%%", EagleLog.LogEntryType.Information);
+                                    EagleLog.Write("%%% Command Line = (msiexec " + parameters + ") %%%", EagleLog.LogEntryType.Debug);
                                     zzLog.AuditLog("%%% Launching installation of " + product_id + " " + version + " %%%");
                                     ok = RunProcess("msiexec", parameters, res.fail_after_minutes);
                                     if (!ok)
@@ -281,9 +281,9 @@ namespace DalteVik.Task
                             if (defaultManifest != null && defaultManifest.ContainsKey(product_id.ToString()) && defaultManifest[product_id.ToString()].ContainsKey("Description"))
                             {
                                 productName = defaultManifest[product_id.ToString()]["Description"];
-                                EagleLog.Write("%%% Failed installing " + productName + " " + version + " %%%", EagleLog.LogEntryType.UNEXPECTED);
+                                EagleLog.Write("%%% Failed installing " + productName + " " + version + " %%%", EagleLog.LogEntryType.Exception);
                                 zzLog.ErrorLog("%%% Failed installing " + productName + " " + version + " %%%");
-                                EagleLog.Write("%%% Terminating " + productName + " " + version + " install; it did not complete in " + res.fail_after_minutes.ToString() + " minutes %%%", EagleLog.LogEntryType.UNEXPECTED);
+                                EagleLog.Write("%%% Terminating " + productName + " " + version + " install; it did not complete in " + res.fail_after_minutes.ToString() + " minutes %%%", EagleLog.LogEntryType.Exception);
                                 zzLog.ErrorLog("%%% Terminating " + productName + " install; it did not complete in " + res.fail_after_minutes.ToString() + " minutes %%%");
                             }
                         }
@@ -298,7 +298,7 @@ namespace DalteVik.Task
                             if (eagleTrue == false)
                             {
                                 ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.ECDActionFail);
-                                EagleLog.Write("%%% Terminate install " + res.file_name + " - Failed %%%", EagleLog.LogEntryType.UNEXPECTED);
+                                EagleLog.Write("%%% Terminate install " + res.file_name + " - Failed %%%", EagleLog.LogEntryType.Exception);
                                 zzLog.ErrorLog("%%% Terminate install " + res.file_name + " - Failed %%%");
                             }
                             else
@@ -306,7 +306,7 @@ namespace DalteVik.Task
                                 ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.SuccessCode);
                                 if (defaultManifest != null && defaultManifest.ContainsKey(product_id.ToString()) && defaultManifest[product_id.ToString()].ContainsKey("Description"))
                                 {
-                                    EagleLog.Write("%%% Succeeded installing " + defaultManifest[product_id.ToString()]["Description"] + " " + version + " %%%", EagleLog.LogEntryType.UPDATE);
+                                    EagleLog.Write("%%% Succeeded installing " + defaultManifest[product_id.ToString()]["Description"] + " " + version + " %%%", EagleLog.LogEntryType.Information);
                                     zzLog.AuditLog("%%% Succeeded installing " + defaultManifest[product_id.ToString()]["Description"] + " " + version + " %%%");
                                 }
                                 if (res.reboot_after)
@@ -419,7 +419,7 @@ namespace DalteVik.Task
             }
             catch (Exception ex)
             {
-                EagleLog.Write("Exception while creating SetHostsData.xml", EagleLog.LogEntryType.UNEXPECTED);
+                EagleLog.Write("Exception while creating SetHostsData.xml", EagleLog.LogEntryType.Exception);
                 EagleLog.Write(ex);
                 createdFile = null;
             }
@@ -439,7 +439,7 @@ namespace DalteVik.Task
                 try
                 {
                     ClearCurrentActionFile();
-                    EagleLog.Write(logMessage, EagleLog.LogEntryType.UPDATE);
+                    EagleLog.Write(logMessage, EagleLog.LogEntryType.Information);
                     zzLog.AuditLog(logMessage);
                     Thread.Sleep(0);
                     WindowsController.ExitWindows(RestartOptions.Reboot, true);
@@ -448,7 +448,7 @@ namespace DalteVik.Task
                 catch (Exception ex)
                 {
                     EagleLog.Write(ex);
-                    EagleLog.Write("Reboot failed.", EagleLog.LogEntryType.UPDATE);
+                    EagleLog.Write("Reboot failed.", EagleLog.LogEntryType.Information);
                 }
             }
         }

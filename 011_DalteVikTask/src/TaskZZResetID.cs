@@ -71,7 +71,7 @@ namespace DalteVik.Task
                 // dialog, and the old id stays in place.
                 if (response.error)
                 {
-                    EagleLog.Write("Unable to reset system ID. Message: " + response.error_message, EagleLog.LogEntryType.Error);
+                    EagleLog.Write("Unable to reset system ID. Message: " + response.error_message, EagleLog.LogEntryType.Exception);
                     MessageBox.Show(response.error_message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 else

@@ -53,7 +53,7 @@ namespace DalteVik.VelmeDex
             {
                 msg += " for " + (seconds / 3600) + " hours, " + ts.Minutes + " minutes.";
             }
-            EagleLog.Write(msg, EagleLog.LogEntryType.Error);
+            EagleLog.Write(msg, EagleLog.LogEntryType.Exception);
 
         }
 

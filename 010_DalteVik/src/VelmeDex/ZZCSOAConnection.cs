@@ -56,7 +56,7 @@ namespace DalteVik.VelmeDex
 
 
                     System.Diagnostics.Debug.WriteLine("Catapult Connection failed. Status = " + status);
-                    EagleLog.Write("Catapult Connection failed. Status = " + status, EagleLog.LogEntryType.Warn);
+                    EagleLog.Write("Catapult Connection failed. Status = " + status, EagleLog.LogEntryType.Information);
                     CSOALog.Write(String.Format("Catapult Connection failed. Status = " + status));
                 }
             }

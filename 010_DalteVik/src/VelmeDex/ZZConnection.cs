@@ -49,7 +49,7 @@ namespace DalteVik.VelmeDex
 
          
                     System.Diagnostics.Debug.WriteLine("Catapult Connection failed. Status = " + status);
-                    EagleLog.Write("Catapult Connection failed. Status = " + status, EagleLog.LogEntryType.Warn);
+                    EagleLog.Write("Catapult Connection failed. Status = " + status, EagleLog.LogEntryType.Information);
               
                 }
             }

@@ -21,7 +21,7 @@ namespace DalteVik.VelmeDex
 
         private static void LogErrorResponseMessage(string requestAPI, string errorMessage)
         {
-            EagleLog.Write("%%% No reponse calling " + requestAPI + ": " + errorMessage + " %%%", EagleLog.LogEntryType.Error);
+            EagleLog.Write("%%% No reponse calling " + requestAPI + ": " + errorMessage + " %%%", EagleLog.LogEntryType.Exception);
         }
 
         /// <summary>

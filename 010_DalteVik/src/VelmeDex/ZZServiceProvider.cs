@@ -1058,7 +1058,7 @@ namespace DalteVik.VelmeDex {
             EagleLog.Write(requestAPI + " Response = " + MaskSecrets(response), EagleLog.LogEntryType.Information);
         }
         private static void LogErrorResponseMessage(string requestAPI, string response) {
-            EagleLog.Write("%%% No reponse calling " + requestAPI + ": " + response + " %%%", EagleLog.LogEntryType.Error);
+            EagleLog.Write("%%% No reponse calling " + requestAPI + ": " + response + " %%%", EagleLog.LogEntryType.Exception);
         }
 
         private static T TransmitToQueueAndProcessResponse<T>(IZZService zzs, IZZLog zzLog, string transmission) {

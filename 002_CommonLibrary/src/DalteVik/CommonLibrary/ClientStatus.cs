@@ -292,7 +292,7 @@ namespace DalteVik.CommonLibrary
             }
             catch (Exception ex)
             {
-                EagleLog.Write("SendLogs Failed. " + ex.Message, EagleLog.LogEntryType.Error);
+                EagleLog.Write("SendLogs Failed. " + ex.Message, EagleLog.LogEntryType.Exception);
             }
         }
         private void GetBarcodeInfo(boClientStatus bocs)

@@ -132,7 +132,7 @@ namespace DalteVik.CommonLibrary
                                 string logdesc = string.Format("Windows update status check executed with {0} status = {1}({2}) Downloaded={3} Installing={4} PendingReboot={5} ",
                                     wus.isUpdated ? "Search" : "", boStatus.StatusDescription, boStatus.StatusCode,
                                     boStatus.DownloadedUpdates, boStatus.MsiInstallationInProgress, boStatus.PendingReboot);
-                                EagleLog.Write(logdesc, EagleLog.LogEntryType.Info);
+                                EagleLog.Write(logdesc, EagleLog.LogEntryType.Information);
                                 LastCheckStatus = check;
                             }
                         }

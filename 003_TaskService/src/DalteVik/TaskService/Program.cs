@@ -50,7 +50,7 @@ namespace DalteVik.TaskService
 				{
 					try
 					{
-						EagleLog.Write("Exception: " + ex.ToString(),EagleLog.LogEntryType.Error);
+						EagleLog.Write("Exception: " + ex.ToString(),EagleLog.LogEntryType.Exception);
 					}
 					catch {}
 					EagleLog.Write("Service Restarting", EagleLog.LogEntryType.Information);
@@ -74,7 +74,7 @@ namespace DalteVik.TaskService
 		{
 			try
 			{
-				EagleLog.Write("CurrentDomain_UnhandledException: " + e.ExceptionObject.ToString(),EagleLog.LogEntryType.Error);
+				EagleLog.Write("CurrentDomain_UnhandledException: " + e.ExceptionObject.ToString(),EagleLog.LogEntryType.Exception);
 			}
 			catch {}
 			

@@ -226,7 +226,7 @@ namespace DalteVik.Tray
 					string LastServiceCheck = sc.Status.ToString();
 					if (sc.Status == ServiceControllerStatus.Stopped)
 					{
-						EagleLog.Write($@"%%% eConnect Task Service is not running %%%", EagleLog.LogEntryType.warning);
+						EagleLog.Write($@"%%% eConnect Task Service is not running %%%", EagleLog.LogEntryType.Information);
 					}
 				}
 			}

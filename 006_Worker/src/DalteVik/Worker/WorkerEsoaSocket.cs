@@ -76,7 +76,7 @@ namespace DalteVik.Worker
                         this.UpdateStatus("esoa " + ex.Message);
                         retries--;
                         last = ex;
-                        EagleLog.Write("CSOA: " + ex, EagleLog.LogEntryType.Error);
+                        EagleLog.Write("CSOA: " + ex, EagleLog.LogEntryType.Exception);
                         Thread.Sleep(10000);
                     }
                 }
@@ -109,7 +109,7 @@ namespace DalteVik.Worker
                 string message = String.Format("OnDoWork Exception: {0}\r\n{1}", ex.Message, ex.StackTrace);
                 e.Result = message; //  exceptionMessage;
                 UpdateStatusException(ex);
-                EagleLog.Write(message, EagleLog.LogEntryType.Error);
+                EagleLog.Write(message, EagleLog.LogEntryType.Exception);
             }
         }
         private void AcceptCallBack(IAsyncResult ar)

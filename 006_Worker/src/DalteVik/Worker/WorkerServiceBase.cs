@@ -60,7 +60,7 @@ namespace DalteVik.Worker
         {
             if (e.ProgressPercentage == 99)
             {
-                EagleLog.Write("Worker has reported an error: " + (string)e.UserState, EagleLog.LogEntryType.Error);
+                EagleLog.Write("Worker has reported an error: " + (string)e.UserState, EagleLog.LogEntryType.Exception);
                 EventLog.WriteEntry(ServiceName, "Worker has reported an error: " + (string)e.UserState, EventLogEntryType.FailureAudit);
             }
             else
@@ -97,14 +97,14 @@ namespace DalteVik.Worker
                 strStatus += "\r\nWorker = " + WorkerName;
             }
 
-            EventLog.WriteEntry(ServiceName, strStatus + "\r\nException: " + ex.Message + "\r\n" + ex.StackTrace, EventLogEntryType.Error);
+            EventLog.WriteEntry(ServiceName, strStatus + "\r\nException: " + ex.Message + "\r\n" + ex.StackTrace, EventLogEntryType.Exception);
             int ex_levels = 0;
             while (ex.InnerException != null)
             {
                 ex_levels++;
                 if (ex_levels > 10) return;
                 ex = ex.InnerException;
-                EventLog.WriteEntry(ServiceName, strStatus + "\r\nInner Exception " + ex_levels + ": " + ex.Message + "\r\n" + ex.StackTrace, EventLogEntryType.Error);
+                EventLog.WriteEntry(ServiceName, strStatus + "\r\nInner Exception " + ex_levels + ": " + ex.Message + "\r\n" + ex.StackTrace, EventLogEntryType.Exception);
             }
         }
 

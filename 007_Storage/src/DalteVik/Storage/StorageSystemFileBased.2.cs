@@ -150,7 +150,7 @@ namespace DalteVik.Storage
 			}
 			catch (Exception ex)
 			{
-				EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Error);
+				EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Exception);
 			}
 		}
 
@@ -181,7 +181,7 @@ namespace DalteVik.Storage
             }
             catch (Exception ex)
             {
-                EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Error);
+                EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Exception);
             }
         }
 
@@ -240,7 +240,7 @@ namespace DalteVik.Storage
             }
             catch (Exception ex)
             {
-                EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Error);
+                EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Exception);
                 return false;
             }
         }
@@ -319,7 +319,7 @@ namespace DalteVik.Storage
 			}
 			catch (Exception ex)
 			{
-				EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Error);
+				EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Exception);
 				return false;
 			}
 		}
@@ -368,7 +368,7 @@ namespace DalteVik.Storage
 			}
 			catch (Exception ex)
 			{
-				EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Error);
+				EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Exception);
 				if (!string.IsNullOrEmpty(temporaryFile))
 					File.Delete(temporaryFile);
 				if (!string.IsNullOrEmpty(xmlFile))

@@ -276,7 +276,7 @@ namespace DalteVik.Storage
             {
                 // Errors are logged and swallowed, and callers get whatever entries were gathered
                 // before the failure.
-                DalteVik.Helper.EagleLog.Write(Ex.ToString(), DalteVik.Helper.EagleLog.LogEntryType.Error);
+                DalteVik.Helper.EagleLog.Write(Ex.ToString(), DalteVik.Helper.EagleLog.LogEntryType.Exception);
             }
         }
 
@@ -335,7 +335,7 @@ namespace DalteVik.Storage
             }
             catch (Exception Ex)
             {
-                DalteVik.Helper.EagleLog.Write(Ex.ToString(), DalteVik.Helper.EagleLog.LogEntryType.Error);
+                DalteVik.Helper.EagleLog.Write(Ex.ToString(), DalteVik.Helper.EagleLog.LogEntryType.Exception);
             }
         }
 
@@ -434,7 +434,7 @@ namespace DalteVik.Storage
             }
             catch (Exception Ex)
             {
-                DalteVik.Helper.EagleLog.Write(Ex.ToString(), DalteVik.Helper.EagleLog.LogEntryType.Error);
+                DalteVik.Helper.EagleLog.Write(Ex.ToString(), DalteVik.Helper.EagleLog.LogEntryType.Exception);
                 return false;
             }
         }
@@ -560,7 +560,7 @@ namespace DalteVik.Storage
             {
                 // Exceptions other than the ignored WebExceptions end up here and return false.
                 // Remote entries that were already uploaded stay as they are.
-                DalteVik.Helper.EagleLog.Write(Ex.ToString(), DalteVik.Helper.EagleLog.LogEntryType.Error);
+                DalteVik.Helper.EagleLog.Write(Ex.ToString(), DalteVik.Helper.EagleLog.LogEntryType.Exception);
                 return false;
             }
         }
@@ -629,7 +629,7 @@ namespace DalteVik.Storage
             }
             catch (Exception Ex)
             {
-                DalteVik.Helper.EagleLog.Write(Ex.ToString(), DalteVik.Helper.EagleLog.LogEntryType.Error);
+                DalteVik.Helper.EagleLog.Write(Ex.ToString(), DalteVik.Helper.EagleLog.LogEntryType.Exception);
 
                 // On an exception both temporary files are removed, including a data file already
                 // attached to the result, and the result is cleared.

@@ -35,7 +35,7 @@ namespace DalteVik.Queue
             }
             catch (Exception ex)
             {
-                EagleLog.Write("QueueObject Receiving Exception " + ex.ToString(), EagleLog.LogEntryType.Error);
+                EagleLog.Write("QueueObject Receiving Exception " + ex.ToString(), EagleLog.LogEntryType.Exception);
                 return null;
             }
             if (TheMessage == null) { return null; }
@@ -54,7 +54,7 @@ namespace DalteVik.Queue
             EagleConfiguration Config = new EagleConfiguration();
             if (Config.Get3appsValue("econnect", "disableqhash", "False") == "True")
             {
-                EagleLog.Write("QueueObject Receiving MD5Hash check skipped", EagleLog.LogEntryType.Error);
+                EagleLog.Write("QueueObject Receiving MD5Hash check skipped", EagleLog.LogEntryType.Exception);
                 return TheMessage;
             }
 
@@ -64,7 +64,7 @@ namespace DalteVik.Queue
             }
             else
             {
-                EagleLog.Write("QueueObject Receiving failed to verify MD5Hash", EagleLog.LogEntryType.Error);
+                EagleLog.Write("QueueObject Receiving failed to verify MD5Hash", EagleLog.LogEntryType.Exception);
                 return null;
             }
         }

@@ -102,7 +102,7 @@ namespace DalteVik.Queue
             }
             catch (System.Exception ex)
             {
-                EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Error);
+                EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Exception);
             }
             return Result;
         }
@@ -149,7 +149,7 @@ namespace DalteVik.Queue
             }
             catch (System.Exception ex)
             {
-                EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Error);
+                EagleLog.Write(ex.ToString(), EagleLog.LogEntryType.Exception);
             }
         }
 
