@@ -77,7 +77,7 @@ namespace DalteVik.BusinessObject
 				
 			LoadInternal(ibo);
 			
-			UInt64 FileVersion = Version;
+			UInt64 FileVersion = (UInt64)Version;
 			return true;
 		}			
 	}

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using DalteVik.Entity;
 using DalteVik.Helper;
 
 namespace DalteVik.BusinessObject

@@ -1,5 +1,4 @@
 using System;
-using DalteVik.Entity;
 
 namespace DalteVik.BusinessObject
 {

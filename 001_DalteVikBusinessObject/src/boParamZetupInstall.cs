@@ -190,7 +190,7 @@ namespace DalteVik.BusinessObject
 				
 			LoadInternal(ibo);
 			
-			UInt64 FileVersion = base.Version;
+			UInt64 FileVersion = (UInt64)base.Version;
 			return true;
 		}	
 	}

@@ -311,7 +311,7 @@ namespace DalteVik.BusinessObject
 				
 			LoadInternal(ibo);
 			
-			UInt64 FileVersion = base.Version;
+			UInt64 FileVersion = (UInt64)base.Version;
 			return true;
 		}	
 	}

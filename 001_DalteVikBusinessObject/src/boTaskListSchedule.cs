@@ -1,5 +1,4 @@
 using System;
-using DalteVik.Entity;
 using DalteVik.Helper;
 
 namespace DalteVik.BusinessObject

@@ -62,6 +62,7 @@ namespace DalteVik.Storage
                 // With no resolver, external references in the XML, such as DTDs or external
                 // entities, are not fetched.
                 xmlRead.XmlResolver = null;
+                xmlRead.DtdProcessing = System.Xml.DtdProcessing.Prohibit;
 
                 System.Xml.Serialization.XmlSerializer Deserializer = new System.Xml.Serialization.XmlSerializer(typeof(StorageObject));
 

@@ -1,4 +1,0 @@
-internal static class AssemblyConstants
-{
-    public const string CompanyShort = "Brironix";
-}
