@@ -222,6 +222,7 @@ namespace DalteVik.BusinessObject
             WaitingToInstall = 22,
             Pretending = 111,
             Uptodate = 400,
+            Out_of_Date = 420,
             CheckingUpdates = 440,
             UpdatesAvailable = 460,
             InstallingUpdates = 824,

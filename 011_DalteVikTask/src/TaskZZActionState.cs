@@ -88,7 +88,7 @@ namespace DalteVik.Task
                 var res = resInst;
                 string version = Path.GetFileNameWithoutExtension(res.file_name).Split(new[] { "-" }, StringSplitOptions.None)[1];
 
-                boWindowsUpdateStatus.WindowsUpdateStatusCode windowsUpdate = boWindowsUpdateStatus.WindowsUpdateStatusCode.Disable;
+                boWindowsUpdateStatus.WindowsUpdateStatusCode windowsUpdate = boWindowsUpdateStatus.WindowsUpdateStatusCode.Disabled;
                 boWindowsUpdateStatus updateStatus = new boWindowsUpdateStatus();
                 updateStatus.Load("client", PathHelper.GetClientId());
 

@@ -70,23 +70,23 @@ namespace DalteVik.CommonLibrary
                             boStatus.CheckingUpdates = false.ToString();
 
                             // Determine status code and description to show in lump tooltip
-                            boWindowsUpdateStatus.WindowsUpdateStatusCode statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Checking;
-                            if (boStatus.StatusCode != boWindowsUpdateStatus.WindowsUpdateStatusCode.Checking.ToString())
+                            boWindowsUpdateStatus.WindowsUpdateStatusCode statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.CheckingUpdates;
+                            if (boStatus.StatusCode != boWindowsUpdateStatus.WindowsUpdateStatusCode.CheckingUpdates.ToString())
                                 statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Out_of_Date;
 
                             if (!wus.ServiceRunning || !wus.AutomaticUpgradeConfigured)
                                 statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Disabled;
                             else if (wus.UpdateException)
-                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.WU_Exception;
+                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.WinUpdException;
                             else if (wus.PendingReboot)
-                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Reboot_Required;
+                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.RebootRequired;
                             else if (wus.msiIsRunning)
-                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Installing;
+                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.InstallingUpdates;
                             else if (wus.countDownloaded > 0)
-                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Waiting_To_Install;
+                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.WaitingToInstall;
                             else if (wus.mandatoryUpdates.Count + wus.optionalUpdates.Count + wus.hiddenUpdates.Count > 0)
-                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Needs_Update;
-                            else statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Good;
+                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.UpdatesAvailable;
+                            else statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Uptodate;
 
                             int count = wus.downloadedUpdates.Count + wus.mandatoryUpdates.Count + wus.optionalUpdates.Count;
                             string statusDisplay = string.Format("{0} Update{1}", 
@@ -95,28 +95,28 @@ namespace DalteVik.CommonLibrary
                             Dictionary<boWindowsUpdateStatus.WindowsUpdateStatusCode, string> updateStatusCode =
                                 new Dictionary<boWindowsUpdateStatus.WindowsUpdateStatusCode, string>
                                 {   // We must have an entry in this map for every enumeration in WindowsUpdateStatusCode
-                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.Checking, "Checking..." },
-                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.WU_Exception, "WinUpd Exception" },
-                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.Waiting_To_Install, "Waiting to Install" },
-                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.Good, "Up-to-date" },
+                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.CheckingUpdates, "Checking..." },
+                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.WinUpdException, "WinUpd Exception" },
+                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.WaitingToInstall, "Waiting to Install" },
+                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.Uptodate, "Up-to-date" },
                                     { boWindowsUpdateStatus.WindowsUpdateStatusCode.Out_of_Date, "Looking for Updates" },
-                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.Needs_Update, statusDisplay },
-                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.Installing, "Installing..." },
-                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.Reboot_Required, "Reboot Required" },
+                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.UpdatesAvailable, statusDisplay },
+                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.InstallingUpdates, "Installing..." },
+                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.RebootRequired, "Reboot Required" },
                                     { boWindowsUpdateStatus.WindowsUpdateStatusCode.Disabled, "Disabled" },
-                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.Pretend, "Pretending" },
+                                    { boWindowsUpdateStatus.WindowsUpdateStatusCode.Pretending, "Pretending" },
                                 };
 
                             // Don't allow any changes on first run
                             if (!updateStatusCode.ContainsKey(statusCode) || FirstRun == true)
                             {
-                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Checking;
+                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.CheckingUpdates;
                                 FirstRun = false;
                             }
 
                             if (pretend)
                             {
-                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Pretend;
+                                statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Pretending;
                             }
 
                             // Final status code
