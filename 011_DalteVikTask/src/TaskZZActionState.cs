@@ -101,7 +101,7 @@ namespace DalteVik.Task
                 }
                 else if ((int)windowsUpdate >= 824)
                 {
-                    ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.ECDWindowsUpdateFail);
+                    ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.FailedRunWinUpdate);
                 }
                 else
                 {
@@ -276,7 +276,7 @@ namespace DalteVik.Task
                         Manifest defaultManifest = manifestHelper.GetDefaultManifest();
                         if (ok == false)
                         {
-                            ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.ECDActionTimeout);
+                            ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.InstallationTerminated);
                             string productName = product_id.ToString();
                             if (defaultManifest != null && defaultManifest.ContainsKey(product_id.ToString()) && defaultManifest[product_id.ToString()].ContainsKey("Description"))
                             {
@@ -297,13 +297,13 @@ namespace DalteVik.Task
                             }
                             if (eagleTrue == false)
                             {
-                                ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.ECDActionFail);
+                                ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.Failed);
                                 EagleLog.Write("%%% Terminate install " + res.file_name + " - Failed %%%", EagleLog.LogEntryType.Exception);
                                 zzLog.ErrorLog("%%% Terminate install " + res.file_name + " - Failed %%%");
                             }
                             else
                             {
-                                ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.SuccessCode);
+                                ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.Completed);
                                 if (defaultManifest != null && defaultManifest.ContainsKey(product_id.ToString()) && defaultManifest[product_id.ToString()].ContainsKey("Description"))
                                 {
                                     EagleLog.Write("%%% Succeeded installing " + defaultManifest[product_id.ToString()]["Description"] + " " + version + " %%%", EagleLog.LogEntryType.Information);
@@ -505,7 +505,7 @@ namespace DalteVik.Task
                 GetDiskSpace(tempfile, out drive, out freeSpaceMBytes, out minimumSpaceMBytes);
                 if (freeSpaceMBytes - res.file_size < minimumSpaceMBytes)
                 {
-                    ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.ECDActionCancel);
+                    ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.CancelCompleted);
                     ZZServiceProvider.TransferTokenPut(zzService, zzLog, res.transfer_token);
                     string requiredSize = FizeSizeUnit(res.file_size);
                     string availableSize = FizeSizeUnit(freeSpaceMBytes);
@@ -526,7 +526,7 @@ namespace DalteVik.Task
                 if (File.Exists(tempfile) && hash != null && hash.ToUpper() == res.file_md5_hash.ToUpper() && new FileInfo(tempfile).Length == res.file_size && IsInsideFolder(tempFolder, targetPath))
                 {
                     ZZServiceProvider.TransferTokenPut(zzService, zzLog, res.transfer_token);
-                    ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.SuccessCode);
+                    ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.Completed);
                     filePath = targetPath;
 
                     File.Copy(tempfile, filePath);
@@ -539,7 +539,7 @@ namespace DalteVik.Task
                         File.Delete(tempfile);
                     }
                     ZZServiceProvider.TransferTokenPut(zzService, zzLog, res.transfer_token);
-                    ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.ECDActionFail);
+                    ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.Failed);
                     EagleLog.Write(string.Format("Unable to download {0} for ECD state", res.source_file_name));
                 }
             }

@@ -134,7 +134,7 @@ namespace DalteVik.Catapult
                 cmd += chunk;
 
 				// Send the fully assembled chunk.
-				if (!eagleTCP.Transmit(cmd, ref response, ref zzSystems, ref Ysc, binary))
+				if (!eagleTCP.Transmit(cmd, out response, out zzSystems, out Ysc, binary))
 				{
                     // When a send fails and the out values are Y and SA, the response text is
                     // written as the current error before giving up.
@@ -168,7 +168,7 @@ namespace DalteVik.Catapult
                 cmd = ("ZZE2C   XXQUE0000" + curChunk.ToString("000") + totalChunks.ToString("000"));
 
                 // Send the command to sql.
-                if (!eagleTCP.Transmit(cmd, ref chunk, ref zzSystems, ref Ysc, binary))
+                if (!eagleTCP.Transmit(cmd, out chunk, out zzSystems, out Ysc, binary))
                 {
                     // As on the send side, Y with SA writes the current error; the text written
                     // here is the response assembled so far.
@@ -426,7 +426,7 @@ namespace DalteVik.Catapult
                 cmd += chunk;
 
                 // Send the fully assembled chunk.
-                if (!eagleTcp.Transmit(cmd, ref response, ref systemResponseCode, ref Ysc, binary))
+                if (!eagleTcp.Transmit(cmd, out response, out systemResponseCode, out Ysc, binary))
                 {
                     return false;
                 }
@@ -480,7 +480,7 @@ namespace DalteVik.Catapult
 
 
                 // Send the command to sql.
-                if (!eagleTcp.Transmit(cmd, ref chunk, ref systemResponseCode, ref Ysc, binary))
+                if (!eagleTcp.Transmit(cmd, out chunk, out systemResponseCode, out Ysc, binary))
                 {
                     return false;
                 }

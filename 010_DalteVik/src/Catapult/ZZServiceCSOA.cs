@@ -9,7 +9,6 @@ using System;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using DalteVik.Helper;
-using DalteVik.Service;
 
 namespace DalteVik.Catapult
 {
