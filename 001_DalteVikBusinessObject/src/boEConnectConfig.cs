@@ -11,6 +11,12 @@ namespace DalteVik.BusinessObject
             ClientIntervalMinutes = 2,
         };
 
+        /// <summary>
+        /// The data folder and bucket that a configuration is kept in.
+        /// </summary>
+        public enum ConfigTypeEnum { client };
+        public enum ConfigSubTypeEnum { manager };
+
         public boEConnectConfig() : base(BusinessObjectType.EConnectConfig, 1, "Beak Configuration")
         {
         }

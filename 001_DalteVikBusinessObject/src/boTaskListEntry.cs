@@ -39,6 +39,11 @@ namespace DalteVik.BusinessObject
 			Running = 3,
 			Inactive = 4,
 			InProcess = 5,
+			Stopped = 6,
+			NonScheduled = 7,
+			Ran = 8,
+			Error = 9,
+			Ready = 10,
 		};		
 		public enum PendingActionEnum
 		{
@@ -54,6 +59,10 @@ namespace DalteVik.BusinessObject
 			Master = 2,
 			Transient = 3,
 			User = 4,
+			Internal = 5,
+			System = 6,
+			Takeover = 7,
+			Disabled = 8,
 		};		
 
 		/// <summary>

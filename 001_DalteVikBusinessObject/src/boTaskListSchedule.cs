@@ -12,7 +12,11 @@ namespace DalteVik.BusinessObject
             RunOnStartup = 2,
             RunEvery = 3,
             RunOnce = 4,
-            RunAfterReboot = 5
+            RunAfterReboot = 5,
+            Daily = 6,
+            Hourly = 7,
+            Weekly = 8,
+            Monthly = 9
         } ;
 
         public enum ScheduleIntervalEnum

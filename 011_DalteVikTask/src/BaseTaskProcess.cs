@@ -36,7 +36,7 @@ namespace DalteVik.Task
         {
             if (IsRunning(boTaskListEntry))
             {
-                boTaskListEntry.CurrentState = boTaskListEntry.CurrentStateEnum.Inprogress;
+                boTaskListEntry.CurrentState = boTaskListEntry.CurrentStateEnum.InProcess;
                 return new TaskListMessage(boTaskListEntry, "status");
             }
 
@@ -67,7 +67,7 @@ namespace DalteVik.Task
                 boTaskListEntry.SetStateObject(state);
             }
 
-            boTaskListEntry.CurrentState = boTaskListEntry.CurrentStateEnum.Inprogress;
+            boTaskListEntry.CurrentState = boTaskListEntry.CurrentStateEnum.InProcess;
             boTaskListEntry.LastRunDateTime = DateTime.Now;
 
             return new TaskListMessage(boTaskListEntry, "status");
@@ -118,7 +118,7 @@ namespace DalteVik.Task
                 p.WaitForExit(5000);
                 if (!p.HasExited)
                 {
-                    bo.CurrentState = boTaskListEntry.CurrentStateEnum.Inprogress;
+                    bo.CurrentState = boTaskListEntry.CurrentStateEnum.InProcess;
                 }
 
                 p.Close();

@@ -166,10 +166,10 @@ namespace DalteVik.Task
                                 case boNTermsEntry.TerminalTypeEnum.E4W_DHCP:
                                     bsm.NtaType = "E4W DHCP";
                                     break;
-                                case boNTermsEntry.TerminalTypeEnum.E4W_Thin:
+                                case boNTermsEntry.TerminalTypeEnum.E4W_ThinClient:
                                     bsm.NtaType = "E4W Thin Client";
                                     break;
-                                case boNTermsEntry.TerminalTypeEnum.EagleRFMobile:
+                                case boNTermsEntry.TerminalTypeEnum.MobileDevice:
                                     bsm.NtaType = "Eagle RF/Mobile";
                                     break;
                                 case boNTermsEntry.TerminalTypeEnum.AccessPoint:

@@ -28,33 +28,33 @@ namespace DalteVik.Task
 
             boTaskListSchedule StatusSchedule = new boTaskListSchedule()
             {
-                ScheduleType = boTaskListSchedule.ScheduleTypeEnum.Recurring,
+                ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunEvery,
                 RunEveryValue = syncInterval,
-                RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Second
+                RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Seconds
             };
             boTaskListSchedule ClientStatusSchedule = new boTaskListSchedule()
             {
-                ScheduleType = boTaskListSchedule.ScheduleTypeEnum.Recurring,
+                ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunEvery,
                 RunEveryValue = syncInterval,
-                RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Second
+                RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Seconds
             };
             boTaskListSchedule PendingActionQueueSchedule = new boTaskListSchedule()
             {
-                ScheduleType = boTaskListSchedule.ScheduleTypeEnum.Recurring,
+                ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunEvery,
                 RunEveryValue = 1,
-                RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Minute
+                RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Minutes
             };
             boTaskListSchedule CheckAcmsSchedule = new boTaskListSchedule()
             {
-                ScheduleType = boTaskListSchedule.ScheduleTypeEnum.Recurring,
+                ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunEvery,
                 RunEveryValue = 8,
-                RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Hour
+                RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Hours
             };
             boTaskListSchedule CapturePinPadInfo = new boTaskListSchedule()
             {
-                ScheduleType = boTaskListSchedule.ScheduleTypeEnum.Recurring,
+                ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunEvery,
                 RunEveryValue = 1,
-                RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Day,
+                RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Days,
                 StartTime = new DateTime(DateTime.MinValue.Year, DateTime.MinValue.Month, DateTime.MinValue.Day, 1, 0, 0)
             };
 
@@ -697,9 +697,9 @@ namespace DalteVik.Task
                     bo.TaskType = boTaskListEntry.TaskTypeEnum.User;
                     bo.Enabled = bEnabled;
                     boTaskListSchedule boSchedule = new boTaskListSchedule();
-                    boSchedule.ScheduleType = boTaskListSchedule.ScheduleTypeEnum.Recurring;
+                    boSchedule.ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunEvery;
                     boSchedule.RunEveryValue = 1;
-                    boSchedule.RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Day;
+                    boSchedule.RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Days;
                     boSchedule.StartTime = dt;
                     boSchedule.RandomDelayEnabled = false;
                     boSchedule.StopTimeEnabled = false;

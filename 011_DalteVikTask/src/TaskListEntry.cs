@@ -42,12 +42,12 @@ namespace DalteVik.Task
 					}
 					else
 					{
-						_bo.PendingAction = boTaskListEntry.PendingActionEnum.Cancel;
+						_bo.PendingAction = boTaskListEntry.PendingActionEnum.Stop;
 						EagleLog.Write("Killing incomplete task (" + _bo.TaskName + ") after " + ts.TotalMinutes.ToString("0") + " minutes. TaskId: " + _bo.BusinessObjectDetail.InstanceId);
 					}
 				}
 				_bo.CurrentState = boTaskListEntry.CurrentStateEnum.Running;
-				if (!IsEnabled()) _bo.PendingAction = boTaskListEntry.PendingActionEnum.Cancel;
+				if (!IsEnabled()) _bo.PendingAction = boTaskListEntry.PendingActionEnum.Stop;
 			}
 			else
 			{
@@ -61,7 +61,7 @@ namespace DalteVik.Task
 					{
 						if (IsScheduled())
 						{
-							_bo.CurrentState = boTaskListEntry.CurrentStateEnum.WaitingSchedule;
+							_bo.CurrentState = boTaskListEntry.CurrentStateEnum.Scheduled;
 							DateTime nextRun = GetNextRunDateTime();
 
 							if (nextRun <= DateTime.Now)
@@ -87,7 +87,7 @@ namespace DalteVik.Task
 		public bool IsEnabled()
 		{
             //Require that the Client ID is the same as the Manager's Client ID
-            if (_bo.TaskType == boTaskListEntry.TaskTypeEnum.Manager)
+            if (_bo.TaskType == boTaskListEntry.TaskTypeEnum.Master)
             {
                 boEConnectConfig config = new boEConnectConfig();
                 config.Load(boEConnectConfig.ConfigTypeEnum.client.ToString(), boEConnectConfig.ConfigSubTypeEnum.manager.ToString());
@@ -106,9 +106,9 @@ namespace DalteVik.Task
 			switch (sched.ScheduleType)
 			{
 				case boTaskListSchedule.ScheduleTypeEnum.RunOnce:
-				case boTaskListSchedule.ScheduleTypeEnum.Repeating:
+				case boTaskListSchedule.ScheduleTypeEnum.RunEvery:
 					return true;
-				case boTaskListSchedule.ScheduleTypeEnum.LoopOnceAfterService:
+				case boTaskListSchedule.ScheduleTypeEnum.RunOnStartup:
 				case boTaskListSchedule.ScheduleTypeEnum.RunAfterReboot:
 					//Don't run if already ran.
 					if (_bo.LastRunDateTime.ToString() != DateTime.MinValue.ToString())
@@ -155,7 +155,7 @@ namespace DalteVik.Task
 						}
 					}
 					return DateTime.MaxValue; //Can't run
-				case boTaskListSchedule.ScheduleTypeEnum.Repeating:
+				case boTaskListSchedule.ScheduleTypeEnum.RunEvery:
 					if (DateTime.Now.TimeOfDay < sched.StartTime.TimeOfDay) return DateTime.MaxValue;
 
 					if (sched.RunOnDaysEnabled)
@@ -266,7 +266,7 @@ namespace DalteVik.Task
 						return DateTime.MaxValue; //Can't run
 					}
 					return DateTime.MaxValue; //Can't run (not yet)
-				case boTaskListSchedule.ScheduleTypeEnum.LoopOnceAfterService:
+				case boTaskListSchedule.ScheduleTypeEnum.RunOnStartup:
 					if (_bo.LastRunDateTime.ToString() == DateTime.MinValue.ToString())
 					{
 						if (sched.StartTime.Date < DateTime.Now.Date || (sched.StartTime.Date == DateTime.Now.Date && sched.StartTime.TimeOfDay <= DateTime.Now.TimeOfDay))

@@ -236,7 +236,7 @@ namespace DalteVik.Task
                 {
                     string errorMessage = string.Empty;
                     //connecting ESOA session
-                    if (CSOAServiceTranslator.HasError(SetESOAConnection(), ref errorMessage)) return errorMessage;
+                    if (CSOAServiceTranslator.HasError(SetESOAConnection(), out errorMessage)) return errorMessage;
 
                     // In transient mode the session is never remembered, so every request performs
                     // the handshake again.
@@ -268,7 +268,7 @@ namespace DalteVik.Task
                 string errMsg=string.Empty;
                 // In persistent mode an error reply invalidates the kept session, so the next call
                 // repeats the handshake on the same link.
-                if (isESOAConnected && CSOAServiceTranslator.HasError(response.response,ref errMsg))
+                if (isESOAConnected && CSOAServiceTranslator.HasError(response.response,out errMsg))
                 {
                     isESOAConnected = false;
                 }
@@ -457,7 +457,7 @@ namespace DalteVik.Task
             string errorMessage = string.Empty;
             // LastResponse is OK for a reply without error, otherwise the error text HasError
             // extracted.
-            if (!CSOAServiceTranslator.HasError(response, ref errorMessage)) errorMessage = "OK";
+            if (!CSOAServiceTranslator.HasError(response, out errorMessage)) errorMessage = "OK";
 
             eagleConfiguration.Write3appsValue("CSOA", "LastResponse", errorMessage);
             // Local time, written as day, abbreviated month name, four-digit year and a 12-hour

@@ -49,7 +49,7 @@ namespace DalteVik.Task
                 _param.FromString(boTaskListEntry.ParameterObjectString);
 
                 // connect to server
-                if (!ConnectionHelper.Connect(ref etcp))
+                if (!ConnectionHelper.Connect(out etcp))
                 {
                     return null;
                 }

@@ -51,7 +51,7 @@ namespace DalteVik.Task
             try
             {
                 // connect to server
-                if (!ConnectionHelper.Connect(ref etcp))
+                if (!ConnectionHelper.Connect(out etcp))
                 {
                     return;
                 }

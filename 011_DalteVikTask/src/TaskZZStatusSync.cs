@@ -45,7 +45,7 @@ namespace DalteVik.Task
                 {
                     return null;
                 }
-                if (!ConnectionHelper.Connect(ref etcp))
+                if (!ConnectionHelper.Connect(out etcp))
                 {
                     return null;
                 }

@@ -58,7 +58,7 @@ namespace DalteVik.Console
 
             boTaskListEntry taskListEntry = new boTaskListEntry();
             taskListEntry.TaskName = listBoxTaskType.SelectedItem.ToString();
-            taskListEntry.TaskType = boTaskListEntry.TaskTypeEnum.Application;
+            taskListEntry.TaskType = boTaskListEntry.TaskTypeEnum.User;
 
             if (taskListEntry.TaskName == "Offline Incremental")
             {

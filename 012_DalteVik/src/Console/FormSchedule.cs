@@ -26,7 +26,7 @@ namespace DalteVik.Console
             // set radio buttons
             switch (ScheduleObject.ScheduleType)
             {
-                case boTaskListSchedule.ScheduleTypeEnum.RunOnceAfterReboot:
+                case boTaskListSchedule.ScheduleTypeEnum.RunAfterReboot:
                     radioButtonRunAfterReboot.Checked = true;
                     break;
                 case boTaskListSchedule.ScheduleTypeEnum.RunOnStartup:
@@ -46,19 +46,19 @@ namespace DalteVik.Console
             // set listBox
             switch (ScheduleObject.RunEveryInterval)
             {
-                case boTaskListSchedule.ScheduleIntervalEnum.Second:
+                case boTaskListSchedule.ScheduleIntervalEnum.Seconds:
                     listBoxRunEveryInterval.SelectedIndex = 0;
                     break;
-                case boTaskListSchedule.ScheduleIntervalEnum.Minute:
+                case boTaskListSchedule.ScheduleIntervalEnum.Minutes:
                     listBoxRunEveryInterval.SelectedIndex = 1;
                     break;
-                case boTaskListSchedule.ScheduleIntervalEnum.Hour:
+                case boTaskListSchedule.ScheduleIntervalEnum.Hours:
                     listBoxRunEveryInterval.SelectedIndex = 2;
                     break;
-                case boTaskListSchedule.ScheduleIntervalEnum.Day:
+                case boTaskListSchedule.ScheduleIntervalEnum.Days:
                     listBoxRunEveryInterval.SelectedIndex = 3;
                     break;
-                case boTaskListSchedule.ScheduleIntervalEnum.Week:
+                case boTaskListSchedule.ScheduleIntervalEnum.Weeks:
                     listBoxRunEveryInterval.SelectedIndex = 4;
                     break;
                 default:
@@ -104,7 +104,7 @@ namespace DalteVik.Console
         {
             if (radioButtonNotScheduled.Checked)
             {
-                _scheduleObject.ScheduleType = boTaskListSchedule.ScheduleTypeEnum.Unscheduled;
+                _scheduleObject.ScheduleType = boTaskListSchedule.ScheduleTypeEnum.NotScheduled;
             }
             else
             {
@@ -133,7 +133,7 @@ namespace DalteVik.Console
                     else
                     {
                         // default to Minutes
-                        runEveryDatePart = boTaskListSchedule.ScheduleIntervalEnum.Minute;
+                        runEveryDatePart = boTaskListSchedule.ScheduleIntervalEnum.Minutes;
                     }
 
                     _scheduleObject.RunEveryInterval = runEveryDatePart;
@@ -144,7 +144,7 @@ namespace DalteVik.Console
                 }
                 else if (radioButtonRunAfterReboot.Checked)
                 {
-                    _scheduleObject.ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunOnceAfterReboot;
+                    _scheduleObject.ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunAfterReboot;
                 }
 
                 _scheduleObject.StartTime = DateTime.Today + dateTimePickerStartTime.Value.TimeOfDay;
