@@ -244,3 +244,6 @@ unsigned LsaEnumerateAccountsWithUserRight(intptr_t handle, void *rights, void *
     (void)handle; (void)rights; *buffer = NULL; *count = 0;
     return 0x8000001a;
 }
+
+/* The station's sleep is the host's: the previous state is reported and nothing changes. */
+unsigned SetThreadExecutionState(unsigned flags) { static unsigned state = 0x80000000; unsigned old = state; state = flags; return old; }

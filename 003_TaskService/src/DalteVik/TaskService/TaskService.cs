@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using DalteVik.BusinessObject;
 using DalteVik.Helper;
 using DalteVik.Worker;
+using DalteVik.SharedCSOA;
 
 namespace DalteVik.TaskService
 {

@@ -18,6 +18,18 @@ namespace DalteVik.Worker
         public StringBuilder sb = new StringBuilder();
         public System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
     }
+    /// <summary>
+    /// The CSOA relay's receive state: a buffer for one chunk, its 5-character header ("Qnntt")
+    /// and 4000 characters of request.
+    /// </summary>
+    class ESOASocketStateObject
+    {
+        public const int BufferSize = 4005;
+        public Socket workSocket = null;
+        public byte[] buffer = new byte[BufferSize];
+        public StringBuilder sb = new StringBuilder();
+        public System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
+    }
     public class WorkerEsoaSocket : BackgroundWorker
     {
         private static WorkerEsoaSocket _workerESOASocket = null;

@@ -97,14 +97,14 @@ namespace DalteVik.Worker
                 strStatus += "\r\nWorker = " + WorkerName;
             }
 
-            EventLog.WriteEntry(ServiceName, strStatus + "\r\nException: " + ex.Message + "\r\n" + ex.StackTrace, EventLogEntryType.Exception);
+            EventLog.WriteEntry(ServiceName, strStatus + "\r\nException: " + ex.Message + "\r\n" + ex.StackTrace, EventLogEntryType.Error);
             int ex_levels = 0;
             while (ex.InnerException != null)
             {
                 ex_levels++;
                 if (ex_levels > 10) return;
                 ex = ex.InnerException;
-                EventLog.WriteEntry(ServiceName, strStatus + "\r\nInner Exception " + ex_levels + ": " + ex.Message + "\r\n" + ex.StackTrace, EventLogEntryType.Exception);
+                EventLog.WriteEntry(ServiceName, strStatus + "\r\nInner Exception " + ex_levels + ": " + ex.Message + "\r\n" + ex.StackTrace, EventLogEntryType.Error);
             }
         }
 

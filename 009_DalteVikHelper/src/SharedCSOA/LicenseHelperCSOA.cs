@@ -8,7 +8,7 @@
  */
 namespace DalteVik.SharedCSOA
 {
-    using DalteVik.CSOATest;
+    using DalteVik.Helper;
     using System;
     using System.Text;
     public class LicenseHelperCSOA : ILicenseHelperCSOA
@@ -33,7 +33,14 @@ namespace DalteVik.SharedCSOA
         {
             string lLicenseKey = "";
             lLicenseKey = ec.Get3appsValue("CSOA", "LicenseKey", string.Empty);
+            return RecognizeLicense(lLicenseKey);
+        }
 
+        /// <summary>
+        /// Publishes and decodes a key read elsewhere (the service reads it under its own account).
+        /// </summary>
+        public string RecognizeLicense(string lLicenseKey)
+        {
             if (string.IsNullOrEmpty(lLicenseKey))
                 return string.Empty;
 
@@ -197,6 +204,17 @@ namespace DalteVik.SharedCSOA
                     EagleConfiguration.CSOA_LICENSE = _key;
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// The task service's way in to the CSOA licence check of LicenseHelperCSOA.
+    /// </summary>
+    public static class CSOALicenseDecrypter
+    {
+        public static string P_CSOALicenseDecryptor(string license)
+        {
+            return new LicenseHelperCSOA().RecognizeLicense(license);
         }
     }
 }
