@@ -221,7 +221,7 @@ namespace DalteVik.Tray
 			ServiceController[] services = ServiceController.GetServices();
 			foreach (ServiceController sc in services)
 			{
-				if (sc.ServiceName == "eConnect.TaskService")
+				if (sc.ServiceName == "DalteVik.TaskService")
 				{
 					string LastServiceCheck = sc.Status.ToString();
 					if (sc.Status == ServiceControllerStatus.Stopped)
