@@ -13,6 +13,7 @@ namespace DalteVik.CSOATest {
     using System.Net.Sockets;
     using System.Text;
     using System.Threading;
+    using DalteVik.Helper;
 
     /// <summary>
     /// Holds the state of one read. The 4005-byte buffer fits five header characters plus the

@@ -1,0 +1,17 @@
+using System;
+using System.Windows.Forms;
+using DalteVik.SharedCSOA;
+
+namespace DalteVik.CSOATest
+{
+	class Program
+	{
+		[System.STAThreadAttribute()]
+		static void Main(string[] args)
+		{
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
+			Application.Run(new FormCSOA());
+		}
+	}
+}
