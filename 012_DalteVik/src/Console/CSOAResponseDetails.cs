@@ -15,7 +15,7 @@ namespace DalteVik.Console
         public static void SetResponse(string response)
         {
             string message = string.Empty;
-            if (!VelmeDex.CSOAServiceTranslator.HasError(response, ref message))
+            if (!VelmeDex.CSOAServiceTranslator.HasError(response, out message))
                 message = "OK";
             Response = message;
         }
