@@ -42,6 +42,7 @@ namespace DalteVik.Console
             AddButton(buttons, buttonRefresh, "Refresh", (s, e) => RefreshLists());
             checkBoxMask.Text = "Mask system_id";
             checkBoxMask.AutoSize = true;
+            checkBoxMask.UseMnemonic = false;
             checkBoxMask.CheckedChanged += (s, e) => ShowLogLines();
             buttons.Controls.Add(checkBoxMask);
 

@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using DalteVik.BusinessObject;
+using DalteVik.Helper;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    public class BusinessObjectTests
+    {
+        [Fact]
+        public void TaskListIsSavedUnderTheDataFolderAndLoadedBackEqual()
+        {
+            string bucket = "client-" + Guid.NewGuid();
+            boTaskList list = new boTaskList();
+            boTaskListEntry first = new boTaskListEntry { TaskName = "Reboot", TaskType = boTaskListEntry.TaskTypeEnum.User, Enabled = true };
+            boTaskListSchedule schedule = new boTaskListSchedule { ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunEvery, RunEveryValue = 30, RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Minutes };
+            first.SetScheduleObject(schedule);
+            first.LastRunDateTime = new DateTime(2026, 12, 1, 4, 45, 0);
+            list.Add(first);
+            list.Add(new boTaskListEntry { TaskName = "Offline Incremental", TaskType = boTaskListEntry.TaskTypeEnum.Disabled });
+            Assert.True(list.Save("client", bucket));
+            Assert.True(File.Exists(Path.Combine(PathHelper.GetProductSubFolderPath("client"), bucket, "boTaskList.xml")));
+
+            boTaskList loaded = new boTaskList();
+            Assert.True(loaded.Load("client", bucket));
+            Assert.Equal(list.ToString(), loaded.ToString());
+            boTaskListEntry back = loaded.Get(first.BusinessObjectDetail.InstanceId);
+            Assert.Equal(new DateTime(2026, 12, 1, 4, 45, 0), back.LastRunDateTime);
+            Assert.Equal(30, back.GetScheduleObject().RunEveryValue);
+            Assert.Equal(boTaskListSchedule.ScheduleIntervalEnum.Minutes, back.GetScheduleObject().RunEveryInterval);
+            PathHelper.DeleteClientId(bucket);
+        }
+
+        [Fact]
+        public void FromStringRefusesTheXmlOfAnotherType()
+        {
+            boTaskListEntry entry = new boTaskListEntry { TaskName = "Reboot" };
+            Assert.False(new boTaskList().FromString(entry.ToString()));
+            Assert.True(new boTaskListEntry().FromString(entry.ToString()));
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using DalteVik.BusinessObject;
+using DalteVik.Catapult;
+using DalteVik.Helper;
+using DalteVik.Task;
+using DalteVik.VelmeDex;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    [Collection("servers")]
+    public class QueueWorkTests
+    {
+        readonly Servers _servers;
+
+        public QueueWorkTests(Servers servers)
+        {
+            _servers = servers;
+        }
+
+        static JObject Entry(int sequence, int product, string name)
+        {
+            return new JObject
+            {
+                ["queue_sequence"] = sequence, ["queue_status"] = 1, ["scheduled_datetime"] = "2020-01-01T00:00:00",
+                ["queue_action"] = "install", ["product_id"] = product, ["product_version"] = "1.0",
+                ["file"] = new JObject { ["protocol"] = "FTP", ["user"] = "backend", ["password"] = "backend", ["directory"] = "/pub", ["name"] = name }
+            };
+        }
+
+        [Fact]
+        public void QueueSyncInstallsEachEntryAndFailsTheOneWhoseFileIsMissing()
+        {
+            File.WriteAllText(Path.Combine(_servers.FtpRoot, "pub", "pos-1.0.msi"), "package " + Guid.NewGuid());
+            _servers.SetData(new JObject
+            {
+                ["settings"] = new JObject { ["CheckInSeconds"] = "60" },
+                ["queue"] = new JArray(Entry(201, 104, "missing-1.0.msi"), Entry(202, 105, "pos-1.0.msi"))
+            });
+            File.Delete(Path.Combine(PathHelper.GetProductDataPath(), "LocalQueue.json"));
+            string outside = Path.Combine(Run.NewFolder(), "outside.log");
+            Environment.SetEnvironmentVariable("OUTSIDE_PROGRAM_LOG", outside);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Run.Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
+
+            boTaskListEntry task = new boTaskListEntry { TaskName = TaskZZQueueSync.TaskName, ParameterObjectString = new boParamZZQueueSync().ToString() };
+            new TaskZZQueueSync(task).DoWork();
+
+            string log = _servers.ServerLog();
+            Assert.Contains("request=QueueReloadGET", log);
+            Assert.Contains("queue entry 201 9800", log);
+            Assert.Contains("queue entry 202 9000", log);
+            string installed = Path.Combine(PathHelper.GetCurSoftPath(), "pos-1.0.msi");
+            Assert.True(File.Exists(installed));
+            Assert.Equal(new[] { "msiexec /qn /i " + Path.Combine(PathHelper.GetNewSoftPath(), "pos-1.0.msi") + " REBOOT=ReallySuppress" }, Run.Lines(outside));
+            Assert.Equal("-1", TaskWorker.GetLocalItemInProgress());
+            Assert.Equal(0, TaskWorker.GetNumberOfScheduledEntries());
+        }
+
+        [Fact]
+        public void SettingsFromTheServerAreKeptAndReadBack()
+        {
+            _servers.SetData(new JObject { ["settings"] = new JObject { ["SECONDSMAXINFOPUT"] = "900" }, ["queue"] = new JArray() });
+            new TaskZZSettingsGet(new boTaskListEntry { TaskName = TaskZZSettingsGet.TaskName }).DoWork();
+            string code, text, details;
+            Assert.Equal("900", TaskWorker.GetSettingsValue("SECONDSMAXINFOPUT", out code, out text, out details));
+            Assert.Equal("0", code);
+            Assert.StartsWith("SettingsGET", details);
+            Assert.Equal("", TaskWorker.GetSettingsValue("NeverSent", out code, out text, out details));
+            Assert.Equal("1", code);
+        }
+
+        [Fact]
+        public void EncryptedProtocolOneCarriesAChunkedRequestAndReply()
+        {
+            _servers.SetData(new JObject { ["settings"] = new JObject { ["Long"] = new string('x', 9000) }, ["queue"] = new JArray() });
+            EagleTcp tcp = new EagleTcp();
+            string status, code, flag;
+            Assert.True(tcp.Connect("127.0.0.1", Servers.QueuePort, false, true, false, out status, out code, out flag), status);
+            string response, preamble;
+            string request = "system_id=test|request=SettingsGET|padding=" + new string('p', 5000);
+            Assert.True(ServiceFactory.GetService(tcp).Transmit(request, out response, false, AvailableCommands.Queue, out preamble));
+            tcp.Disconnect();
+            Assert.Contains("\"setting_value\":\"" + new string('x', 9000) + "\"", response);
+            Assert.Contains("padding=" + new string('p', 5000), _servers.ServerLog());
+        }
+    }
+}
