@@ -1,0 +1,88 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using DalteVik.BusinessObject;
+using DalteVik.Helper;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    [Collection("servers")]
+    public class ServiceTests
+    {
+        public ServiceTests(Servers servers)
+        {
+        }
+
+        static bool WaitUntil(Func<bool> condition, int seconds = 30)
+        {
+            for (int i = 0; i < seconds * 10; i++)
+            {
+                if (condition()) return true;
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        static boTaskListEntry UserTask(string name)
+        {
+            boTaskList list = new boTaskList();
+            list.Load("client", PathHelper.GetClientId());
+            return list.GetAll().FirstOrDefault(e => e.TaskName == name && e.TaskType == boTaskListEntry.TaskTypeEnum.User);
+        }
+
+        static void Send(string action, boTaskListEntry entry)
+        {
+            boTaskListMessage message = new boTaskListMessage { Action = action, TaskListEntryString = entry.ToString() };
+            Assert.Equal("OK", SocketHelper.SocketTalker(message.ToString()));
+        }
+
+        [Fact]
+        public void ServiceStartsTakesTaskCommandsOnItsPortAndStopsOnSigterm()
+        {
+            string log = new EagleConfiguration().Get3logFile();
+            Directory.CreateDirectory(Path.GetDirectoryName(log));
+            string lockFile = Path.Combine(Run.NewFolder(), "service.lock");
+            ProcessStartInfo info = new ProcessStartInfo("mono-service", "--debug -l:\"" + lockFile + "\" \"" + Path.Combine(Run.Root, "bin", "eConnectTaskService.exe") + "\"") { UseShellExecute = false };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            long logStart = File.Exists(log) ? new FileInfo(log).Length : 0;
+            string name = "Offline Incremental " + Guid.NewGuid().ToString("N");
+            using (Process service = Process.Start(info))
+            {
+                try
+                {
+                    Servers.WaitFor(new EagleConfiguration().GetBeakPort());
+                    Send("Create", new boTaskListEntry { TaskName = name, TaskType = boTaskListEntry.TaskTypeEnum.User, Enabled = true });
+                    Assert.True(WaitUntil(() => UserTask(name) != null), "the new task never reached the task list");
+
+                    boTaskListEntry entry = UserTask(name);
+                    entry.SetScheduleObject(new boTaskListSchedule { ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunEvery, RunEveryValue = 30, RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Minutes });
+                    Send("Schedule", entry);
+                    Assert.True(WaitUntil(() => UserTask(name).GetScheduleObject().RunEveryValue == 30), "the schedule was not changed");
+
+                    Assert.Equal("OK", SocketHelper.SocketTalker("not a task list message"));
+                    Send("Disable", entry);
+                    Assert.True(WaitUntil(() => !UserTask(name).Enabled), "the task was not disabled");
+                    Send("Delete", entry);
+                    Assert.True(WaitUntil(() => UserTask(name) == null), "the task was not deleted");
+                }
+                finally
+                {
+                    Process.Start("kill", "-TERM " + service.Id).WaitForExit();
+                    Assert.True(service.WaitForExit(30000), "the service did not stop");
+                    Process.Start("pkill", "-f eConnectTray.exe").WaitForExit();
+                }
+            }
+            string written;
+            using (FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(logStart, SeekOrigin.Begin);
+                written = new StreamReader(stream).ReadToEnd();
+            }
+            Assert.Contains("Startup system_id=" + PathHelper.GetComputerGuid(), written);
+            Assert.Contains("Service Stopping", written);
+        }
+    }
+}
