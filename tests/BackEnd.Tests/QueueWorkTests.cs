@@ -48,7 +48,7 @@ namespace BackEnd.Tests
             new TaskZZQueueSync(task).DoWork();
 
             string log = _servers.ServerLog();
-            Assert.Contains("request=QueueReloadGET", log);
+            Assert.True(log.Contains("request=QueueReloadGET"), log);
             Assert.Contains("queue entry 201 9800", log);
             Assert.Contains("queue entry 202 9000", log);
             string installed = Path.Combine(PathHelper.GetCurSoftPath(), "pos-1.0.msi");

@@ -60,11 +60,11 @@ namespace BackEnd.Tests
                     boTaskListEntry entry = UserTask(name);
                     entry.SetScheduleObject(new boTaskListSchedule { ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunEvery, RunEveryValue = 30, RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Minutes });
                     Send("Schedule", entry);
-                    Assert.True(WaitUntil(() => UserTask(name).GetScheduleObject().RunEveryValue == 30), "the schedule was not changed");
+                    Assert.True(WaitUntil(() => UserTask(name)?.GetScheduleObject().RunEveryValue == 30), "the schedule was not changed");
 
                     Assert.Equal("OK", SocketHelper.SocketTalker("not a task list message"));
                     Send("Disable", entry);
-                    Assert.True(WaitUntil(() => !UserTask(name).Enabled), "the task was not disabled");
+                    Assert.True(WaitUntil(() => UserTask(name)?.Enabled == false), "the task was not disabled");
                     Send("Delete", entry);
                     Assert.True(WaitUntil(() => UserTask(name) == null), "the task was not deleted");
                 }
