@@ -9,7 +9,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     // The stand-in queue server on the port that the shipped 3apps.ini names ([TCPIP] Port), and a
-    // real FTP server (Debian's pyftpdlib) on 127.0.0.1:21 serving FtpRoot as user backend.
+    // real FTP server (Debian's pyftpdlib, stubs/ftp-server.py) on 127.0.0.1:21 serving FtpRoot as user backend.
     public class Servers : IDisposable
     {
         public const int QueuePort = 9240;
@@ -25,7 +25,7 @@ namespace BackEnd.Tests
             Directory.CreateDirectory(Path.Combine(FtpRoot, "pub"));
             SetData(new JObject { ["settings"] = new JObject(), ["queue"] = new JArray() });
             _queue = Start("mono", "\"" + Path.Combine(Run.Root, "stubs", "QueueServer", "bin", "QueueServer.exe") + "\" " + QueuePort + " \"" + DataFile + "\" \"" + Log + "\"");
-            _ftp = Start("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p 21 -u backend -P backend -w -d \"" + FtpRoot + "\"");
+            _ftp = Start("/usr/bin/python3", "\"" + Path.Combine(Run.Root, "stubs", "ftp-server.py") + "\" \"" + FtpRoot + "\"");
             WaitFor(QueuePort);
             WaitFor(21);
         }

@@ -199,7 +199,7 @@ namespace DalteVik.CommonLibrary
                 string cabFilePath = le.GatherLogs(clientId, tempPath, fileLogs);
 
                 //Move export file to Logs upload directory, and clean up temp
-                string localPath = Path.Combine(PathHelper.GetProductSubFolderPath("Client"), clientId);
+                string localPath = Path.Combine(PathHelper.GetProductSubFolderPath("client"), clientId);
                 string cabFileLocalName = Path.GetFileName(cabFilePath);
                 string cabFileLocalPath = Path.Combine(localPath, cabFileLocalName);
                 File.Copy(cabFilePath, cabFileLocalPath);
