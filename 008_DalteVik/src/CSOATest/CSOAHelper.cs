@@ -42,7 +42,7 @@ namespace DalteVik.CSOATest {
                 // If an exception is thrown before this assignment, the empty string is returned.
                 // If only creating the folder fails, the path is still returned even though the
                 // folder was not created.
-                OutputPath= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), GetCompanyName() + "\\" + GetProductName());
+                OutputPath= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), GetCompanyName(), GetProductName());
                 if (!Directory.Exists(OutputPath))
                 {
                     Directory.CreateDirectory(OutputPath);

@@ -159,6 +159,7 @@ namespace DalteVik.CSOATest {
                         
                         
                     }
+                    sendDone.Reset();
                     Send(client, chunkStr);
                     // SendCallBack sets sendDone once EndSend completes; if EndSend fails,
                     // sendDone is not set there.
@@ -179,6 +180,7 @@ namespace DalteVik.CSOATest {
                 }
                 // Receive returns at once. The wait lasts until ReceiveCallback sets receiveDone
                 // after the last frame or a session message.
+                receiveDone.Reset();
                 Receive(client);
                 receiveDone.WaitOne();
 

@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using DalteVik.Helper;
+using DalteVik.SharedCSOA;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    public class CsoaToolTests
+    {
+        // A relay on the CSOA port that joins the Q-frames of each request and answers it in two R-frames.
+        static Thread Relay(TcpListener listener, int requests, StringBuilder received)
+        {
+            Thread relay = new Thread(() =>
+            {
+                for (int r = 0; r < requests; r++)
+                    using (Socket socket = listener.AcceptSocket())
+                    {
+                        StringBuilder request = new StringBuilder();
+                        byte[] buffer = new byte[4005];
+                        while (true)
+                        {
+                            int read = 0, length = 5;
+                            while (read < length)
+                            {
+                                read += socket.Receive(buffer, read, (read < 5 ? 5 : length) - read, SocketFlags.None);
+                                if (read == 5) length = 5 + (buffer[1] == buffer[3] && buffer[2] == buffer[4] ? 0 : 4000);
+                                if (read == 5 && length == 5) { socket.ReceiveTimeout = 500; try { read += socket.Receive(buffer, 5, 4000, SocketFlags.None); } catch (SocketException) { } break; }
+                            }
+                            string frame = Encoding.ASCII.GetString(buffer, 0, read);
+                            request.Append(frame.Substring(5));
+                            if (frame.Substring(1, 2) == frame.Substring(3, 2)) break;
+                        }
+                        lock (received) received.AppendLine(request.ToString());
+                        string answer = "<R I=\"Y\">" + request.Length + "</R>";
+                        socket.Send(Encoding.ASCII.GetBytes("R0102" + answer.Substring(0, 5)));
+                        Thread.Sleep(200);
+                        socket.Send(Encoding.ASCII.GetBytes("R0202" + answer.Substring(5)));
+                        Thread.Sleep(200);
+                    }
+            });
+            relay.Start();
+            return relay;
+        }
+
+        [Fact]
+        public void SendFramesTheRequestAndEachSendWaitsForItsOwnAnswer()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            int port = new EagleConfiguration().GetCSOAHostPort();
+            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            StringBuilder received = new StringBuilder();
+            Thread relay = Relay(listener, 2, received);
+            try
+            {
+                ViewCSOA view = new ViewCSOA();
+                string request = "<Q>" + new string('x', 4500) + "</Q>";
+                string first = null, second = null;
+                view.Send(request, answer => first = answer);
+                view.Send("<Q>short</Q>", answer => second = answer);
+                Assert.Equal("<R I=\"Y\">" + request.Length + "</R>", first);
+                Assert.Equal("<R I=\"Y\">12</R>", second);
+                Assert.Contains(request, received.ToString());
+            }
+            finally
+            {
+                relay.Join(5000);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void SendWithNothingListeningReportsTheFailure()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            string answer = null;
+            new ViewCSOA().Send("<Q/>", a => answer = a);
+            Assert.Contains("ConnectionRefused", answer);
+            string log = Path.Combine(DalteVik.CSOATest.CSOAHelper.GetProductDataPath(), "csoa_" + DateTime.Now.ToString("yyyyMMdd") + ".log");
+            Assert.Contains("CSOA Exception", File.ReadAllText(log));
+        }
+    }
+}
