@@ -20,6 +20,12 @@ namespace BackEnd.Tests
             _servers = servers;
         }
 
+        // As the scheduled SettingsGet task does; CheckInSeconds 0 lets every DoWork get the queue.
+        static void GetSettings()
+        {
+            new TaskZZSettingsGet(new boTaskListEntry { TaskName = TaskZZSettingsGet.TaskName }).DoWork();
+        }
+
         static JObject Entry(int sequence, int product, string name)
         {
             return new JObject
@@ -36,9 +42,10 @@ namespace BackEnd.Tests
             File.WriteAllText(Path.Combine(_servers.FtpRoot, "pub", "pos-1.0.msi"), "package " + Guid.NewGuid());
             _servers.SetData(new JObject
             {
-                ["settings"] = new JObject { ["CheckInSeconds"] = "60" },
+                ["settings"] = new JObject { ["CheckInSeconds"] = "0" },
                 ["queue"] = new JArray(Entry(201, 104, "missing-1.0.msi"), Entry(202, 105, "pos-1.0.msi"))
             });
+            GetSettings();
             File.Delete(Path.Combine(PathHelper.GetProductDataPath(), "LocalQueue.json"));
             string outside = Path.Combine(Run.NewFolder(), "outside.log");
             Environment.SetEnvironmentVariable("OUTSIDE_PROGRAM_LOG", outside);
@@ -59,10 +66,34 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void AFutureEntryWaitsInTheLocalQueueAndTheStatusSaysWaiting()
+        {
+            JObject later = Entry(301, 106, "later-1.0.msi");
+            later["scheduled_datetime"] = DateTime.Now.AddDays(1).ToString("s");
+            _servers.SetData(new JObject { ["settings"] = new JObject { ["CheckInSeconds"] = "0" }, ["queue"] = new JArray(later) });
+            GetSettings();
+            File.Delete(Path.Combine(PathHelper.GetProductDataPath(), "LocalQueue.json"));
+            EagleTcp tcp;
+            Assert.True(ConnectionHelper.Connect(out tcp));
+            IZZService zzs = ServiceFactory.GetService(tcp);
+            TaskWorker worker = new TaskWorker(zzs, new ZZLog(zzs), new ManifestHelper());
+            worker.DoWork();
+            Assert.Equal("301", TaskWorker.GetLocalQueueForStatus());
+            Assert.Equal("-1", TaskWorker.GetLocalItemInProgress());
+            Assert.Equal(301, TaskWorker.GetFirstScheduledEntry().queue_sequence);
+
+            worker.DoStatusUpdate();
+            tcp.Disconnect();
+            Assert.Contains("request=InfoPUT|activity=waiting|local_queue=301|queue_sequence=-1|", _servers.ServerLog());
+            Assert.Equal("waiting", CurrentActionHelper.getCurrentAction());
+            Assert.DoesNotContain("queue entry 301", _servers.ServerLog());
+        }
+
+        [Fact]
         public void SettingsFromTheServerAreKeptAndReadBack()
         {
             _servers.SetData(new JObject { ["settings"] = new JObject { ["SECONDSMAXINFOPUT"] = "900" }, ["queue"] = new JArray() });
-            new TaskZZSettingsGet(new boTaskListEntry { TaskName = TaskZZSettingsGet.TaskName }).DoWork();
+            GetSettings();
             string code, text, details;
             Assert.Equal("900", TaskWorker.GetSettingsValue("SECONDSMAXINFOPUT", out code, out text, out details));
             Assert.Equal("0", code);
