@@ -15,7 +15,8 @@ namespace BackEnd.Tests
         static string Init()
         {
             string dir = Run.NewFolder();
-            File.Copy(Path.Combine(Run.Root, "config", "3apps.ini"), Path.Combine(dir, "3apps.ini"));
+            // The outside programs are given relative to the checkout: here they are made absolute.
+            File.WriteAllText(Path.Combine(dir, "3apps.ini"), File.ReadAllText(Path.Combine(Run.Root, "config", "3apps.ini")).Replace("=stubs/", "=" + Run.Root + "/stubs/"));
             Environment.SetEnvironmentVariable("WINDIR", dir);
             return dir;
         }
