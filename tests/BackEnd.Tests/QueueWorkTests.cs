@@ -23,6 +23,8 @@ namespace BackEnd.Tests
         // As the scheduled SettingsGet task does; CheckInSeconds 0 lets every DoWork get the queue.
         static void GetSettings()
         {
+            // No install is under way: the queue is got only then.
+            File.Delete(PathHelper.GetCurrentActionFileName());
             new TaskZZSettingsGet(new boTaskListEntry { TaskName = TaskZZSettingsGet.TaskName }).DoWork();
         }
 
