@@ -58,6 +58,28 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void QueueMessagesTravelOverSftpToo()
+        {
+            EagleConfiguration config = new EagleConfiguration();
+            config.Write3appsValue("eConnect", "LastProtocol", "SFTP");
+            try
+            {
+                string queue = "client-" + Guid.NewGuid();
+                QueueManager manager = new QueueManager();
+                Assert.True(manager.Connect());
+                Assert.True(manager.SendMessage(queue, QueueObject.Create("sender", "first", 1)));
+                Assert.True(manager.SendMessage(queue, QueueObject.Create("sender", "second", 2)));
+                Assert.Equal("first", manager.ReceiveMessage(queue).Body);
+                Assert.Equal("second", manager.ReceiveMessage(queue).Body);
+                manager.Disconnect();
+            }
+            finally
+            {
+                config.Write3appsValue("eConnect", "LastProtocol", "FTP");
+            }
+        }
+
+        [Fact]
         public void StorageObjectIsPutListedGotAndDeleted()
         {
             string bucket = "client-" + Guid.NewGuid();

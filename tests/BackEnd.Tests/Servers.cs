@@ -26,8 +26,16 @@ namespace BackEnd.Tests
             SetData(new JObject { ["settings"] = new JObject(), ["queue"] = new JArray() });
             _queue = Start("mono", "\"" + Path.Combine(Run.Root, "stubs", "QueueServer", "bin", "QueueServer.exe") + "\" " + QueuePort + " \"" + DataFile + "\" \"" + Log + "\"");
             _ftp = Start("/usr/bin/python3", "\"" + Path.Combine(Run.Root, "stubs", "ftp-server.py") + "\" \"" + FtpRoot + "\"");
-            WaitFor(QueuePort);
-            WaitFor(21);
+            try
+            {
+                WaitFor(QueuePort);
+                WaitFor(21);
+            }
+            catch (TimeoutException)
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public void SetData(JObject data)
