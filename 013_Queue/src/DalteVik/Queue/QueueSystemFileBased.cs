@@ -121,6 +121,9 @@ namespace DalteVik.Queue
                 this.CreateQueue(QueueName);
                 if (_ft.ListDirectories(QueueName + @"/queue", out Files))
                 {
+                    // Message ids begin with the zero-padded sequence: the oldest is received first,
+                    // whatever order the server lists them in (an SFTP listing is unsorted).
+                    Files.Sort(System.StringComparer.Ordinal);
                     foreach (string FileName in Files)
                     {
                         if (string.IsNullOrEmpty(FileName))
