@@ -25,6 +25,20 @@ namespace BackEnd.Tests
             return Field<MenuItem>(tray, "miStatus").Text;
         }
 
+        static bool Pgrep(string commandLine)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                using (System.Diagnostics.Process p = System.Diagnostics.Process.Start("pgrep", "-f " + commandLine))
+                {
+                    p.WaitForExit();
+                    if (p.ExitCode == 0) return true;
+                }
+                System.Threading.Thread.Sleep(100);
+            }
+            return false;
+        }
+
         [Fact]
         public void SlashXExitsAtOnce()
         {
@@ -52,7 +66,11 @@ namespace BackEnd.Tests
                 File.Delete(PathHelper.GetCurrentActionFileName());
                 Assert.Equal("Current Action : Idle ", Status(tray));
 
+                // Launch eConsole starts the console from the tray's own folder.
+                string console = Path.Combine(PathHelper.GetExecutablePath(), "eConnectConsole.exe");
                 Call(tray, "miConsole_Click");
+                Assert.True(Pgrep(console), "the console was not started");
+                System.Diagnostics.Process.Start("pkill", "-f " + console).WaitForExit();
                 tray.Show();
                 Call(tray, "miExit_Click");
                 Assert.True(tray.IsDisposed || !tray.Visible);
