@@ -84,5 +84,35 @@ namespace BackEnd.Tests
             string log = Path.Combine(DalteVik.CSOATest.CSOAHelper.GetProductDataPath(), "csoa_" + DateTime.Now.ToString("yyyyMMdd") + ".log");
             Assert.Contains("CSOA Exception", File.ReadAllText(log));
         }
+
+        [Fact]
+        public void WindowSizeAndPlaceAreKeptAcrossRuns()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            new EagleConfiguration().Write3appsValue("CSOA", "FormTest", "");
+            FormCSOA first = new FormCSOA();
+            first.Show();
+            first.Location = new System.Drawing.Point(40, 30);
+            first.Size = new System.Drawing.Size(700, 500);
+            first.Close();
+            Assert.StartsWith("40,30,700,500,", new EagleConfiguration().Get3appsValue("CSOA", "FormTest", ""));
+
+            FormCSOA second = new FormCSOA();
+            second.Show();
+            Assert.Equal(new System.Drawing.Size(700, 500), second.Size);
+            Assert.Equal(new System.Drawing.Point(40, 30), second.Location);
+            second.Close();
+        }
+
+        [Fact]
+        public void LargeBlockGrowsTheRequestToTheMinimumAndLeavesOtherTextAlone()
+        {
+            ViewCSOA view = new ViewCSOA { MinimmBlockSize = 2000 };
+            string request = "<Q I=\"ItemReadDetail\"><F I=\"INRD0005\">1</F></Q>";
+            string large = view.CreateLargeBlock(request);
+            Assert.True(large.Length >= 2000);
+            Assert.Contains("<F I=\"INRD0005\">1</F>", large);
+            Assert.Equal("not xml", view.CreateLargeBlock("not xml"));
+        }
     }
 }
