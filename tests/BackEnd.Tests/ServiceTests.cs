@@ -48,12 +48,20 @@ namespace BackEnd.Tests
             ProcessStartInfo info = new ProcessStartInfo("mono-service", "--debug -l:\"" + lockFile + "\" \"" + Path.Combine(Run.Root, "bin", "eConnectTaskService.exe") + "\"") { UseShellExecute = false };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             long logStart = File.Exists(log) ? new FileInfo(log).Length : 0;
+            // An eConnect 3 task under its old name, renamed as the service starts; and memory logging on.
+            boTaskList list = new boTaskList();
+            list.Load("client", PathHelper.GetClientId());
+            boTaskListEntry old = new boTaskListEntry { TaskName = "Get Offline Data - Full Refresh", TaskType = boTaskListEntry.TaskTypeEnum.Disabled };
+            list.Add(old);
+            list.Save("client", PathHelper.GetClientId());
+            new EagleConfiguration().Write3appsValue("eConnect", "MemoryLogging", bool.TrueString);
             string name = "Offline Incremental " + Guid.NewGuid().ToString("N");
             using (Process service = Process.Start(info))
             {
                 try
                 {
                     Servers.WaitFor(new EagleConfiguration().GetBeakPort());
+                    Assert.True(WaitUntil(() => { boTaskList l = new boTaskList(); return l.Load("client", PathHelper.GetClientId()) && l.Get(old.BusinessObjectDetail.InstanceId)?.TaskName == "Offline Full Refresh"; }), "the old task name was not changed");
                     Send("Create", new boTaskListEntry { TaskName = name, TaskType = boTaskListEntry.TaskTypeEnum.User, Enabled = true });
                     Assert.True(WaitUntil(() => UserTask(name) != null), "the new task never reached the task list");
 
@@ -83,6 +91,8 @@ namespace BackEnd.Tests
             }
             Assert.Contains("Startup system_id=" + PathHelper.GetComputerGuid(), written);
             Assert.Contains("Service Stopping", written);
+            Assert.Contains("Memory log for Brironix eConnect Task Service", written);
+            new EagleConfiguration().Write3appsValue("eConnect", "MemoryLogging", bool.FalseString);
         }
     }
 }
