@@ -38,30 +38,13 @@ namespace BackEnd.Tests
             Assert.NotEmpty(uploaded);
         }
 
-        [Fact]
-        public void QueueMessagesComeBackInOrderAndAChangedBodyIsRefused()
-        {
-            string queue = "client-" + Guid.NewGuid();
-            QueueManager manager = new QueueManager();
-            Assert.True(manager.Connect());
-            Assert.True(manager.SendMessage(queue, QueueObject.Create("sender", "first", 1)));
-            Assert.True(manager.SendMessage(queue, QueueObject.Create("sender", "second", 2)));
-            Assert.Equal("first", manager.ReceiveMessage(queue).Body);
-            Assert.Equal("second", manager.ReceiveMessage(queue).Body);
-            Assert.Null(manager.ReceiveMessage(queue));
-
-            Assert.True(manager.SendMessage(queue, QueueObject.Create("sender", "third", 3)));
-            string file = Directory.GetFiles(Path.Combine(_servers.FtpRoot, queue, "queue"), "*.xml").Single();
-            File.WriteAllText(file, File.ReadAllText(file).Replace("third", "THIRD"));
-            Assert.Null(manager.ReceiveMessage(queue));
-            manager.Disconnect();
-        }
-
-        [Fact]
-        public void QueueMessagesTravelOverSftpToo()
+        [Theory]
+        [InlineData("FTP")]
+        [InlineData("SFTP")]
+        public void QueueMessagesComeBackInOrder(string protocol)
         {
             EagleConfiguration config = new EagleConfiguration();
-            config.Write3appsValue("eConnect", "LastProtocol", "SFTP");
+            config.Write3appsValue("eConnect", "LastProtocol", protocol);
             try
             {
                 string queue = "client-" + Guid.NewGuid();
@@ -71,12 +54,26 @@ namespace BackEnd.Tests
                 Assert.True(manager.SendMessage(queue, QueueObject.Create("sender", "second", 2)));
                 Assert.Equal("first", manager.ReceiveMessage(queue).Body);
                 Assert.Equal("second", manager.ReceiveMessage(queue).Body);
+                Assert.Null(manager.ReceiveMessage(queue));
                 manager.Disconnect();
             }
             finally
             {
                 config.Write3appsValue("eConnect", "LastProtocol", "FTP");
             }
+        }
+
+        [Fact]
+        public void QueueMessageWithAChangedBodyIsRefused()
+        {
+            string queue = "client-" + Guid.NewGuid();
+            QueueManager manager = new QueueManager();
+            Assert.True(manager.Connect());
+            Assert.True(manager.SendMessage(queue, QueueObject.Create("sender", "third", 3)));
+            string file = Directory.GetFiles(Path.Combine(_servers.FtpRoot, queue, "queue"), "*.xml").Single();
+            File.WriteAllText(file, File.ReadAllText(file).Replace("third", "THIRD"));
+            Assert.Null(manager.ReceiveMessage(queue));
+            manager.Disconnect();
         }
 
         [Fact]
