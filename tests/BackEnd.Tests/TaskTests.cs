@@ -42,3 +42,62 @@ namespace BackEnd.Tests
         }
     }
 }
+
+namespace BackEnd.Tests
+{
+    public class ScheduleRuleTests
+    {
+        static DateTime Next(boTaskListSchedule schedule, DateTime lastRun)
+        {
+            boTaskListEntry entry = new boTaskListEntry { TaskName = "Reboot", Enabled = true, LastRunDateTime = lastRun };
+            entry.SetScheduleObject(schedule);
+            return new TaskListEntry(entry).GetNextRunDateTime();
+        }
+
+        static boTaskListSchedule Every30Minutes()
+        {
+            return new boTaskListSchedule { ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunEvery, RunEveryValue = 30, RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Minutes, StartTime = DateTime.Today };
+        }
+
+        [Fact]
+        public void RunEveryIsDueThirtyMinutesAfterTheLastRunToTheWholeMinute()
+        {
+            DateTime last = DateTime.Now.AddMinutes(-40);
+            last = last.AddTicks(-(last.Ticks % TimeSpan.TicksPerSecond));
+            Assert.Equal(last.AddMinutes(30).AddSeconds(-last.Second), Next(Every30Minutes(), last));
+            Assert.Equal(DateTime.MaxValue, Next(Every30Minutes(), DateTime.Now.AddMinutes(-10)));
+        }
+
+        [Fact]
+        public void RunEveryWaitsOnADayNotChosenAndAfterTheStopTime()
+        {
+            boTaskListSchedule days = Every30Minutes();
+            days.RunOnDaysEnabled = true;
+            days.RunOnDaySunEnabled = days.RunOnDayMonEnabled = days.RunOnDayTueEnabled = days.RunOnDayWedEnabled = days.RunOnDayThuEnabled = days.RunOnDayFriEnabled = days.RunOnDaySatEnabled = true;
+            switch (DateTime.Today.DayOfWeek)
+            {
+                case DayOfWeek.Sunday: days.RunOnDaySunEnabled = false; break;
+                case DayOfWeek.Monday: days.RunOnDayMonEnabled = false; break;
+                case DayOfWeek.Tuesday: days.RunOnDayTueEnabled = false; break;
+                case DayOfWeek.Wednesday: days.RunOnDayWedEnabled = false; break;
+                case DayOfWeek.Thursday: days.RunOnDayThuEnabled = false; break;
+                case DayOfWeek.Friday: days.RunOnDayFriEnabled = false; break;
+                case DayOfWeek.Saturday: days.RunOnDaySatEnabled = false; break;
+            }
+            Assert.Equal(DateTime.MaxValue, Next(days, DateTime.Now.AddHours(-1)));
+
+            boTaskListSchedule stop = Every30Minutes();
+            stop.StopTimeEnabled = true;
+            stop.StopTime = DateTime.Today;
+            Assert.Equal(DateTime.MaxValue, Next(stop, DateTime.Now.AddHours(-1)));
+        }
+
+        [Fact]
+        public void RunOnceRunsOnceItsStartHasPassedAndNotAgainTheSameDay()
+        {
+            boTaskListSchedule once = new boTaskListSchedule { ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunOnce, StartTime = DateTime.Now.AddDays(-1) };
+            Assert.Equal(DateTime.MinValue, Next(once, DateTime.MinValue));
+            Assert.Equal(DateTime.MaxValue, Next(once, DateTime.Now));
+        }
+    }
+}
