@@ -79,7 +79,8 @@ namespace BackEnd.Tests
                 finally
                 {
                     Process.Start("kill", "-TERM " + service.Id).WaitForExit();
-                    Assert.True(service.WaitForExit(30000), "the service did not stop");
+                    // A running status sync (its host name lookup takes 30 s here) is let finish first.
+                    Assert.True(service.WaitForExit(120000), "the service did not stop");
                     Process.Start("pkill", "-f eConnectTray.exe").WaitForExit();
                 }
             }
