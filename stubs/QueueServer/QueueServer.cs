@@ -106,11 +106,19 @@ class QueueServer
     {
         if (c.Protocol == 0)
         {
+            // The client writes a message and its line feed at once and then waits for the reply:
+            // a line feed followed at once by more bytes is part of the text.
             List<byte> line = new List<byte>();
             int b;
-            while ((b = ReadByte(c.Stream)) != 10)
-                line.Add((byte)b);
-            return Ansi.GetString(line.ToArray());
+            while (true)
+            {
+                while ((b = ReadByte(c.Stream)) != 10)
+                    line.Add((byte)b);
+                Thread.Sleep(20);
+                if (!c.Stream.DataAvailable)
+                    return Ansi.GetString(line.ToArray());
+                line.Add(10);
+            }
         }
         byte[] head = ReadBytes(c.Stream, 6);
         int size = int.Parse(Ansi.GetString(head, 0, 4));

@@ -26,6 +26,17 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ARequestValueWithALineFeedArrivesWhole()
+        {
+            EagleTcp tcp;
+            Assert.True(ConnectionHelper.Connect(out tcp));
+            string response, preamble, error;
+            Assert.True(ConnectionHelper.Transmit(ServiceFactory.GetService(tcp), "system_id=test|request=LogAuditPUT|log_message=two\nlines", out response, false, AvailableCommands.Queue, out preamble, out error), error);
+            tcp.Disconnect();
+            Assert.Contains("log_message=two\nlines", _servers.ServerLog());
+        }
+
+        [Fact]
         public void AnErrorReplyIsReportedAsAnError()
         {
             EagleTcp tcp = new EagleTcp();
