@@ -114,5 +114,63 @@ namespace BackEnd.Tests
             Assert.Contains("<F I=\"INRD0005\">1</F>", large);
             Assert.Equal("not xml", view.CreateLargeBlock("not xml"));
         }
+
+        // Answers the FormInput that the menu opens, as a person would: types the values and presses OK.
+        static string BuildRequest(FormCSOA form, string menuHandler, params string[] values)
+        {
+            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 200 };
+            answer.Tick += (s, e) =>
+            {
+                foreach (System.Windows.Forms.Form open in System.Windows.Forms.Application.OpenForms)
+                {
+                    if (!(open is DalteVik.FormInput)) continue;
+                    answer.Stop();
+                    for (int i = 0; open.Controls["textBox" + i] != null; i++)
+                        open.Controls["textBox" + i].Text = i < values.Length ? values[i] : "1";
+                    typeof(DalteVik.FormInput).GetMethod("button1_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(open, new object[] { null, EventArgs.Empty });
+                    return;
+                }
+            };
+            answer.Start();
+            typeof(FormCSOA).GetMethod(menuHandler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            answer.Stop();
+            return ((System.Windows.Forms.TextBox)typeof(FormCSOA).GetField("RequestZZserver", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form)).Text;
+        }
+
+        [Fact]
+        public void ServiceMenuBuildsItsRequestFromTheAnswers()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            using (FormCSOA form = new FormCSOA())
+            {
+                form.Show();
+                string request = BuildRequest(form, "daltevikItemReadDetailToolStripMenuItem_Click", "4711", "2", " ", "Y");
+                Assert.Contains("ItemReadDetail", request);
+                Assert.Contains("<F I=\"INRD0005\">4711</F>", request);
+                Assert.Contains("<F I=\"INRD0006\">2</F>", request);
+                Assert.Contains("<F I=\"INRD0004\">Y</F>", request);
+                Assert.DoesNotContain("INRD0001", request);
+                form.Close();
+            }
+        }
+
+        [Theory]
+        [InlineData("kPosDaltevikPriceInquiryToolStripMenuItem_Click", "CartPriceInquiry")]
+        [InlineData("kPosDaltevikBeginSubtotalToolStripMenuItem_Click", "BeginSubtotal")]
+        [InlineData("kPosDaltevikItemToolStripMenuItem_Click", "CartItem")]
+        [InlineData("kPosDaltevikTotalSubtotalToolStripMenuItem_Click", "TotalSubtotal")]
+        [InlineData("daltevikCustomerPrivateLableCardsGetToolStripMenuItem_Click", "CustomerPrivateLabelCardsGet")]
+        [InlineData("daltevikCustomerReadToolStripMenuItem_Click", "CustomerRead")]
+        [InlineData("daltevikItemReadHistoryAndPromotionToolStripMenuItem_Click", "ItemReadHistoryAndPromotion")]
+        public void EachServiceMenuRequestIsBuilt(string menuHandler, string requestName)
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            using (FormCSOA form = new FormCSOA())
+            {
+                form.Show();
+                Assert.Contains(requestName + "\">", BuildRequest(form, menuHandler));
+                form.Close();
+            }
+        }
     }
 }
