@@ -6,12 +6,7 @@ namespace Org.Mentalis.Utilities
 {
     public enum RestartOptions
     {
-        LogOff = 0,
-        PowerOff = 8,
-        Reboot = 2,
-        ShutDown = 1,
-        Suspend = -1,
-        Hibernate = -2
+        Reboot = 2
     }
 
     public static class WindowsController

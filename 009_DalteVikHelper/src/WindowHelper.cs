@@ -16,13 +16,11 @@ namespace DalteVik.Helper
         [Flags]
         public enum ACCESS_MASK : uint
         {
-            DESKTOP_READOBJECTS = 0x0001,
             DESKTOP_ENUMERATE = 0x0040
         }
 
         public enum CSIDL
         {
-            CSIDL_SYSTEM = 0x0025,
             CSIDL_SYSTEMX86 = 0x0029
         }
 

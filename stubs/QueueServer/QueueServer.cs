@@ -236,13 +236,8 @@ class QueueServer
         }
         catch (XmlException ex)
         {
-            return "<R I=\"N\"><M>" + SecurityElement(ex.Message) + "</M></R>";
+            return "<R I=\"N\"><M>" + System.Security.SecurityElement.Escape(ex.Message) + "</M></R>";
         }
-    }
-
-    static string SecurityElement(string text)
-    {
-        return System.Security.SecurityElement.Escape(text);
     }
 
     static JObject Data()
