@@ -115,16 +115,19 @@ namespace BackEnd.Tests
             Assert.Equal("not xml", view.CreateLargeBlock("not xml"));
         }
 
-        // Answers the FormInput that the menu opens, as a person would: types the values and presses OK.
-        static string BuildRequest(FormCSOA form, string menuHandler, params string[] values)
+        // Answers each FormInput that the menu opens, as a person would: types the values and presses OK.
+        static string BuildRequest(FormCSOA form, string menuHandler, params string[][] answers)
         {
             System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 200 };
+            System.Collections.Generic.List<System.Windows.Forms.Form> answered = new System.Collections.Generic.List<System.Windows.Forms.Form>();
             answer.Tick += (s, e) =>
             {
                 foreach (System.Windows.Forms.Form open in System.Windows.Forms.Application.OpenForms)
                 {
-                    if (!(open is DalteVik.FormInput)) continue;
-                    answer.Stop();
+                    if (!(open is DalteVik.FormInput) || answered.Contains(open) || !open.Visible) continue;
+                    string[] values = answered.Count < answers.Length ? answers[answered.Count] : new string[0];
+                    answered.Add(open);
+                    if (answered.Count >= Math.Max(1, answers.Length)) answer.Stop();
                     for (int i = 0; open.Controls["textBox" + i] != null; i++)
                         open.Controls["textBox" + i].Text = i < values.Length ? values[i] : "1";
                     typeof(DalteVik.FormInput).GetMethod("button1_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(open, new object[] { null, EventArgs.Empty });
@@ -134,7 +137,12 @@ namespace BackEnd.Tests
             answer.Start();
             typeof(FormCSOA).GetMethod(menuHandler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
             answer.Stop();
-            return ((System.Windows.Forms.TextBox)typeof(FormCSOA).GetField("RequestZZserver", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form)).Text;
+            return Box(form, "RequestZZserver").Text;
+        }
+
+        static System.Windows.Forms.TextBox Box(FormCSOA form, string name)
+        {
+            return (System.Windows.Forms.TextBox)typeof(FormCSOA).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
         }
 
         [Fact]
@@ -144,7 +152,7 @@ namespace BackEnd.Tests
             using (FormCSOA form = new FormCSOA())
             {
                 form.Show();
-                string request = BuildRequest(form, "daltevikItemReadDetailToolStripMenuItem_Click", "4711", "2", " ", "Y");
+                string request = BuildRequest(form, "daltevikItemReadDetailToolStripMenuItem_Click", new[] { "4711", "2", " ", "Y" });
                 Assert.Contains("ItemReadDetail", request);
                 Assert.Contains("<F I=\"INRD0005\">4711</F>", request);
                 Assert.Contains("<F I=\"INRD0006\">2</F>", request);
@@ -169,6 +177,57 @@ namespace BackEnd.Tests
             {
                 form.Show();
                 Assert.Contains(requestName + "\">", BuildRequest(form, menuHandler));
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void RepeatMenuSendsTheRequestTheGivenNumberOfTimesAndSummarizes()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, new EagleConfiguration().GetCSOAHostPort());
+            listener.Start();
+            StringBuilder received = new StringBuilder();
+            Thread relay = Relay(listener, 3, received);
+            try
+            {
+                using (FormCSOA form = new FormCSOA())
+                {
+                    form.Show();
+                    BuildRequest(form, "daltevikItemReadDetailToolStripMenuItem1_Click", new[] { "4711", "2", "", "" }, new[] { "3", "0" });
+                    DateTime until = DateTime.Now.AddSeconds(30);
+                    while (!Box(form, "ResponseZZserver").Text.Contains("succeeded") && DateTime.Now < until)
+                    {
+                        System.Windows.Forms.Application.DoEvents();
+                        Thread.Sleep(50);
+                    }
+                    Assert.Contains("ItemReadDetail succeeded 3 times of 3.", Box(form, "ResponseZZserver").Text);
+                    Assert.Equal(3, received.ToString().Split(new[] { "INRD0005" }, StringSplitOptions.None).Length - 1);
+                    form.Close();
+                }
+            }
+            finally
+            {
+                relay.Join(5000);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void FormatHexmlIndentsTheRequestOnlyWhileChecked()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            using (FormCSOA form = new FormCSOA())
+            {
+                form.Show();
+                System.Windows.Forms.ToolStripMenuItem format = (System.Windows.Forms.ToolStripMenuItem)typeof(FormCSOA).GetField("formatHEXMLToolStripMenuItem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+                Box(form, "RequestZZserver").Text = "<Q><F I=\"A\">1</F></Q>";
+                Assert.Equal("<Q>\r\n  <F I=\"A\">1</F>\r\n</Q>", Box(form, "RequestZZserver").Text.Replace(Environment.NewLine, "\r\n"));
+                Box(form, "RequestZZserver").Text = "<Q><F>";
+                Assert.Equal("<Q><F>", Box(form, "RequestZZserver").Text);
+                format.PerformClick();
+                Box(form, "RequestZZserver").Text = "<Q><F I=\"A\">1</F></Q>";
+                Assert.Equal("<Q><F I=\"A\">1</F></Q>", Box(form, "RequestZZserver").Text);
                 form.Close();
             }
         }
