@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using DalteVik.BusinessObject;
 using DalteVik.Task;
@@ -11,12 +12,26 @@ namespace BackEnd.Tests
         [Theory]
         [InlineData("Offline Incremental", "Getoffln.exe -s")]
         [InlineData("Upload Offline POS Transactions", "uptrxns.exe -s")]
-        public void ProcessTaskStartsTheProgramThatTheSettingsName(string task, string expected)
+        [InlineData("Offline Full Refresh", "Getoffln.exe -f -s")]
+        [InlineData("Download MCL (Eagle for Auto ONLY)", "3filcpy.exe -p")]
+        [InlineData("Upload MCL (Eagle for Auto ONLY)", "3filcpy.exe -s")]
+        [InlineData("Download ObriTo Images", "3filcpy.exe -t")]
+        [InlineData("eSync Publish", "3filcpy.exe -ep")]
+        [InlineData("eSync Subscribe", "3filcpy.exe -es")]
+        [InlineData("Update Views", "3viewmgr.exe -x")]
+        [InlineData("GenericCommand", "3lHelper.exe -a b", "3lHelper.exe", "-a b")]
+        public void ProcessTaskStartsTheProgramThatTheSettingsName(string task, string expected, string fileName = null, string arguments = null)
         {
             Assert.NotNull(Settings.WindowsFolder);
             string outside = Path.Combine(Run.NewFolder(), "outside.log");
             Environment.SetEnvironmentVariable("OUTSIDE_PROGRAM_LOG", outside);
-            boTaskListEntry entry = new boTaskListEntry { TaskName = task, TaskType = boTaskListEntry.TaskTypeEnum.User, Enabled = true, ParameterObjectString = new boParamBaseTaskProcess().ToString() };
+            boParamBaseTaskProcess command = new boParamBaseTaskProcess();
+            if (fileName != null)
+            {
+                command.FileName = Path.Combine(Run.Root, "stubs", "bin", fileName);
+                command.Arguments = arguments;
+            }
+            boTaskListEntry entry = new boTaskListEntry { TaskName = task, TaskType = boTaskListEntry.TaskTypeEnum.User, Enabled = true, ParameterObjectString = command.ToString() };
             ITaskThread thread = TaskList.ResolveTask(entry);
             TaskListMessage message = thread.DoWork();
             for (int i = 0; i < 50 && Run.Lines(outside).Length == 0; i++)
@@ -93,11 +108,98 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void RunOnStartupRunsOnceAndAgainOnlyWhenRetried()
+        {
+            boTaskListSchedule startup = new boTaskListSchedule { ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunOnStartup, RunEveryValue = 1, RunEveryInterval = boTaskListSchedule.ScheduleIntervalEnum.Hours, StartTime = DateTime.Today };
+            Assert.Equal(DateTime.MinValue, Next(startup, DateTime.MinValue));
+            DateTime last = DateTime.Now.AddHours(-2);
+            last = last.AddTicks(-(last.Ticks % TimeSpan.TicksPerSecond));
+            Assert.Equal(DateTime.MaxValue, Next(startup, last));
+            boTaskListEntry retried = new boTaskListEntry { TaskName = "Reboot", Enabled = true, LastRunDateTime = last, Retry = true };
+            retried.SetScheduleObject(startup);
+            Assert.Equal(last.AddHours(1), new TaskListEntry(retried).GetNextRunDateTime());
+        }
+
+        [Fact]
         public void RunOnceRunsOnceItsStartHasPassedAndNotAgainTheSameDay()
         {
             boTaskListSchedule once = new boTaskListSchedule { ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunOnce, StartTime = DateTime.Now.AddDays(-1) };
             Assert.Equal(DateTime.MinValue, Next(once, DateTime.MinValue));
             Assert.Equal(DateTime.MaxValue, Next(once, DateTime.Now));
+        }
+    }
+}
+
+namespace BackEnd.Tests
+{
+    public class TaskListRuleTests
+    {
+        [Fact]
+        public void EachMessageActionChangesTheSavedEntryAndAMalformedMessageNothing()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            string listId = "test-" + Guid.NewGuid();
+            TaskList list = new TaskList(listId);
+            boTaskListEntry entry = new boTaskListEntry { TaskName = "Update Views", TaskType = boTaskListEntry.TaskTypeEnum.User, Enabled = false };
+            Func<TaskListMessage, boTaskListEntry> act = message =>
+            {
+                list.ProcessInput(message);
+                boTaskList saved = new boTaskList();
+                saved.Load("client", listId);
+                return saved.Get(entry.BusinessObjectDetail.InstanceId);
+            };
+            Assert.True(act(new TaskListMessage(entry, "Create")).Enabled);
+            Assert.False(act(new TaskListMessage(entry, "Disable")).Enabled);
+            Assert.True(act(new TaskListMessage(entry, "Enable")).Enabled);
+            boTaskListEntry retried = act(new TaskListMessage(entry, "Retry"));
+            Assert.True(retried.Retry);
+            Assert.True(DateTime.Now - retried.LastRunDateTime < TimeSpan.FromMinutes(1));
+
+            entry.CustomAction = "Immediate";
+            entry.CurrentState = boTaskListEntry.CurrentStateEnum.Disabled;
+            boTaskListEntry started = act(new TaskListMessage(entry, "Start"));
+            Assert.Equal(boTaskListEntry.PendingActionEnum.Start, started.PendingAction);
+            Assert.Equal(boTaskListEntry.CurrentStateEnum.Scheduled, started.CurrentState);
+            Assert.Equal("StateChanged", started.CustomAction);
+            Assert.Equal(boTaskListEntry.PendingActionEnum.None, act(new TaskListMessage(entry, "Started")).PendingAction);
+            Assert.Equal(boTaskListEntry.PendingActionEnum.Stop, act(new TaskListMessage(entry, "Stop")).PendingAction);
+            TaskListMessage status = new TaskListMessage(entry, "Status");
+            status.GetBO().StatusString = "views updated";
+            boTaskListEntry reported = act(status);
+            Assert.Equal("views updated", reported.StatusString);
+            Assert.Equal("", reported.CustomAction);
+
+            string before = reported.ToString();
+            Assert.Equal(before, act(new TaskListMessage("not a task list message")).ToString());
+        }
+
+        [Fact]
+        public void ARunningProcessTaskPastItsKillAfterIsStopped()
+        {
+            Process sleeper = Process.Start(new ProcessStartInfo("sleep", "300") { UseShellExecute = false });
+            try
+            {
+                boTaskListEntry entry = new boTaskListEntry { TaskName = "Update Views", TaskType = boTaskListEntry.TaskTypeEnum.User, Enabled = true, LastRunDateTime = DateTime.Now.AddMinutes(-5), PendingAction = boTaskListEntry.PendingActionEnum.None };
+                entry.SetScheduleObject(new boTaskListSchedule { KillAfterValue = 10 });
+                boTaskListState state = entry.GetStateObject();
+                state.ProcessId = sleeper.Id;
+                state.ProcessStartDateTime = sleeper.StartTime;
+                entry.SetStateObject(state);
+                TaskListEntry running = new TaskListEntry(entry);
+                running.Refresh();
+                Assert.Equal(boTaskListEntry.CurrentStateEnum.Running, entry.CurrentState);
+                Assert.Equal(boTaskListEntry.PendingActionEnum.None, entry.PendingAction);
+
+                entry.LastRunDateTime = DateTime.Now.AddMinutes(-11);
+                running.Refresh();
+                Assert.Equal(boTaskListEntry.PendingActionEnum.Stop, entry.PendingAction);
+                TaskListThread.Stop(running);
+                Assert.True(sleeper.WaitForExit(15000), "the process was not ended");
+            }
+            finally
+            {
+                if (!sleeper.HasExited) sleeper.Kill();
+            }
         }
     }
 }
