@@ -51,6 +51,8 @@ namespace DalteVik.Helper
                 }
                 catch (Exception)
                 {
+                    // The reader stays where the item failed, so reading on would never end.
+                    break;
                 }
             }
             reader.ReadEndElement();

@@ -3,7 +3,8 @@
  * mpr, advapi32), built as libwinstub.so and mapped by the dllmap in DalteVik.Helper.dll.config.
  * The private-profile (INI) functions do the real work on the real file: sections and keys match
  * without regard to case, a null value deletes the key (a null key the section), and the file is
- * made when missing. The functions that would change the Windows machine (shares, privileges, LSA
+ * made when missing. Readers and writers of a file take turns (a lock on its folder), across threads
+ * and programs, as Windows serializes them. The functions that would change the Windows machine (shares, privileges, LSA
  * account rights) answer success and change nothing. IsOS answers "no".
  */
 #include <ctype.h>
@@ -12,6 +13,9 @@
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <fcntl.h>
+#include <sys/file.h>
+#include <unistd.h>
 
 typedef uint16_t wchar16;
 
@@ -86,6 +90,19 @@ static int ini_save(ini *f, const char *path)
     return 1;
 }
 
+/* Locks the folder that holds the file (LOCK_SH to read, LOCK_EX to write); close the result to unlock. */
+static int ini_lock(const char *path, int how)
+{
+    char *dir = strdup(path), *slash = strrchr(dir, '/');
+    if (!slash) strcpy(dir, ".");
+    else if (slash == dir) slash[1] = 0;
+    else *slash = 0;
+    int fd = open(dir, O_RDONLY);
+    free(dir);
+    if (fd >= 0) flock(fd, how);
+    return fd;
+}
+
 static void ini_free(ini *f)
 {
     for (int i = 0; i < f->count; i++) free(f->line[i]);
@@ -135,7 +152,9 @@ int GetPrivateProfileStringW(const wchar16 *app, const wchar16 *key, const wchar
 {
     char *path = to_utf8(file), *section = to_utf8(app), *name = to_utf8(key), *fallback = to_utf8(def);
     char *result = strdup(fallback ? trim(fallback) : "");
+    int lock = path ? ini_lock(path, LOCK_SH) : -1;
     ini f; ini_load(&f, path);
+    if (lock >= 0) close(lock);
     int header = section ? ini_section(&f, section) : -1;
     char *value;
     if (header >= 0 && name && ini_key(&f, header, name, &value) >= 0) {
@@ -152,6 +171,7 @@ int WritePrivateProfileStringW(const wchar16 *app, const wchar16 *key, const wch
     char *path = to_utf8(file), *section = to_utf8(app), *name = to_utf8(key), *value = to_utf8(val);
     int ok = 0;
     if (path && section) {
+        int lock = ini_lock(path, LOCK_EX);
         ini f; ini_load(&f, path);
         int header = ini_section(&f, section);
         if (!name) {
@@ -189,6 +209,7 @@ int WritePrivateProfileStringW(const wchar16 *app, const wchar16 *key, const wch
             }
         }
         ok = ini_save(&f, path);
+        if (lock >= 0) close(lock);
         ini_free(&f);
     }
     free(path); free(section); free(name); free(value);
@@ -198,7 +219,9 @@ int WritePrivateProfileStringW(const wchar16 *app, const wchar16 *key, const wch
 /* ANSI: the section as key=value strings, each ended by a null, the whole by another. */
 int GetPrivateProfileSection(const char *app, char *ret, int size, const char *file)
 {
+    int lock = file ? ini_lock(file, LOCK_SH) : -1;
     ini f; ini_load(&f, file);
+    if (lock >= 0) close(lock);
     int header = app ? ini_section(&f, app) : -1, n = 0;
     if (size > 1 && header >= 0) {
         for (int i = header + 1; i < f.count; i++) {

@@ -12,8 +12,20 @@ namespace BackEnd.Tests
     [Collection("servers")]
     public class ServiceTests
     {
+        readonly Servers _servers;
+
         public ServiceTests(Servers servers)
         {
+            _servers = servers;
+        }
+
+        static string Written(string log, long start)
+        {
+            using (FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(start, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
         }
 
         static bool WaitUntil(Func<bool> condition, int seconds = 30)
@@ -47,6 +59,8 @@ namespace BackEnd.Tests
             string lockFile = Path.Combine(Run.NewFolder(), "service.lock");
             ProcessStartInfo info = new ProcessStartInfo("mono-service", "--debug -l:\"" + lockFile + "\" \"" + Path.Combine(Run.Root, "bin", "eConnectTaskService.exe") + "\"") { UseShellExecute = false };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            string outside = Path.Combine(Run.NewFolder(), "outside.log");
+            info.EnvironmentVariables["OUTSIDE_PROGRAM_LOG"] = outside;
             long logStart = File.Exists(log) ? new FileInfo(log).Length : 0;
             // An eConnect 3 task under its old name, renamed as the service starts; and memory logging on.
             boTaskList list = new boTaskList();
@@ -75,6 +89,17 @@ namespace BackEnd.Tests
                     Assert.True(WaitUntil(() => UserTask(name)?.Enabled == false), "the task was not disabled");
                     Send("Delete", entry);
                     Assert.True(WaitUntil(() => UserTask(name) == null), "the task was not deleted");
+
+                    // Tasks started through the channel run on the scheduler's next pass.
+                    Send("Start", new boTaskListEntry { TaskName = "Update Views", TaskType = boTaskListEntry.TaskTypeEnum.User });
+                    Assert.True(WaitUntil(() => Run.Lines(outside).Contains("3viewmgr.exe -x")), "Update Views did not start its program");
+                    Send("Start", new boTaskListEntry { TaskName = "Reboot", TaskType = boTaskListEntry.TaskTypeEnum.User });
+                    Assert.True(WaitUntil(() => Written(log, logStart).Contains("ExitWindows requested: Reboot")), "Reboot did not ask for the restart");
+                    Assert.Contains("request=LogAuditPUT|log_message=%%% Rebooting Station per schedule", _servers.ServerLog());
+                    boTaskListEntry license = new boTaskListEntry { TaskName = "CSOA License", TaskType = boTaskListEntry.TaskTypeEnum.User };
+                    Send("Start", license);
+                    Assert.True(WaitUntil(() => Written(log, logStart).Contains("CSOA: Task CSOA License is running.")), "CSOA License did not run");
+                    Assert.True(WaitUntil(() => { boTaskList l = new boTaskList(); return l.Load("client", PathHelper.GetClientId()) && l.Get(license.BusinessObjectDetail.InstanceId) == null; }), "CSOA License did not delete itself");
                 }
                 finally
                 {
@@ -84,12 +109,7 @@ namespace BackEnd.Tests
                     Process.Start("pkill", "-f eConnectTray.exe").WaitForExit();
                 }
             }
-            string written;
-            using (FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                stream.Seek(logStart, SeekOrigin.Begin);
-                written = new StreamReader(stream).ReadToEnd();
-            }
+            string written = Written(log, logStart);
             Assert.Contains("Startup system_id=" + PathHelper.GetComputerGuid(), written);
             Assert.Contains("Service Stopping", written);
             Assert.Contains("Memory log for Brironix eConnect Task Service", written);

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using DalteVik.BusinessObject;
+using DalteVik.Helper;
 using DalteVik.Task;
 using Xunit;
 
@@ -171,6 +172,7 @@ namespace BackEnd.Tests
 
             string before = reported.ToString();
             Assert.Equal(before, act(new TaskListMessage("not a task list message")).ToString());
+            PathHelper.DeleteClientId(listId);
         }
 
         [Fact]
@@ -200,6 +202,127 @@ namespace BackEnd.Tests
             {
                 if (!sleeper.HasExited) sleeper.Kill();
             }
+        }
+    }
+}
+
+namespace BackEnd.Tests
+{
+    [Collection("servers")]
+    public class TaskTypeTests
+    {
+        readonly Servers _servers;
+
+        public TaskTypeTests(Servers servers)
+        {
+            _servers = servers;
+        }
+
+        static System.Collections.Generic.List<boTaskListMessage> Queued()
+        {
+            System.Collections.Generic.List<boTaskListMessage> queued = new System.Collections.Generic.List<boTaskListMessage>();
+            for (TaskListMessage m; (m = TaskListQueue.Dequeue()) != null; )
+                queued.Add(m.GetBO());
+            return queued;
+        }
+
+        string ServerLogAfter(Action run)
+        {
+            int start = _servers.ServerLog().Length;
+            run();
+            return _servers.ServerLog().Substring(start);
+        }
+
+        [Fact]
+        public void QueueSyncHandsTheQueuedTaskMessagesToTheTaskList()
+        {
+            Queued();
+            string queue = "client-" + Guid.NewGuid();
+            boTaskListMessage command = new boTaskListMessage { Action = "Start", TaskListEntryString = new boTaskListEntry { TaskName = "Update Views" }.ToString() };
+            DalteVik.Queue.QueueManager manager = new DalteVik.Queue.QueueManager();
+            Assert.True(manager.Connect());
+            Assert.True(manager.SendMessage(queue, DalteVik.Queue.QueueObject.Create("console", command.ToString(), 1)));
+            manager.Disconnect();
+
+            new TaskQueueSync(new boTaskListEntry { TaskName = TaskQueueSync.TaskName, ParameterObjectString = new boParamQueueSync { QueueId = queue }.ToString() }).DoWork();
+            boTaskListMessage received = Assert.Single(Queued());
+            Assert.Equal("Start", received.Action);
+            Assert.Equal(command.TaskListEntryString, received.TaskListEntryString);
+        }
+
+        [Fact]
+        public void SendStatusPutsTheStationInfo()
+        {
+            _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject { ["SECONDSMAXINFOPUT"] = "900", ["IGNOREINFOPUT"] = "" }, ["queue"] = new Newtonsoft.Json.Linq.JArray() });
+            new TaskZZSettingsGet(new boTaskListEntry { TaskName = TaskZZSettingsGet.TaskName }).DoWork();
+            string log = ServerLogAfter(() => TaskList.ResolveTask(new boTaskListEntry { TaskName = "SendStatus" }).DoWork());
+            Assert.Contains("request=InfoPUT|activity=", log);
+        }
+
+        [Fact]
+        public void RebootSendsItsAuditLine()
+        {
+            boTaskListEntry entry = new boTaskListEntry { TaskName = "Reboot" };
+            entry.SetScheduleObject(new boTaskListSchedule { StartTime = DateTime.Today.AddHours(3) });
+            string log = ServerLogAfter(() => TaskList.ResolveTask(entry).DoWork());
+            Assert.Contains("request=LogAuditPUT|log_message=%%% Rebooting Station per schedule at 03:00am (+ up to 0 minutes) %%%", log);
+        }
+
+        [Fact]
+        public void PrintTestPageRegistersThePrinterAndAsksTheHelper()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            string outside = Path.Combine(Run.NewFolder(), "outside.log");
+            Environment.SetEnvironmentVariable("OUTSIDE_PROGRAM_LOG", outside);
+            boTaskListEntry entry = new boTaskListEntry { TaskName = "Print Test Page", Enabled = true, CustomAction = "eListener Test Page", ParameterObjectString = new boParamTestPrintEx { Printer = "Front \"A\"" }.ToString() };
+            TaskListMessage message = TaskList.ResolveTask(entry).DoWork();
+            Assert.Equal("status", message.GetBO().Action);
+            Assert.Equal("Test page request sent to eListener", entry.StatusString);
+            Assert.Equal(new[] { "3lHelper.exe -e -s -m TestPage|Front \"A\"" }, Run.Lines(outside));
+            using (Microsoft.Win32.RegistryKey devices = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Devices"))
+                Assert.Equal("winspool,Ne00:", devices.GetValue("Front \"A\""));
+        }
+
+        [Fact]
+        public void CsoaLicenseWithAnEmptyEntrySetsNoKeyAndDeletesItself()
+        {
+            TaskListMessage message = TaskList.ResolveTask(new boTaskListEntry { TaskName = "CSOA License" }).DoWork();
+            Assert.True(string.IsNullOrEmpty(EagleConfiguration.CSOA_LICENSE));
+            Assert.Equal("Delete", message.GetBO().Action);
+        }
+
+        [Fact]
+        public void ManagerStatusRecordsNoResult()
+        {
+            boTaskListEntry entry = new boTaskListEntry { TaskName = "ManagerStatus", ParameterObjectString = new boParamManagerStatus { Result = bool.TrueString }.ToString() };
+            TaskList.ResolveTask(entry).DoWork();
+            boParamManagerStatus result = new boParamManagerStatus();
+            result.FromString(entry.ParameterObjectString);
+            Assert.Equal(bool.FalseString, result.Result);
+            Assert.True(DateTime.Now - entry.LastRunDateTime < TimeSpan.FromMinutes(1));
+        }
+
+        [Fact]
+        public void SynchronizeNowDisablesTheTasksWhoseStateChanged()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            Queued();
+            boTaskList list = new boTaskList();
+            list.Load("client", PathHelper.GetClientId());
+            boTaskListEntry changed = new boTaskListEntry { TaskName = "Update Views", TaskType = boTaskListEntry.TaskTypeEnum.User, Enabled = true, CustomAction = "StateChanged" };
+            list.Add(changed);
+            list.Save("client", PathHelper.GetClientId());
+
+            TaskList.ResolveTask(new boTaskListEntry { TaskName = "ServiceController", CustomAction = "SynchronizeNow" }).DoWork();
+            boTaskListMessage disable = Assert.Single(Queued());
+            Assert.Equal("Disable", disable.Action);
+            boTaskListEntry sent = new boTaskListEntry();
+            sent.FromString(disable.TaskListEntryString);
+            Assert.Equal(changed.BusinessObjectDetail.InstanceId, sent.BusinessObjectDetail.InstanceId);
+            Assert.False(sent.Enabled);
+
+            list.Remove(changed.BusinessObjectDetail.InstanceId);
+            list.Save("client", PathHelper.GetClientId());
         }
     }
 }
