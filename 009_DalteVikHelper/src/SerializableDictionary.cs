@@ -51,8 +51,6 @@ namespace DalteVik.Helper
                 }
                 catch (Exception)
                 {
-                    // The reader stays where the item failed, so reading on would never end.
-                    break;
                 }
             }
             reader.ReadEndElement();

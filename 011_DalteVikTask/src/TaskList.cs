@@ -240,9 +240,9 @@ namespace DalteVik.Task
             boTaskListMessage boTLM = tlm.GetBO();
 
             boTaskListEntry boTLE = new boTaskListEntry();
-            boTLE.FromString(boTLM.TaskListEntryString);
+            bool entryRead = boTLE.FromString(boTLM.TaskListEntryString);
 
-            if (boTLE == null) { return; }
+            if (boTLE == null || !entryRead) { return; }
 
             switch (boTLM.Action.Trim().ToLower())
             {

@@ -39,9 +39,10 @@ namespace DalteVik.Task
 				}
 			}
 
+			// "started" goes first: a quick task's own message (a delete) must come after it.
 			TaskListMessage tlm = new TaskListMessage(tle.GetBO(), "started");
-			backgroundWorker.RunWorkerAsync(task);
 			TaskListQueue.Enqueue(tlm);
+			backgroundWorker.RunWorkerAsync(task);
 		}
 
 		public static void Stop(TaskListEntry tle)

@@ -123,8 +123,8 @@ namespace DalteVik.Task
                     }
 
                     string triadFolder = new EagleConfiguration().Get3appsValue("Directories", "Triad", "c:\\3apps");
-                    string curStage = Path.Combine(triadFolder, "software\\cursoft");
-                    string newStage = Path.Combine(triadFolder, "software\\newsoft");
+                    string curStage = Path.Combine(triadFolder, "software", "cursoft");
+                    string newStage = Path.Combine(triadFolder, "software", "newsoft");
                     string actionFile = Path.Combine(curStage, res.file_name);
 
 
@@ -521,7 +521,7 @@ namespace DalteVik.Task
                     md5File.Close();
                 }
 
-                string tempFolder = PathHelper.GetProductBasePath() + @"\Temp\";
+                string tempFolder = PathHelper.GetProductTempPath() + Path.DirectorySeparatorChar;
                 string targetPath = tempFolder + res.source_file_name;
                 if (File.Exists(tempfile) && hash != null && hash.ToUpper() == res.file_md5_hash.ToUpper() && new FileInfo(tempfile).Length == res.file_size && IsInsideFolder(tempFolder, targetPath))
                 {
@@ -595,6 +595,11 @@ namespace DalteVik.Task
                 // Got an absolute path Drive so parse it
                 // e.g. C:\dir\file.txt
                 drv = new string(filePath.ElementAt(0), 1);
+            }
+            else if (filePath.StartsWith("/"))
+            {
+                // no drive letters here: the file system's root
+                drv = "/";
             }
             drive = drv;   // out parameter
 

@@ -265,6 +265,16 @@ class QueueServer
         JObject data = Data();
         JObject entry = Entry(data, seq);
         JObject reply = new JObject { ["error"] = false };
+        if (api == "StationAcquirePOST" || api == "StationInstallPOST")
+        {
+            // A station action is answered from the queue entry of that action (and product, when one is named).
+            entry = (data["queue"] as JArray ?? new JArray()).OfType<JObject>().FirstOrDefault(e => (string)e["queue_action"] == p["queue_action"]
+                && (!p.ContainsKey("product_id") || p["product_id"] == "-1" || (string)e["product_id"] == p["product_id"]));
+            if (entry == null) return Error("no queue entry for " + p["queue_action"]);
+            seq = (string)entry["queue_sequence"];
+            reply["queue_sequence"] = entry["queue_sequence"];
+            api = api == "StationAcquirePOST" ? "FileAcquirePOST" : "FileInstallPOST";
+        }
         switch (api)
         {
             case "SettingsGET":

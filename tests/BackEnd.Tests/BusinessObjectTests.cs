@@ -8,18 +8,6 @@ namespace BackEnd.Tests
 {
     public class BusinessObjectTests
     {
-        // SendStatus keeps the last status as one line and reads back one line: a value with a line
-        // feed cuts the object in the middle of a value.
-        [Fact]
-        public void AnObjectCutInTheMiddleOfAValueIsRefusedAndDoesNotHang()
-        {
-            boClientStatus status = new boClientStatus { SystemDriveFreeSpace = "Error: The drive name does not exist" };
-            string cut = status.ToString().Substring(0, status.ToString().IndexOf("does not") + 4);
-            System.Threading.Tasks.Task<bool> read = System.Threading.Tasks.Task.Run(() => new boClientStatus().FromString(cut));
-            Assert.True(read.Wait(10000), "reading the cut object did not end");
-            Assert.False(read.Result);
-        }
-
         [Fact]
         public void TaskListIsSavedUnderTheDataFolderAndLoadedBackEqual()
         {

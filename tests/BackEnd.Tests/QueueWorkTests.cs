@@ -72,7 +72,7 @@ namespace BackEnd.Tests
         {
             JObject later = Entry(301, 106, "later-1.0.msi");
             later["scheduled_datetime"] = DateTime.Now.AddDays(1).ToString("s");
-            _servers.SetData(new JObject { ["settings"] = new JObject { ["CheckInSeconds"] = "0" }, ["queue"] = new JArray(later) });
+            _servers.SetData(new JObject { ["settings"] = new JObject { ["CheckInSeconds"] = "0", ["SECONDSMAXINFOPUT"] = "0" }, ["queue"] = new JArray(later) });
             GetSettings();
             File.Delete(Path.Combine(PathHelper.GetProductDataPath(), "LocalQueue.json"));
             EagleTcp tcp;

@@ -170,8 +170,12 @@ namespace BackEnd.Tests
             Assert.Equal("views updated", reported.StatusString);
             Assert.Equal("", reported.CustomAction);
 
-            string before = reported.ToString();
-            Assert.Equal(before, act(new TaskListMessage("not a task list message")).ToString());
+            // A malformed message adds nothing, even when the next message saves the list.
+            list.ProcessInput(new TaskListMessage("not a task list message"));
+            act(new TaskListMessage(entry, "Enable"));
+            boTaskList saved = new boTaskList();
+            saved.Load("client", listId);
+            Assert.Single(saved.GetAll());
             PathHelper.DeleteClientId(listId);
         }
 
@@ -250,13 +254,23 @@ namespace BackEnd.Tests
             Assert.Equal(command.TaskListEntryString, received.TaskListEntryString);
         }
 
+        // The last status sent is kept in a file and compared whole: a value may hold a line feed.
         [Fact]
-        public void SendStatusPutsTheStationInfo()
+        public void AStatusSentOnceIsNotSentAgainUnchangedEvenWithALineFeedInAValue()
         {
-            _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject { ["SECONDSMAXINFOPUT"] = "900", ["IGNOREINFOPUT"] = "" }, ["queue"] = new Newtonsoft.Json.Linq.JArray() });
-            new TaskZZSettingsGet(new boTaskListEntry { TaskName = TaskZZSettingsGet.TaskName }).DoWork();
-            string log = ServerLogAfter(() => TaskList.ResolveTask(new boTaskListEntry { TaskName = "SendStatus" }).DoWork());
-            Assert.Contains("request=InfoPUT|activity=", log);
+            Func<string, string> sendStatus = seconds =>
+            {
+                _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject { ["SECONDSMAXINFOPUT"] = seconds, ["IGNOREINFOPUT"] = "" }, ["queue"] = new Newtonsoft.Json.Linq.JArray() });
+                new TaskZZSettingsGet(new boTaskListEntry { TaskName = TaskZZSettingsGet.TaskName }).DoWork();
+                return ServerLogAfter(() => Assert.True(System.Threading.Tasks.Task.Run(() => TaskList.ResolveTask(new boTaskListEntry { TaskName = "SendStatus" }).DoWork()).Wait(15000), "SendStatus did not end"));
+            };
+            boClientStatus status = new boClientStatus();
+            status.Load("client", PathHelper.GetClientId());
+            status.SystemDriveFreeSpace = "Error: The drive name does not exist\r\nParameter name: driveName";
+            status.WindowsUpdateState = "1";
+            status.Save("client", PathHelper.GetClientId());
+            Assert.Contains("request=InfoPUT|activity=", sendStatus("0"));
+            Assert.DoesNotContain("request=InfoPUT", sendStatus("900"));
         }
 
         [Fact]
@@ -323,6 +337,93 @@ namespace BackEnd.Tests
 
             list.Remove(changed.BusinessObjectDetail.InstanceId);
             list.Save("client", PathHelper.GetClientId());
+        }
+
+        static Newtonsoft.Json.Linq.JObject StationEntry(int sequence, string action, int product, string name)
+        {
+            return new Newtonsoft.Json.Linq.JObject
+            {
+                ["queue_sequence"] = sequence, ["queue_status"] = 1, ["scheduled_datetime"] = "2020-01-01T00:00:00", ["queue_action"] = action, ["product_id"] = product, ["product_version"] = "2.0",
+                ["file"] = new Newtonsoft.Json.Linq.JObject { ["protocol"] = "FTP", ["user"] = "backend", ["password"] = "backend", ["directory"] = "/pub", ["name"] = name, ["fail_after_minutes"] = 5 }
+            };
+        }
+
+        [Fact]
+        public void StageDownloadsAndChecksTheFileAndAMissingFileFails()
+        {
+            string content = "stage " + Guid.NewGuid();
+            File.WriteAllText(Path.Combine(_servers.FtpRoot, "pub", "stage-2.0.msi"), content);
+            _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject(), ["queue"] = new Newtonsoft.Json.Linq.JArray(StationEntry(401, "s-stage", 104, "stage-2.0.msi"), StationEntry(402, "s-state", 0, "missing-state.zip")) });
+            string staged = null, state = "";
+            string log = ServerLogAfter(() => { TaskZZActionState.QueueActionStage(104, out staged); TaskZZActionState.QueueActionState(out state); });
+            Assert.Equal(content, File.ReadAllText(staged));
+            Assert.Equal(PathHelper.GetProductTempPath(), Path.GetDirectoryName(staged));
+            Assert.Contains("queue entry 401 9000", log);
+            Assert.Null(state);
+            Assert.Contains("queue entry 402 9800", log);
+            File.Delete(staged);
+        }
+
+        [Fact]
+        public void InstallStartsTheInstallerOnTheFileInCursoftAndCompletesTheEntry()
+        {
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Run.Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            string outside = Path.Combine(Run.NewFolder(), "outside.log");
+            Environment.SetEnvironmentVariable("OUTSIDE_PROGRAM_LOG", outside);
+            string file = Path.Combine(PathHelper.GetCurSoftPath(), "station-2.0.msi");
+            File.WriteAllText(file, "package");
+            _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject(), ["queue"] = new Newtonsoft.Json.Linq.JArray(StationEntry(403, "s-inst", 107, "station-2.0.msi")) });
+            string log = ServerLogAfter(() => TaskZZActionState.QueueActionInstall(107));
+            string triad = new EagleConfiguration().Get3appsValue("Directories", "Triad", "");
+            Assert.Equal(new[] { "msiexec /qn /i " + file + " REBOOT=ReallySuppress /L*v " + Path.Combine(triad, "station-2.0.log") }, Run.Lines(outside));
+            Assert.Contains("request=StationInstallPOST|queue_action=s-inst|product_id=107", log);
+            Assert.Contains("queue entry 403 ", log);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void ResetIdWritesTheNewIdAndDhcpGuidMovesTheTasksAndAsksForTheReboot()
+        {
+            string idFile = Path.Combine(PathHelper.GetProductDataPath(), "ComputerId.txt");
+            string oldId = PathHelper.GetComputerGuid(), oldClient = PathHelper.GetClientId();
+            EagleConfiguration config = new EagleConfiguration();
+            config.Write3appsValue("TCPIP", "DHCPTerminal", "7");
+            boTaskList before = new boTaskList();
+            before.Load("client", oldClient);
+            string clients = PathHelper.GetProductSubFolderPath("client"), kept = Run.NewFolder();
+            foreach (string file in Directory.GetFiles(Path.Combine(clients, oldClient)))
+                File.Copy(file, Path.Combine(kept, Path.GetFileName(file)));
+            try
+            {
+                string log = ServerLogAfter(TaskZZResetID.ResetId);
+                string newId = PathHelper.GetComputerGuid();
+                Assert.NotEqual(oldId, newId);
+                Assert.Contains("request=StationResetIdPOST|dhcp_guid=" + config.Get3appsValue("TCPIP", "DHCPGuid", "") + "|new_system_id=" + newId, log);
+                Assert.StartsWith(BitConverter.ToString(System.Text.Encoding.Default.GetBytes(Environment.MachineName.ToUpper())).Replace("-", "") + "|", config.Get3appsValue("TCPIP", "DHCPGuid", ""));
+                Assert.Contains("log_message=%%% Rebooting station to set new system ID %%%", log);
+                boTaskList after = new boTaskList();
+                after.Load("client", PathHelper.GetClientId());
+                Assert.Equal(before.GetAll().Count, after.GetAll().Count);
+                Assert.False(Directory.Exists(Path.Combine(PathHelper.GetProductSubFolderPath("client"), oldClient)));
+            }
+            finally
+            {
+                // This station's id, its data and its settings as they were.
+                PathHelper.DeleteClientId(PathHelper.GetClientId());
+                File.WriteAllText(idFile, oldId);
+                Directory.CreateDirectory(Path.Combine(clients, oldClient));
+                foreach (string file in Directory.GetFiles(kept))
+                    File.Copy(file, Path.Combine(clients, oldClient, Path.GetFileName(file)), true);
+                config.Write3appsValue("TCPIP", "DHCPTerminal", null);
+                config.Write3appsValue("TCPIP", "DHCPGuid", null);
+            }
+        }
+
+        [Fact]
+        public void ProgramErrorGetAsksTheServerAndTakesAnErrorReply()
+        {
+            _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject(), ["queue"] = new Newtonsoft.Json.Linq.JArray(), ["program_error"] = "no reports" });
+            Assert.Contains("request=ProgramErrorGET", ServerLogAfter(TaskZZServerDiagnosis.ProgramErrorGET));
         }
     }
 }

@@ -282,7 +282,8 @@ namespace DalteVik.VelmeDex {
                     try {
                         //Check the temp file to see if the data has changed
                         StreamReader sr = File.OpenText(tmpFile);
-                        string line = sr.ReadLine();
+                        // the whole object: its values may hold line feeds
+                        string line = sr.ReadToEnd();
                         sr.Close();
                         boClientStatus oldInfoPut = new boClientStatus();
                         oldInfoPut.FromString(line);
