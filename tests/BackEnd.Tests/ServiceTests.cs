@@ -69,6 +69,8 @@ namespace BackEnd.Tests
             list.Add(old);
             list.Save("client", PathHelper.GetClientId());
             new EagleConfiguration().Write3appsValue("eConnect", "MemoryLogging", bool.TrueString);
+            // The CSOA relay's port is set, but there is no licence key: the relay stays off.
+            new EagleConfiguration().Write3appsValue("CSOA", "ClientPort", "9250");
             string name = "Offline Incremental " + Guid.NewGuid().ToString("N");
             using (Process service = Process.Start(info))
             {
@@ -100,6 +102,7 @@ namespace BackEnd.Tests
                     Send("Start", license);
                     Assert.True(WaitUntil(() => Written(log, logStart).Contains("CSOA: Task CSOA License is running.")), "CSOA License did not run");
                     Assert.True(WaitUntil(() => { boTaskList l = new boTaskList(); return l.Load("client", PathHelper.GetClientId()) && l.Get(license.BusinessObjectDetail.InstanceId) == null; }), "CSOA License did not delete itself");
+                    Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", 9250));
                 }
                 finally
                 {
@@ -114,6 +117,7 @@ namespace BackEnd.Tests
             Assert.Contains("Service Stopping", written);
             Assert.Contains("Memory log for Brironix eConnect Task Service", written);
             new EagleConfiguration().Write3appsValue("eConnect", "MemoryLogging", bool.FalseString);
+            new EagleConfiguration().Write3appsValue("CSOA", "ClientPort", null);
         }
     }
 }

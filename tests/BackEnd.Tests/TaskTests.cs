@@ -353,14 +353,14 @@ namespace BackEnd.Tests
         {
             string content = "stage " + Guid.NewGuid();
             File.WriteAllText(Path.Combine(_servers.FtpRoot, "pub", "stage-2.0.msi"), content);
-            _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject(), ["queue"] = new Newtonsoft.Json.Linq.JArray(StationEntry(401, "s-stage", 104, "stage-2.0.msi"), StationEntry(402, "s-state", 0, "missing-state.zip")) });
+            _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject(), ["queue"] = new Newtonsoft.Json.Linq.JArray(StationEntry(501, "s-stage", 104, "stage-2.0.msi"), StationEntry(502, "s-state", 0, "missing-state.zip")) });
             string staged = null, state = "";
             string log = ServerLogAfter(() => { TaskZZActionState.QueueActionStage(104, out staged); TaskZZActionState.QueueActionState(out state); });
             Assert.Equal(content, File.ReadAllText(staged));
             Assert.Equal(PathHelper.GetProductTempPath(), Path.GetDirectoryName(staged));
-            Assert.Contains("queue entry 401 9000", log);
+            Assert.Contains("queue entry 501 9000", log);
             Assert.Null(state);
-            Assert.Contains("queue entry 402 9800", log);
+            Assert.Contains("queue entry 502 9800", log);
             File.Delete(staged);
         }
 
@@ -372,12 +372,12 @@ namespace BackEnd.Tests
             Environment.SetEnvironmentVariable("OUTSIDE_PROGRAM_LOG", outside);
             string file = Path.Combine(PathHelper.GetCurSoftPath(), "station-2.0.msi");
             File.WriteAllText(file, "package");
-            _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject(), ["queue"] = new Newtonsoft.Json.Linq.JArray(StationEntry(403, "s-inst", 107, "station-2.0.msi")) });
+            _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject(), ["queue"] = new Newtonsoft.Json.Linq.JArray(StationEntry(503, "s-inst", 107, "station-2.0.msi")) });
             string log = ServerLogAfter(() => TaskZZActionState.QueueActionInstall(107));
             string triad = new EagleConfiguration().Get3appsValue("Directories", "Triad", "");
             Assert.Equal(new[] { "msiexec /qn /i " + file + " REBOOT=ReallySuppress /L*v " + Path.Combine(triad, "station-2.0.log") }, Run.Lines(outside));
             Assert.Contains("request=StationInstallPOST|queue_action=s-inst|product_id=107", log);
-            Assert.Contains("queue entry 403 ", log);
+            Assert.Contains("queue entry 503 ", log);
             File.Delete(file);
         }
 
