@@ -69,6 +69,10 @@ namespace BackEnd.Tests
             list.Add(old);
             list.Save("client", PathHelper.GetClientId());
             new EagleConfiguration().Write3appsValue("eConnect", "MemoryLogging", bool.TrueString);
+            // An old [Scheduler] task, taken over once the last takeover is a day old.
+            new EagleConfiguration().Write3appsValue("eConnect", "TakeoverScheduler", bool.TrueString);
+            new EagleConfiguration().Write3appsValue("eConnect", "TakeoverSchedulerLastRun", DateTime.Now.AddDays(-2).ToString("yyyy-MM-dd HH:mm:ss"));
+            new EagleConfiguration().Write3appsValue("Scheduler", "Task1", "L|UPLOAD MCL|01300000||||0|Enabled|0");
             // The CSOA relay's port is set, but there is no licence key: the relay stays off.
             new EagleConfiguration().Write3appsValue("CSOA", "ClientPort", "9250");
             string name = "Offline Incremental " + Guid.NewGuid().ToString("N");
@@ -103,6 +107,12 @@ namespace BackEnd.Tests
                     Assert.True(WaitUntil(() => Written(log, logStart).Contains("CSOA: Task CSOA License is running.")), "CSOA License did not run");
                     Assert.True(WaitUntil(() => { boTaskList l = new boTaskList(); return l.Load("client", PathHelper.GetClientId()) && l.Get(license.BusinessObjectDetail.InstanceId) == null; }), "CSOA License did not delete itself");
                     Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", 9250));
+
+                    Assert.True(WaitUntil(() => new EagleConfiguration().Get3appsValue("Scheduler", "Task1", "").Contains("|Disabled|")), "the [Scheduler] task was not taken over");
+                    Assert.True(WaitUntil(() => UserTask("Upload MCL (Eagle for Auto ONLY)") != null), "the taken-over task never reached the task list");
+                    boTaskListEntry takenOver = UserTask("Upload MCL (Eagle for Auto ONLY)");
+                    Assert.Equal(new TimeSpan(1, 30, 0), takenOver.GetScheduleObject().StartTime.TimeOfDay);
+                    Send("Delete", takenOver);
                 }
                 finally
                 {
@@ -118,6 +128,8 @@ namespace BackEnd.Tests
             Assert.Contains("Memory log for Brironix eConnect Task Service", written);
             new EagleConfiguration().Write3appsValue("eConnect", "MemoryLogging", bool.FalseString);
             new EagleConfiguration().Write3appsValue("CSOA", "ClientPort", null);
+            new EagleConfiguration().Write3appsValue("Scheduler", "Task1", null);
+            new EagleConfiguration().Write3appsValue("eConnect", "TakeoverScheduler", null);
         }
     }
 }
