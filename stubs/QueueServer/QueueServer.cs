@@ -8,7 +8,8 @@
 // the data file: {"settings": {id: value}, "queue": [queue entries, each with a "file" or
 // "patch": {protocol, user, password, directory, name, installer, fail_after_minutes}],
 // "file_root": folder that the FTP server serves, "program_error": text}. File sizes and MD5s are
-// computed from file_root. What each entry went through is kept in memory for the run; every
+// computed from file_root. A station action (StationAcquirePOST, StationInstallPOST) is answered from
+// the queue entry with that queue_action (and product_id). What each entry went through is kept in memory for the run; every
 // request is appended to the log file. It never hands out a CSOA licence key.
 //
 //   mono stubs/QueueServer/bin/QueueServer.exe <port> <data.json> <log file>
