@@ -69,13 +69,10 @@ namespace BackEnd.Tests
             list.Add(old);
             list.Save("client", PathHelper.GetClientId());
             new EagleConfiguration().Write3appsValue("eConnect", "MemoryLogging", bool.TrueString);
-            // An old [Scheduler] task, taken over once the last takeover is a day old.
-            new EagleConfiguration().Write3appsValue("eConnect", "TakeoverScheduler", bool.TrueString);
-            new EagleConfiguration().Write3appsValue("eConnect", "TakeoverSchedulerLastRun", DateTime.Now.AddDays(-2).ToString("yyyy-MM-dd HH:mm:ss"));
-            new EagleConfiguration().Write3appsValue("Scheduler", "Task1", "L|UPLOAD MCL|01300000||||0|Enabled|0");
             // The CSOA relay's port is set, but there is no licence key: the relay stays off.
             new EagleConfiguration().Write3appsValue("CSOA", "ClientPort", "9250");
             string name = "Offline Incremental " + Guid.NewGuid().ToString("N");
+            bool stopped = false;
             using (Process service = Process.Start(info))
             {
                 try
@@ -107,29 +104,23 @@ namespace BackEnd.Tests
                     Assert.True(WaitUntil(() => Written(log, logStart).Contains("CSOA: Task CSOA License is running.")), "CSOA License did not run");
                     Assert.True(WaitUntil(() => { boTaskList l = new boTaskList(); return l.Load("client", PathHelper.GetClientId()) && l.Get(license.BusinessObjectDetail.InstanceId) == null; }), "CSOA License did not delete itself");
                     Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", 9250));
-
-                    Assert.True(WaitUntil(() => new EagleConfiguration().Get3appsValue("Scheduler", "Task1", "").Contains("|Disabled|")), "the [Scheduler] task was not taken over");
-                    Assert.True(WaitUntil(() => UserTask("Upload MCL (Eagle for Auto ONLY)") != null), "the taken-over task never reached the task list");
-                    boTaskListEntry takenOver = UserTask("Upload MCL (Eagle for Auto ONLY)");
-                    Assert.Equal(new TimeSpan(1, 30, 0), takenOver.GetScheduleObject().StartTime.TimeOfDay);
-                    Send("Delete", takenOver);
                 }
                 finally
                 {
                     Process.Start("kill", "-TERM " + service.Id).WaitForExit();
-                    // A running status sync (its host name lookup takes 30 s here) is let finish first.
-                    Assert.True(service.WaitForExit(120000), "the service did not stop");
+                    // A running status sync (its first system query takes 30 s here) is let finish first.
+                    stopped = service.WaitForExit(120000);
+                    if (!stopped) service.Kill();
                     Process.Start("pkill", "-f eConnectTray.exe").WaitForExit();
                 }
             }
+            Assert.True(stopped, "the service did not stop");
             string written = Written(log, logStart);
             Assert.Contains("Startup system_id=" + PathHelper.GetComputerGuid(), written);
             Assert.Contains("Service Stopping", written);
             Assert.Contains("Memory log for Brironix eConnect Task Service", written);
             new EagleConfiguration().Write3appsValue("eConnect", "MemoryLogging", bool.FalseString);
             new EagleConfiguration().Write3appsValue("CSOA", "ClientPort", null);
-            new EagleConfiguration().Write3appsValue("Scheduler", "Task1", null);
-            new EagleConfiguration().Write3appsValue("eConnect", "TakeoverScheduler", null);
         }
     }
 }

@@ -273,6 +273,41 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("request=InfoPUT", sendStatus("900"));
         }
 
+        // The service's command channel is played by a listener that keeps what it is sent.
+        [Fact]
+        public void AnOldSchedulerTaskIsTakenOverThroughTheCommandChannelAndMarkedDisabled()
+        {
+            EagleConfiguration config = new EagleConfiguration();
+            config.Write3appsValue("eConnect", "TakeoverScheduler", bool.TrueString);
+            config.Write3appsValue("Scheduler", "Task1", "L|UPLOAD MCL|01300000||||0|Enabled|0");
+            config.Write3appsValue("Scheduler", "Task2", "L|UPLOAD MCL|01300000||||0|Disabled|0");
+            System.Net.Sockets.TcpListener channel = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, config.GetBeakPort());
+            channel.Start();
+            try
+            {
+                string log = ServerLogAfter(() => Assert.Equal(1, TaskList.RunTakeOverTasks()));
+                // A task of the same name already in the list is deleted first; the last message creates the new one.
+                boTaskListMessage message = new boTaskListMessage();
+                while (channel.Pending())
+                    using (System.Net.Sockets.TcpClient client = channel.AcceptTcpClient())
+                        message.FromString(new StreamReader(client.GetStream()).ReadToEnd().TrimEnd('\0'));
+                boTaskListEntry created = new boTaskListEntry();
+                created.FromString(message.TaskListEntryString);
+                Assert.Equal("Create", message.Action);
+                Assert.Equal("Upload MCL (Eagle for Auto ONLY)", created.TaskName);
+                Assert.Equal(new TimeSpan(1, 30, 0), created.GetScheduleObject().StartTime.TimeOfDay);
+                Assert.Equal(120, created.GetScheduleObject().KillAfterValue);
+                Assert.Equal("L|UPLOAD MCL|01300000||||0|Disabled|0", config.Get3appsValue("Scheduler", "Task1", ""));
+                Assert.Contains("Takeover of task \"Task1\"", log);
+            }
+            finally
+            {
+                channel.Stop();
+                config.Write3appsValue("Scheduler", null, null);
+                config.Write3appsValue("eConnect", "TakeoverScheduler", null);
+            }
+        }
+
         [Fact]
         public void RebootSendsItsAuditLine()
         {
