@@ -423,11 +423,13 @@ namespace BackEnd.Tests
             string oldId = PathHelper.GetComputerGuid(), oldClient = PathHelper.GetClientId();
             EagleConfiguration config = new EagleConfiguration();
             config.Write3appsValue("TCPIP", "DHCPTerminal", "7");
-            boTaskList before = new boTaskList();
-            before.Load("client", oldClient);
             string clients = PathHelper.GetProductSubFolderPath("client"), kept = Run.NewFolder();
             foreach (string file in Directory.GetFiles(Path.Combine(clients, oldClient)))
                 File.Copy(file, Path.Combine(kept, Path.GetFileName(file)));
+            boTaskList before = new boTaskList();
+            before.Add(new boTaskListEntry { TaskName = "Reboot", TaskType = boTaskListEntry.TaskTypeEnum.User });
+            before.Add(new boTaskListEntry { TaskName = "Update Views", TaskType = boTaskListEntry.TaskTypeEnum.User });
+            before.Save("client", oldClient);
             try
             {
                 string log = ServerLogAfter(TaskZZResetID.ResetId);
@@ -438,7 +440,7 @@ namespace BackEnd.Tests
                 Assert.Contains("log_message=%%% Rebooting station to set new system ID %%%", log);
                 boTaskList after = new boTaskList();
                 after.Load("client", PathHelper.GetClientId());
-                Assert.Equal(before.GetAll().Count, after.GetAll().Count);
+                Assert.Equal(2, after.GetAll().Count);
                 Assert.False(Directory.Exists(Path.Combine(PathHelper.GetProductSubFolderPath("client"), oldClient)));
             }
             finally
