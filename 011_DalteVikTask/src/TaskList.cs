@@ -24,7 +24,7 @@ namespace DalteVik.Task
             _taskList.Load("client", _listId);
 
             int syncInterval = 60;
-            Int32.TryParse(TaskWorker.GetSettingsValue("CheckInSeconds"), out syncInterval);
+            if (!Int32.TryParse(TaskWorker.GetSettingsValue("CheckInSeconds"), out syncInterval)) syncInterval = 60;
 
             boTaskListSchedule StatusSchedule = new boTaskListSchedule()
             {

@@ -41,6 +41,7 @@ namespace DalteVik.Task
 			_bo = new boTaskListMessage();
 			_bo.TaskListEntryString = boTaskListEntry.ToString();
 			_bo.Action = Action;
+			_bo.StatusString = boTaskListEntry.StatusString;
 		}
 
 		public boTaskListMessage GetBO()

@@ -91,7 +91,7 @@ namespace DalteVik.Task
 
 			try
 			{
-				System.Threading.Thread.CurrentThread.Name = "TaskListThread." + bo.TaskName + "(" + bo.TaskType + ")";
+				if (System.Threading.Thread.CurrentThread.Name == null) System.Threading.Thread.CurrentThread.Name = "TaskListThread." + bo.TaskName + "(" + bo.TaskType + ")";
 				TaskListMessage taskListMessage = task.DoWork();
 				if (taskListMessage != null) TaskListQueue.Enqueue(taskListMessage);
 			}

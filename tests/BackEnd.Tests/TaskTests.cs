@@ -180,6 +180,25 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void TheSyncEntriesRunEverySixtySecondsWhenNoCheckInSecondsIsSet()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            IniHelper.WriteIniFileString(Path.Combine(PathHelper.GetProductDataPath(), "Settings.ini"), "Settings", "CheckInSeconds", "");
+            while (TaskListQueue.Dequeue() != null) { }
+            new TaskList("test-" + Guid.NewGuid());
+            int synced = 0;
+            for (TaskListMessage m; (m = TaskListQueue.Dequeue()) != null; )
+            {
+                boTaskListEntry created = new boTaskListEntry();
+                created.FromString(m.GetBO().TaskListEntryString);
+                if (created.TaskName != "StatusSync" && created.TaskName != "ZZQueueSync") continue;
+                Assert.Equal(60, created.GetScheduleObject().RunEveryValue);
+                synced++;
+            }
+            Assert.Equal(2, synced);
+        }
+
+        [Fact]
         public void ARunningProcessTaskPastItsKillAfterIsStopped()
         {
             Process sleeper = Process.Start(new ProcessStartInfo("sleep", "300") { UseShellExecute = false });
@@ -324,9 +343,16 @@ namespace BackEnd.Tests
             string outside = Path.Combine(Run.NewFolder(), "outside.log");
             Environment.SetEnvironmentVariable("OUTSIDE_PROGRAM_LOG", outside);
             boTaskListEntry entry = new boTaskListEntry { TaskName = "Print Test Page", Enabled = true, CustomAction = "eListener Test Page", ParameterObjectString = new boParamTestPrintEx { Printer = "Front \"A\"" }.ToString() };
+            string listId = "test-" + Guid.NewGuid();
+            TaskList list = new TaskList(listId);
+            list.ProcessInput(new TaskListMessage(entry, "Create"));
             TaskListMessage message = TaskList.ResolveTask(entry).DoWork();
             Assert.Equal("status", message.GetBO().Action);
-            Assert.Equal("Test page request sent to eListener", entry.StatusString);
+            list.ProcessInput(message);
+            boTaskList saved = new boTaskList();
+            saved.Load("client", listId);
+            Assert.Equal("Test page request sent to eListener", saved.Get(entry.BusinessObjectDetail.InstanceId).StatusString);
+            PathHelper.DeleteClientId(listId);
             Assert.Equal(new[] { "3lHelper.exe -e -s -m TestPage|Front \"A\"" }, Run.Lines(outside));
             using (Microsoft.Win32.RegistryKey devices = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Devices"))
                 Assert.Equal("winspool,Ne00:", devices.GetValue("Front \"A\""));
