@@ -51,14 +51,29 @@ namespace BackEnd.Tests
             Assert.Equal("OK", SocketHelper.SocketTalker(message.ToString()));
         }
 
+        static ProcessStartInfo ServiceStart()
+        {
+            string lockFile = Path.Combine(Run.NewFolder(), "service.lock");
+            ProcessStartInfo info = new ProcessStartInfo("mono-service", "--debug -l:\"" + lockFile + "\" \"" + Path.Combine(Run.Root, "bin", "eConnectTaskService.exe") + "\"") { UseShellExecute = false };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return info;
+        }
+
+        static void StopService(Process service)
+        {
+            Process.Start("kill", "-TERM " + service.Id).WaitForExit();
+            // OnStop runs at once; the process then ends when its task threads do, as Mono has no
+            // RequestAdditionalTime and the stop's catch skips the rest.
+            if (!service.WaitForExit(120000)) service.Kill();
+            Process.Start("pkill", "-f eConnectTray.exe").WaitForExit();
+        }
+
         [Fact]
         public void ServiceStartsTakesTaskCommandsOnItsPortAndStopsOnSigterm()
         {
             string log = new EagleConfiguration().Get3logFile();
             Directory.CreateDirectory(Path.GetDirectoryName(log));
-            string lockFile = Path.Combine(Run.NewFolder(), "service.lock");
-            ProcessStartInfo info = new ProcessStartInfo("mono-service", "--debug -l:\"" + lockFile + "\" \"" + Path.Combine(Run.Root, "bin", "eConnectTaskService.exe") + "\"") { UseShellExecute = false };
-            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            ProcessStartInfo info = ServiceStart();
             string outside = Path.Combine(Run.NewFolder(), "outside.log");
             info.EnvironmentVariables["OUTSIDE_PROGRAM_LOG"] = outside;
             long logStart = File.Exists(log) ? new FileInfo(log).Length : 0;
@@ -106,11 +121,7 @@ namespace BackEnd.Tests
                 }
                 finally
                 {
-                    Process.Start("kill", "-TERM " + service.Id).WaitForExit();
-                    // OnStop runs at once (its log line is checked below); the process then ends when its task
-                    // threads do, as Mono has no RequestAdditionalTime and the stop's catch skips the rest.
-                    if (!service.WaitForExit(120000)) service.Kill();
-                    Process.Start("pkill", "-f eConnectTray.exe").WaitForExit();
+                    StopService(service);
                 }
             }
             string written = Written(log, logStart);
@@ -119,6 +130,52 @@ namespace BackEnd.Tests
             Assert.Contains("Memory log for Brironix eConnect Task Service", written);
             new EagleConfiguration().Write3appsValue("eConnect", "MemoryLogging", bool.FalseString);
             new EagleConfiguration().Write3appsValue("CSOA", "ClientPort", null);
+        }
+
+        [Fact]
+        public void ServiceCapturesThePinPadsDataAtStartFromTheStandInPad()
+        {
+            // The station's device file names the pad's line settings; the stand-in pad sits on the port.
+            EagleConfiguration config = new EagleConfiguration();
+            string data = Run.NewFolder(), port = Path.Combine(data, "pinpad"), shippedData = config.Get3appsValue("Directories", "Data", "");
+            File.WriteAllText(Path.Combine(data, "3devcfg.xml"), "<r.devices><y.device s.id=\"PAD\"><level l.file.system.level=\"6\"><port s.baud=\"19200\" s.parity=\"Even\" s.data.bits=\"7\" s.stop.bits=\"1\" s.handshake=\"None\"/></level></y.device></r.devices>");
+            config.Write3appsValue("Directories", "Data", data);
+            config.Write3appsValue("Devices", "DebitPad|ShortName", "PAD");
+            config.Write3appsValue("Devices", "DebitPad|z.com.port|s.com.port", port);
+            Newtonsoft.Json.Linq.JObject device = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(Run.Root, "stubs", "pinpad.json")));
+            System.Collections.Generic.Dictionary<string, string> expected = ((Newtonsoft.Json.Linq.JObject)device["unit"]).Properties().ToDictionary(p => p.Name, p => (string)p.Value);
+            expected["Smid"] = (string)device["smid"];
+            expected["ManufactureDate"] = (string)device["configuration"][16];
+            expected["UniqueId"] = (string)device["configuration"][22];
+            foreach (string key in expected.Keys) config.Write3appsValue("Devices", "DebitPad|" + key, null);
+            // As at a first start: the service makes the task anew, due at once.
+            boTaskList list = new boTaskList();
+            list.Load("client", PathHelper.GetClientId());
+            foreach (boTaskListEntry entry in list.GetAll().Where(e => e.TaskName == "CapturePinPadInfo")) list.Remove(entry.BusinessObjectDetail.InstanceId);
+            list.Save("client", PathHelper.GetClientId());
+
+            ProcessStartInfo info = ServiceStart();
+            info.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(Run.Root, "bin", "libmodemlines.so");
+            using (Process pad = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(Run.Root, "stubs", "pinpad.py") + "\" \"" + port + "\" \"" + Path.Combine(Run.Root, "stubs", "pinpad.json") + "\"") { UseShellExecute = false }))
+            {
+                Assert.True(WaitUntil(() => File.Exists(port)), "the stand-in pad did not start");
+                using (Process service = Process.Start(info))
+                {
+                    try
+                    {
+                        Assert.True(WaitUntil(() => config.Get3appsValue("Devices", "DebitPad|UniqueId", "") != "", 240), "the pad's data was not captured");
+                        foreach (var key in expected)
+                            Assert.Equal(key.Value, config.Get3appsValue("Devices", "DebitPad|" + key.Key, ""));
+                    }
+                    finally
+                    {
+                        StopService(service);
+                        pad.Kill();
+                        config.Write3appsValue("Devices", "DebitPad|ShortName", null);
+                        config.Write3appsValue("Directories", "Data", shippedData);
+                    }
+                }
+            }
         }
     }
 }
