@@ -184,13 +184,13 @@ namespace BackEnd.Tests
         {
             Assert.NotNull(Settings.WindowsFolder);
             IniHelper.WriteIniFileString(Path.Combine(PathHelper.GetProductDataPath(), "Settings.ini"), "Settings", "CheckInSeconds", "");
-            while (TaskListQueue.Dequeue() != null) { }
+            TaskTypeTests.Queued();
             new TaskList("test-" + Guid.NewGuid());
             int synced = 0;
-            for (TaskListMessage m; (m = TaskListQueue.Dequeue()) != null; )
+            foreach (boTaskListMessage m in TaskTypeTests.Queued())
             {
                 boTaskListEntry created = new boTaskListEntry();
-                created.FromString(m.GetBO().TaskListEntryString);
+                created.FromString(m.TaskListEntryString);
                 if (created.TaskName != "StatusSync" && created.TaskName != "ZZQueueSync") continue;
                 Assert.Equal(60, created.GetScheduleObject().RunEveryValue);
                 synced++;
@@ -241,7 +241,7 @@ namespace BackEnd.Tests
             _servers = servers;
         }
 
-        static System.Collections.Generic.List<boTaskListMessage> Queued()
+        internal static System.Collections.Generic.List<boTaskListMessage> Queued()
         {
             System.Collections.Generic.List<boTaskListMessage> queued = new System.Collections.Generic.List<boTaskListMessage>();
             for (TaskListMessage m; (m = TaskListQueue.Dequeue()) != null; )
