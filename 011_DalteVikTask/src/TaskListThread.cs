@@ -91,7 +91,8 @@ namespace DalteVik.Task
 
 			try
 			{
-				if (System.Threading.Thread.CurrentThread.Name == null) System.Threading.Thread.CurrentThread.Name = "TaskListThread." + bo.TaskName + "(" + bo.TaskType + ")";
+				try { System.Threading.Thread.CurrentThread.Name = "TaskListThread." + bo.TaskName + "(" + bo.TaskType + ")"; }
+				catch (System.InvalidOperationException) { }
 				TaskListMessage taskListMessage = task.DoWork();
 				if (taskListMessage != null) TaskListQueue.Enqueue(taskListMessage);
 			}
