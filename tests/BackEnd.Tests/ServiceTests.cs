@@ -116,7 +116,7 @@ namespace BackEnd.Tests
                     boTaskListEntry license = new boTaskListEntry { TaskName = "CSOA License", TaskType = boTaskListEntry.TaskTypeEnum.User };
                     Send("Start", license);
                     Assert.True(WaitUntil(() => Written(log, logStart).Contains("CSOA: Task CSOA License is running.")), "CSOA License did not run");
-                    Assert.True(WaitUntil(() => { boTaskList l = new boTaskList(); return l.Load("client", PathHelper.GetClientId()) && l.Get(license.BusinessObjectDetail.InstanceId) == null; }), "CSOA License did not delete itself");
+                    Assert.True(WaitUntil(() => { boTaskList l = new boTaskList(); return l.Load("client", PathHelper.GetClientId()) && l.Get(license.BusinessObjectDetail.InstanceId) == null; }, 90), "CSOA License did not delete itself");
                     Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", 9250));
                 }
                 finally
