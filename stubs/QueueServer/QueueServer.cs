@@ -6,7 +6,8 @@
 // (XXQUE, XXECO, XXHEL) and CSOA requests (XXEXE, XXCBQ, XXCBR) and hands long replies out in parts.
 // Queue requests (system_id=...|request=...|...) are answered in the JSON the client parses, from
 // the data file: {"settings": {id: value}, "queue": [queue entries, each with a "file" or
-// "patch": {protocol, user, password, directory, name, installer, fail_after_minutes}],
+// "patch": {protocol, user, password, directory, name, installer, fail_after_minutes, reboot_before,
+// kill_before, reboot_after}],
 // "file_root": folder that the FTP server serves, "program_error": text}. File sizes and MD5s are
 // computed from file_root. A station action (StationAcquirePOST, StationInstallPOST) is answered from
 // the queue entry with that queue_action (and product_id). What each entry went through is kept in memory for the run; every
@@ -313,6 +314,8 @@ class QueueServer
                 if (install == null) return Error("no file for queue entry " + seq);
                 reply["installer"] = install["installer"] ?? "";
                 reply["fail_after_minutes"] = install["fail_after_minutes"] ?? 0;
+                foreach (string flag in new[] { "reboot_before", "kill_before", "reboot_after" })
+                    reply[flag] = install[flag] ?? false;
                 reply["file_name"] = install["name"];
                 AddSizeAndHash(reply, data, install);
                 reply.Remove("file_size");

@@ -68,6 +68,45 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void QueueSyncRebootsBeforeOrAfterAnInstallAsTheServerAsks()
+        {
+            File.WriteAllText(Path.Combine(_servers.FtpRoot, "pub", "pos-1.0.msi"), "package " + Guid.NewGuid());
+            string outside = Path.Combine(Run.NewFolder(), "outside.log");
+            Environment.SetEnvironmentVariable("OUTSIDE_PROGRAM_LOG", outside);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Run.Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            boTaskListEntry task = new boTaskListEntry { TaskName = TaskZZQueueSync.TaskName, ParameterObjectString = new boParamZZQueueSync().ToString() };
+
+            // Rebooting before the install: no install, and the entry after it waits for the next run.
+            JObject before = Entry(401, 107, "pos-1.0.msi");
+            before["file"]["reboot_before"] = true;
+            _servers.SetData(new JObject { ["settings"] = new JObject { ["CheckInSeconds"] = "0" }, ["queue"] = new JArray(before, Entry(402, 108, "pos-1.0.msi")) });
+            GetSettings();
+            File.Delete(Path.Combine(PathHelper.GetProductDataPath(), "LocalQueue.json"));
+            new TaskZZQueueSync(task).DoWork();
+            string log = _servers.ServerLog();
+            Assert.Contains("queue entry 401 rebooting", log);
+            Assert.Contains("request=LogAuditPUT|log_message=%%% Rebooting Station before installing pos-1.0.msi %%%", log);
+            Assert.DoesNotContain("queue entry 402", log);
+            Assert.False(File.Exists(outside));
+            Assert.Equal("402", TaskWorker.GetLocalQueueForStatus());
+            Assert.Equal("-1", TaskWorker.GetLocalItemInProgress());
+
+            // Closing the POS programs before the install and rebooting after it.
+            JObject after = Entry(403, 109, "pos-1.0.msi");
+            after["file"]["kill_before"] = true;
+            after["file"]["reboot_after"] = true;
+            _servers.SetData(new JObject { ["settings"] = new JObject { ["CheckInSeconds"] = "0" }, ["queue"] = new JArray(after) });
+            GetSettings();
+            new TaskZZQueueSync(task).DoWork();
+            log = _servers.ServerLog();
+            Assert.Contains("log_message=%%% No Eagle tasks to terminate %%%", log);
+            Assert.Single(Run.Lines(outside));
+            int completed = log.IndexOf("queue entry 403 9000");
+            Assert.True(completed > 0, log);
+            Assert.True(log.IndexOf("log_message=%%% Rebooting Station after installing pos-1.0.msi %%%", completed) > 0, log);
+        }
+
+        [Fact]
         public void AFutureEntryWaitsInTheLocalQueueAndTheStatusSaysWaiting()
         {
             JObject later = Entry(301, 106, "later-1.0.msi");

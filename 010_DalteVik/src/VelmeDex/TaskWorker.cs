@@ -9,6 +9,7 @@ using DalteVik.Catapult;
 using DalteVik.CommonLibrary;
 using DalteVik.Helper;
 using Newtonsoft.Json;
+using Org.Mentalis.Utilities;
 using Renci.SshNet;
 
 namespace DalteVik.VelmeDex
@@ -26,6 +27,7 @@ namespace DalteVik.VelmeDex
         private IZZService _zzs;
         private IZZLog _zzLog;
         private IManifestHeler _manifestHelper;
+        private string _rebootReason; // set when the install asks for a reboot: no entry is worked after it
 
         public TaskWorker(IZZService zzs, IZZLog zzLog, IManifestHeler manifestHelper)
         {
@@ -163,7 +165,7 @@ namespace DalteVik.VelmeDex
 
         /// <summary>
         /// Gets the queue (the whole queue again when there is no local copy), then works each
-        /// entry that is due, in the order of its schedule.
+        /// entry that is due, in the order of its schedule, until an install asks for a reboot.
         /// </summary>
         public void DoWork()
         {
@@ -189,6 +191,11 @@ namespace DalteVik.VelmeDex
                     EagleLog.Write(ex);
                     _zzLog.ErrorLog("Queue entry " + entry.queue_sequence + " failed: " + ex.Message);
                     Complete(entry, QueueEntryStatus.Failed);
+                }
+                if (_rebootReason != null)
+                {
+                    Reboot(_rebootReason);
+                    break;
                 }
             }
         }
@@ -223,10 +230,17 @@ namespace DalteVik.VelmeDex
             queue.Save();
         }
 
+        /// <summary>
+        /// Posts the entry's end (an entry already posted as rebooting is not completed) and takes it
+        /// out of the local queue.
+        /// </summary>
         private void Complete(QueueGetResponse.Queue_Entry entry, QueueEntryStatus status)
         {
-            ZZServiceProvider.QueueCompletePost(_zzs, _zzLog, entry.queue_sequence, status);
-            _zzLog.AuditLog("Queue entry " + entry.queue_sequence + " completed: " + status);
+            if (status != QueueEntryStatus.Rebooting)
+            {
+                ZZServiceProvider.QueueCompletePost(_zzs, _zzLog, entry.queue_sequence, status);
+                _zzLog.AuditLog("Queue entry " + entry.queue_sequence + " completed: " + status);
+            }
             LocalQueue queue = LocalQueue.Load();
             queue.entries.RemoveAll(e => e.queue_sequence == entry.queue_sequence);
             queue.in_progress = -1;
@@ -241,7 +255,8 @@ namespace DalteVik.VelmeDex
 
         /// <summary>
         /// Downloads the entry's file into newsoft, runs its installer, and moves it to cursoft once
-        /// it has installed.
+        /// it has installed. The server may ask for a reboot instead of the install, for the POS
+        /// programs to be closed before it, or for a reboot after it.
         /// </summary>
         private QueueEntryStatus Install(QueueGetResponse.Queue_Entry entry)
         {
@@ -263,6 +278,14 @@ namespace DalteVik.VelmeDex
                 return QueueEntryStatus.Failed;
             if (install.cancel_requested)
                 return QueueEntryStatus.CancelCompleted;
+            if (install.reboot_before)
+            {
+                ZZServiceProvider.QueueRebootingPost(_zzs, _zzLog, entry.queue_sequence);
+                _rebootReason = "before installing " + Path.GetFileName(file);
+                return QueueEntryStatus.Rebooting;
+            }
+            if (install.kill_before)
+                CloseEagleApps();
             if (!string.IsNullOrEmpty(install.file_md5_hash) && !HasMd5(file, install.file_md5_hash))
                 return QueueEntryStatus.FailInvalid;
 
@@ -284,8 +307,34 @@ namespace DalteVik.VelmeDex
                 if (File.Exists(installed))
                     File.Delete(installed);
                 File.Move(file, installed);
+                if (install.reboot_after)
+                    _rebootReason = "after installing " + Path.GetFileName(file);
             }
             return status;
+        }
+
+        private void CloseEagleApps()
+        {
+            List<ProcessKillResult> results = new ProcessKiller().CloseEagleApps(true);
+            if (results.Count == 0)
+            {
+                EagleLog.Write("%%% No Eagle tasks to terminate %%%", EagleLog.LogEntryType.Information);
+                _zzLog.AuditLog("%%% No Eagle tasks to terminate %%%");
+            }
+            foreach (ProcessKillResult result in results)
+            {
+                string message = string.Format("%%% Terminate Eagle {0} {1} - {2} %%%", result.type, result.name, result.isKilled ? "Successed" : "Failed");
+                EagleLog.Write(message, EagleLog.LogEntryType.Information);
+                _zzLog.AuditLog(message);
+            }
+        }
+
+        private void Reboot(string reason)
+        {
+            string message = "%%% Rebooting Station " + reason + " %%%";
+            EagleLog.Write(message, EagleLog.LogEntryType.Information);
+            _zzLog.AuditLog(message);
+            WindowsController.ExitWindows(RestartOptions.Reboot, true);
         }
 
         /// <summary>
