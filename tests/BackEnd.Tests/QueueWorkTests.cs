@@ -77,22 +77,22 @@ namespace BackEnd.Tests
             boTaskListEntry task = new boTaskListEntry { TaskName = TaskZZQueueSync.TaskName, ParameterObjectString = new boParamZZQueueSync().ToString() };
 
             // Rebooting before the install: no install, and the entry after it waits for the next run.
-            JObject before = Entry(401, 107, "pos-1.0.msi");
+            JObject before = Entry(211, 107, "pos-1.0.msi");
             before["file"]["reboot_before"] = true;
-            _servers.SetData(new JObject { ["settings"] = new JObject { ["CheckInSeconds"] = "0" }, ["queue"] = new JArray(before, Entry(402, 108, "pos-1.0.msi")) });
+            _servers.SetData(new JObject { ["settings"] = new JObject { ["CheckInSeconds"] = "0" }, ["queue"] = new JArray(before, Entry(212, 108, "pos-1.0.msi")) });
             GetSettings();
             File.Delete(Path.Combine(PathHelper.GetProductDataPath(), "LocalQueue.json"));
             new TaskZZQueueSync(task).DoWork();
             string log = _servers.ServerLog();
-            Assert.Contains("queue entry 401 rebooting", log);
+            Assert.Contains("queue entry 211 rebooting", log);
             Assert.Contains("request=LogAuditPUT|log_message=%%% Rebooting Station before installing pos-1.0.msi %%%", log);
-            Assert.DoesNotContain("queue entry 402", log);
+            Assert.DoesNotContain("queue entry 212", log);
             Assert.False(File.Exists(outside));
-            Assert.Equal("402", TaskWorker.GetLocalQueueForStatus());
+            Assert.Equal("212", TaskWorker.GetLocalQueueForStatus());
             Assert.Equal("-1", TaskWorker.GetLocalItemInProgress());
 
             // Closing the POS programs before the install and rebooting after it.
-            JObject after = Entry(403, 109, "pos-1.0.msi");
+            JObject after = Entry(213, 109, "pos-1.0.msi");
             after["file"]["kill_before"] = true;
             after["file"]["reboot_after"] = true;
             _servers.SetData(new JObject { ["settings"] = new JObject { ["CheckInSeconds"] = "0" }, ["queue"] = new JArray(after) });
@@ -101,7 +101,7 @@ namespace BackEnd.Tests
             log = _servers.ServerLog();
             Assert.Contains("log_message=%%% No Eagle tasks to terminate %%%", log);
             Assert.Single(Run.Lines(outside));
-            int completed = log.IndexOf("queue entry 403 9000");
+            int completed = log.IndexOf("queue entry 213 9000");
             Assert.True(completed > 0, log);
             Assert.True(log.IndexOf("log_message=%%% Rebooting Station after installing pos-1.0.msi %%%", completed) > 0, log);
         }
