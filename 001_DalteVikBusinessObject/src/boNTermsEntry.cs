@@ -23,7 +23,9 @@ namespace DalteVik.BusinessObject
             }
             else
             {
-                string[] tokens = value.Split(new char[] { '#' }, 3);
+                // An active record has one # before its comment, an inactive one a leading # too;
+                // the comment keeps any # of its own.
+                string[] tokens = value.Split(new char[] { '#' }, value.StartsWith("#") ? 3 : 2);
                 boNTermsEntry n = new boNTermsEntry();
                 n.IsActive = !value.StartsWith("#");
 

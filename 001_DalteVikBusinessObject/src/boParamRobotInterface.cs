@@ -21,7 +21,7 @@ namespace DalteVik.BusinessObject
 		/// <summary>
 		/// Constructor
 		/// </summary>
-		public boParamRobotInterface() : base(BusinessObjectType.ParamClientStatus, 1, "Parameters for Robot Interface")
+		public boParamRobotInterface() : base(BusinessObjectType.ParamRobotInterface, 1, "Parameters for Robot Interface")
 		{
 		}
 			

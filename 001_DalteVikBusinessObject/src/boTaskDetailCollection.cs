@@ -45,7 +45,7 @@ namespace DalteVik.BusinessObject
 			if (!result)
 			{
 				// Retry once
-				base.Save(DataFolder, BucketId);
+				result = base.Save(DataFolder, BucketId);
 			}
 			return(result);
 		}					

@@ -68,7 +68,7 @@ namespace DalteVik.BusinessObject
                 }
                 else
                 {
-                    result = result + ", After " + StartTime.ToLongTimeString() + " tomorrow";
+                    result = result + ", After " + StartTime.ToLongTimeString() + (StartTime.Date == DateTime.Now.Date.AddDays(1) ? " tomorrow" : " on " + StartTime.ToShortDateString());
                 }
             }
             else

@@ -223,14 +223,16 @@ namespace DalteVik
         /// </summary>
         public static string[] GetInput(string[] controls)
         {
-            FormInput f = new FormInput(controls);
-            if (f.ShowDialog() == DialogResult.OK)
+            using (FormInput f = new FormInput(controls))
             {
-                f.Close();
-                return f.resultArray;
+                if (f.ShowDialog() == DialogResult.OK)
+                {
+                    f.Close();
+                    return f.resultArray;
+                }
+                else
+                    return new string[0];
             }
-            else
-                return new string[0];
         }
 
 

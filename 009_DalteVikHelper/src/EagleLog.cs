@@ -88,34 +88,38 @@ namespace DalteVik.Helper
         {
             bool doLog = false;
 
-            if (exceptionsLoggedByNameDT.ContainsKey(ex.GetType().Name))
+            // Threads that log at the same time take turns with the counts.
+            lock (exceptionsLoggedByNameDT)
             {
-                DateTime lastLoggedTime = exceptionsLoggedByNameDT[ex.GetType().Name];
-                TimeSpan span = DateTime.Now - lastLoggedTime;
-                if (span.TotalMinutes > exceptionLogTimeout)
+                if (exceptionsLoggedByNameDT.ContainsKey(ex.GetType().Name))
                 {
-                    doLog = true;
-                    exceptionsLoggedByNameDT[ex.GetType().Name] = DateTime.Now;
+                    DateTime lastLoggedTime = exceptionsLoggedByNameDT[ex.GetType().Name];
+                    TimeSpan span = DateTime.Now - lastLoggedTime;
+                    if (span.TotalMinutes > exceptionLogTimeout)
+                    {
+                        doLog = true;
+                        exceptionsLoggedByNameDT[ex.GetType().Name] = DateTime.Now;
+                    }
+                    else
+                    {
+                        int cnt = exceptionsLoggedByNameCount[ex.GetType().Name];
+                        cnt++;
+                        exceptionsLoggedByNameCount[ex.GetType().Name] = cnt;
+                    }
                 }
                 else
                 {
-                    int cnt = exceptionsLoggedByNameCount[ex.GetType().Name];
-                    cnt++;
-                    exceptionsLoggedByNameCount[ex.GetType().Name] = cnt;
+                    exceptionsLoggedByNameDT.Add(ex.GetType().Name, DateTime.Now);
+                    exceptionsLoggedByNameCount.Add(ex.GetType().Name, 1);
+                    doLog = true;
                 }
-            }
-            else
-            {
-                exceptionsLoggedByNameDT.Add(ex.GetType().Name, DateTime.Now);
-                exceptionsLoggedByNameCount.Add(ex.GetType().Name, 1);
-                doLog = true;
-            }
 
 
-            if (doLog)
-            {
-                EagleLog.Write("(" + exceptionsLoggedByNameCount[ex.GetType().Name].ToString() + ") " + ex.ToString(), LogEntryType.Exception);
-                exceptionsLoggedByNameCount[ex.GetType().Name] = 1;
+                if (doLog)
+                {
+                    EagleLog.Write("(" + exceptionsLoggedByNameCount[ex.GetType().Name].ToString() + ") " + ex.ToString(), LogEntryType.Exception);
+                    exceptionsLoggedByNameCount[ex.GetType().Name] = 1;
+                }
             }
 
         }

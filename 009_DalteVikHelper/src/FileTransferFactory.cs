@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using Renci.SshNet.Common;
 namespace DalteVik.Helper
 {
     public static class FileTransferFactory
@@ -13,6 +15,7 @@ namespace DalteVik.Helper
 
 
         static object Locker = new object();
+        static object KnownHostsLocker = new object();
         public static bool UseSecureFtp = false;
         public static IFileTransfer GetFileTransferObject()
         {
@@ -106,6 +109,25 @@ namespace DalteVik.Helper
                     return null;
                 }
 
+            }
+        }
+
+        /// <summary>
+        /// Trusts an SFTP server's host key only if it is the key that host showed first: the first
+        /// key of each host is kept in sftp_known_hosts in the product data folder.
+        /// </summary>
+        public static void CheckHostKey(string host, HostKeyEventArgs e)
+        {
+            lock (KnownHostsLocker)
+            {
+                string file = Path.Combine(PathHelper.GetProductDataPath(), "sftp_known_hosts");
+                string entry = host + " " + e.HostKeyName + " " + Convert.ToBase64String(e.HostKey);
+                string known = File.Exists(file) ? Array.Find(File.ReadAllLines(file), line => line.StartsWith(host + " ")) : null;
+                if (known == null)
+                    File.AppendAllText(file, entry + Environment.NewLine);
+                e.CanTrust = known == null || known == entry;
+                if (!e.CanTrust)
+                    EagleLog.Write("SFTP host " + host + " shows a key other than the one kept in " + file + "; it is refused", EagleLog.LogEntryType.Exception);
             }
         }
 

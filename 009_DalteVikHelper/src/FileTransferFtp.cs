@@ -170,8 +170,7 @@ namespace DalteVik.Helper
                 if (_trace) { EagleLog.Write("Ftp RemoveDirectory: " + HostPath, EagleLog.LogEntryType.Debug); }
                 if (Recursive)
                 {
-                    RemoveDirectoryRecurse(HostPath);
-                    return true;
+                    return RemoveDirectoryRecurse(HostPath);
                 }
                 return FtpWebRequestor(HostPath, "RMD");
             }
@@ -203,13 +202,14 @@ namespace DalteVik.Helper
                     tmpPath += hostPath[i];
                     tmpPath += "/";
                 }
-                hostFile = hostPath[hostPath.Length - 1];
             }
+            hostFile = hostPath[hostPath.Length - 1];
 
             List<string> Dirs;
             ListDirectories(tmpPath, out Dirs);
 
-            if (Dirs.Contains(hostFile))
+            // When the folder does not list, the delete is tried and tells.
+            if (Dirs == null || Dirs.Contains(hostFile))
             {
                 pathFound = FtpWebRequestor(HostPath, "DELE");
             }
@@ -267,7 +267,7 @@ namespace DalteVik.Helper
         /// Delete and directory and all contents on FTP server.
         /// </summary>
         /// <param name="path">Directory path to remove.</param>
-        private void RemoveDirectoryRecurse(string path)
+        private bool RemoveDirectoryRecurse(string path)
         {
             List<string> files;
             if (ListDirectories(path, out files))
@@ -284,10 +284,16 @@ namespace DalteVik.Helper
                             DeleteFile(path + "/" + file + "/" + subFile);
                         }
                     }
+                    else
+                    {
+                        // Not a folder that lists: a file.
+                        DeleteFile(path + "/" + file);
+                        continue;
+                    }
                     RemoveDirectoryRecurse(path + "/" + file);
                 }
             }
-            RemoveDirectory(path);
+            return RemoveDirectory(path);
         }
 
          #region Webrequest Private functions
@@ -401,7 +407,7 @@ namespace DalteVik.Helper
                     }
 
                     FtpWebResponse ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
-                    if (ftpResponse.BannerMessage.Contains("Microsoft")) { _microsoftFTPServer = true; }
+                    if (ftpResponse.BannerMessage != null && ftpResponse.BannerMessage.Contains("Microsoft")) { _microsoftFTPServer = true; }
                     if (ftpResponse != null)
                     {
                         // these methods return a result that i am interested in

@@ -54,7 +54,11 @@ namespace DalteVik.Helper
                     var connectionInfo = new ConnectionInfo(_host, 22, _ec.GetFtpUserName(_connectTo), authMethods);
 
                     _sftp = new SftpClient(connectionInfo);
-
+                    _sftp.HostKeyReceived += (sender, e) => FileTransferFactory.CheckHostKey(_host, e);
+                }
+                // A client that was disconnected, or whose earlier connect failed, connects again.
+                if (!_sftp.IsConnected)
+                {
                     _sftp.Connect();
                 }
                 if (_trace)
@@ -252,9 +256,7 @@ namespace DalteVik.Helper
                 }
                 if (Recursive)
                 {
-                    RemoveDirectoryRecurse(HostPath);
-                    FileTransferFactory.ErrorCount = 0;
-                    return true;
+                    return RemoveDirectoryRecurse(HostPath);
                 }
                 try
                 {
@@ -426,7 +428,7 @@ namespace DalteVik.Helper
                 }
                 try
                 {
-                    using (var fileStream = File.OpenWrite(FilePath))
+                    using (var fileStream = File.Create(FilePath))
                     {
                         _sftp.DownloadFile(HostPath, fileStream);
                     }
@@ -436,7 +438,7 @@ namespace DalteVik.Helper
                     Disconnect();
                     System.Threading.Thread.Sleep(1000);
                     Connect();
-                    using (var fileStream = File.OpenWrite(FilePath))
+                    using (var fileStream = File.Create(FilePath))
                     {
                         _sftp.DownloadFile(HostPath, fileStream);
                     }
@@ -467,7 +469,7 @@ namespace DalteVik.Helper
         {
         }
     
-        private void RemoveDirectoryRecurse(string path)
+        private bool RemoveDirectoryRecurse(string path)
         {
         List<string> subdirs;
         if(ListDirectories(path, out subdirs))
@@ -476,6 +478,12 @@ namespace DalteVik.Helper
             {
                 if (String.IsNullOrEmpty(subdir))
                     continue;
+                // The listing holds files as well as folders.
+                if (!_sftp.GetAttributes(path + "/" + subdir).IsDirectory)
+                {
+                    DeleteFile(path + "/" + subdir);
+                    continue;
+                }
                 List<string> names;
                 if(ListDirectories(path + "/" + subdir, out names))
                 {
@@ -489,7 +497,7 @@ namespace DalteVik.Helper
                 RemoveDirectoryRecurse(path + "/" + subdir);
             }
         }
-        RemoveDirectory(path);
+        return RemoveDirectory(path);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace DalteVik.Helper
     public class IniHelper
     {
         [DllImport("KERNEL32.DLL", CallingConvention = CallingConvention.StdCall, SetLastError = true, ExactSpelling = true, EntryPoint = "GetPrivateProfileStringW", CharSet = CharSet.Unicode)]
-        private static extern int GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, string lpReturnString, int nSize, string lpFilename);
+        private static extern int GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, StringBuilder lpReturnString, int nSize, string lpFilename);
 
         /// <summary>
         /// Extracts a string value from an INI format config file with a specified section and key.
@@ -26,12 +26,12 @@ namespace DalteVik.Helper
         private static extern bool WritePrivateProfileString(string lpAppName, string lpKeyName, string lpString, string lpFilename);
 
         /// <summary>
-        /// Remove a string value from an INI format config file by key.
+        /// Remove a string value from an INI format config file by key: a null value removes the key.
         /// </summary>
         public static bool DeleteIniFileString(string iniFile, string category, string key)
         {
             IniHelper obj = new IniHelper();
-            return (obj._WriteIniFileString(iniFile, category, key, ""));
+            return (obj._WriteIniFileString(iniFile, category, key, null));
         }
 
         /// <summary>
@@ -48,11 +48,11 @@ namespace DalteVik.Helper
         /// </summary>
         private string _GetIniFileString(string iniFile, string category, string key, string defaultValue)
         {
-            string str1 = new string(' ', 1024);
+            StringBuilder str1 = new StringBuilder(1024);
 
             GetPrivateProfileString(category, key, defaultValue, str1, 1024, iniFile);
 
-            return str1.Split(new char[] { '\0' })[0];
+            return str1.ToString().Split(new char[] { '\0' })[0];
         }
 
         [DllImport("kernel32.dll")]

@@ -50,10 +50,9 @@ namespace DalteVik.Helper
             String catDate = "";
             try
             {
-                // There is no empty check here; a null path makes Path.Combine throw, and the
-                // catch turns that into an empty string.
+                // An empty path would name catversion.exe in the working folder: it has no date.
                 String catfile = System.IO.Path.Combine(pathToBinaries, "catversion.exe");
-                if (System.IO.File.Exists(catfile))
+                if (!String.IsNullOrEmpty(pathToBinaries) && System.IO.File.Exists(catfile))
                 {
                     // Local last-write time in a sortable 24-hour format, the same format the OCX
                     // date method uses.
@@ -126,9 +125,10 @@ namespace DalteVik.Helper
                     if (!String.IsNullOrEmpty(_loc.ToString()))
                     {
                         String _path = _loc.ToString();
-                        // Drops the first and last characters, the quotes around a quoted
-                        // executable path, before GetDirectoryName reduces it to its folder.
-                        String _execFile = _path.Substring(1, _path.Length - 2);
+                        // A quoted executable path is taken from between its quotes, so arguments
+                        // after it are left out; an unquoted one is taken whole. GetDirectoryName
+                        // then reduces it to its folder.
+                        String _execFile = _path.StartsWith("\"") ? _path.Substring(1, _path.IndexOf('"', 1) - 1) : _path;
                         _execFile = Path.GetDirectoryName(_execFile);
                         webpath = _execFile;
                     }

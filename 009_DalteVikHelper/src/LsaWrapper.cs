@@ -133,7 +133,8 @@ namespace DalteVik.Helper
             // SIDs and is passed directly to LsaLookupSids for name translation.
             ret = Win32Sec.LsaLookupSids(lsaHandle, lsaInfo.Length, buffer, out pRefDomains, out pNames);
 
-            if (ret != 0)
+            // Some SIDs not mapped, e.g. of a deleted account, is a partial success, not a failure.
+            if (ret != 0 && ret != STATUS_SOME_NOT_MAPPED)
             {
                 if (ret == STATUS_ACCESS_DENIED)
                 {
@@ -373,6 +374,7 @@ namespace DalteVik.Helper
         private const uint STATUS_NO_MORE_ENTRIES = 0x8000001a;
         private const uint STATUS_NO_SUCH_PRIVILEGE = 0xc0000060;
         private const uint STATUS_OBJECT_NAME_NOT_FOUND = 0xc0000034;
+        private const uint STATUS_SOME_NOT_MAPPED = 0x00000107;
         private struct LSA_REFERENCED_DOMAIN_LIST
         {
             internal uint Entries;

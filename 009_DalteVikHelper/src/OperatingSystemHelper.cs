@@ -244,6 +244,7 @@ namespace DalteVik.Helper
                 pcUptime.BeginInit();
                 pcUptime.NextValue();
                 TimeSpan ts = TimeSpan.FromSeconds(pcUptime.NextValue());
+                pcUptime.Dispose();
                 DateTime bootTime = System.DateTime.Now.Subtract(ts);
                 return bootTime;
             }

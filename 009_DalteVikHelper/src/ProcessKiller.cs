@@ -231,7 +231,8 @@ namespace DalteVik.Helper
         {
             IntPtr iLastActivePopup = WindowHelper.GetWindow(ptr, 6);   //6 = GW_ENABLEDPOPUP
 
-            if (iLastActivePopup.ToInt32() != 0)
+            // Without an enabled popup the window itself comes back.
+            if (iLastActivePopup.ToInt32() != 0 && iLastActivePopup != ptr)
             {
                 sb.Append(string.Format("{0}{1}, {2}\r\n", (new string('\t', depth)), iLastActivePopup, "Active Dialog:"));
                 SubNumerateDesktopWindows(iLastActivePopup, sb, depth + 1, desc);
@@ -279,10 +280,18 @@ namespace DalteVik.Helper
                 Process p = Process.GetProcessById((int)pid);
                 String sModule = string.Empty;
 
-                if (p.MainModule.ModuleName != null)
-                    sModule = p.MainModule.ModuleName;
-                else
+                // A system or other-bitness process refuses its main module.
+                try
+                {
+                    if (p.MainModule.ModuleName != null)
+                        sModule = p.MainModule.ModuleName;
+                    else
+                        sModule = p.ProcessName;
+                }
+                catch (Exception)
+                {
                     sModule = p.ProcessName;
+                }
 
                 sDesc = " [(" + p.Id.ToString() + ") " + sModule + "]";
             }

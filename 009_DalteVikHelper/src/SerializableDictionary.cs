@@ -28,6 +28,7 @@ namespace DalteVik.Helper
             if (wasEmpty)
                 return;
 
+            int depth = reader.Depth;
             while (reader.NodeType != System.Xml.XmlNodeType.EndElement)
             {
                 try
@@ -51,6 +52,12 @@ namespace DalteVik.Helper
                 }
                 catch (Exception)
                 {
+                    // The node that failed, a whole item or another element, is passed over so
+                    // that the reading goes on with the next one.
+                    while (reader.Depth > depth && reader.Read()) { }
+                    if (reader.Depth == depth)
+                        reader.Skip();
+                    reader.MoveToContent();
                 }
             }
             reader.ReadEndElement();
@@ -85,6 +92,8 @@ namespace DalteVik.Helper
                     }
                     catch (Exception)
                     {
+                        // A key that cannot be written fails the write rather than leave it empty.
+                        throw;
                     }
 
                     writer.WriteEndElement();
@@ -96,7 +105,7 @@ namespace DalteVik.Helper
 
                         if (typeof(TValue) == typeof(string))
                         {
-                            valueSerializer.Serialize(writer, XmlHelper.SanitizeXmlString(value.ToString()), ns);
+                            valueSerializer.Serialize(writer, XmlHelper.SanitizeXmlString((string)(object)value), ns);
                         }
                         else
                         {
@@ -105,6 +114,8 @@ namespace DalteVik.Helper
                     }
                     catch (Exception)
                     {
+                        // A value that cannot be written fails the write rather than leave it empty.
+                        throw;
                     }
 
                     writer.WriteEndElement();

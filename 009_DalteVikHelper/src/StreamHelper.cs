@@ -16,7 +16,7 @@ namespace DalteVik.Helper
 
         public static void StreamToFile(Stream ReadStream, string WriteFile)
         {
-            Stream WriteStream = File.OpenWrite(WriteFile);
+            Stream WriteStream = File.Create(WriteFile);
             StreamToStream(ReadStream, WriteStream);
             WriteStream.Close();
             ReadStream.Close();

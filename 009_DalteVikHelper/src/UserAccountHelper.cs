@@ -254,7 +254,8 @@ namespace DalteVik.Helper
         {
             SecurityIdentifier adminSID = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
             NTAccount adminAccount = (NTAccount)adminSID.Translate(typeof(NTAccount));
-            string ret = adminAccount.Value.Replace("BUILTIN\\", String.Empty);
+            // The domain part, BUILTIN in English, has another name in other languages.
+            string ret = adminAccount.Value.Substring(adminAccount.Value.IndexOf('\\') + 1);
             return ret;
         }
 

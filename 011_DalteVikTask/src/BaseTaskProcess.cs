@@ -107,6 +107,7 @@ namespace DalteVik.Task
         internal void StopProcess(boTaskListEntry bo)
         {
             Process p;
+            bool stillRunning = false;
             if (IsRunning(bo, out p))
             {
                 p.CloseMainWindow();
@@ -119,11 +120,15 @@ namespace DalteVik.Task
                 if (!p.HasExited)
                 {
                     bo.CurrentState = boTaskListEntry.CurrentStateEnum.InProcess;
+                    stillRunning = true;
                 }
 
                 p.Close();
                 p.Dispose();
             };
+            // A process that would not end is still in process.
+            if (stillRunning)
+                return;
 
             if (!bo.Enabled)
             {

@@ -252,9 +252,12 @@ namespace DalteVik.Task
 						{
 							if (sched.RandomDelayEnabled)
 							{
-								Random rnd = new Random();
+								// The delay counts from this run's due time (the start time for a first run)
+								// and is drawn once for it: the same due time on this machine draws the same delay.
+								DateTime due = nextDateTime > sched.StartTime ? nextDateTime : sched.StartTime;
+								Random rnd = new Random(due.GetHashCode() ^ Environment.MachineName.GetHashCode());
 
-								if (sched.StartTime.AddMinutes(rnd.Next(sched.RandomDelayValue)) <= DateTime.Now)
+								if (due.AddMinutes(rnd.Next(sched.RandomDelayValue)) <= DateTime.Now)
 								{
 									return nextDateTime; //Able to run
 								}

@@ -35,16 +35,27 @@ namespace DalteVik.Task
                 string s = "%%% Rebooting Station per schedule at " + msg.StartTime.ToString("hh:mmtt").ToLower() + " (+ up to " + (msg.RandomDelayEnabled ? msg.RandomDelayValue : 0) + " minutes) %%%";
                 DalteVik.Helper.EagleLog.Write(s, EagleLog.LogEntryType.Information);
 
-                Catapult.EagleTcp eagleTcp = null;
-                eagleTcp = VelmeDex.ZZConnection.Connect();
-                Catapult.IZZService svc = Catapult.ServiceFactory.GetService(eagleTcp);
-                VelmeDex.IZZLog zzLog = new VelmeDex.ZZLog(svc);
-                zzLog.AuditLog(s);
+                // A server that cannot be reached misses the audit line; the reboot still happens.
+                try
+                {
+                    Catapult.EagleTcp eagleTcp = null;
+                    eagleTcp = VelmeDex.ZZConnection.Connect();
+                    Catapult.IZZService svc = Catapult.ServiceFactory.GetService(eagleTcp);
+                    VelmeDex.IZZLog zzLog = new VelmeDex.ZZLog(svc);
+                    zzLog.AuditLog(s);
+                }
+                catch (Exception ex)
+                {
+                    EagleLog.Write(ex);
+                }
 
                 System.Threading.Thread.Sleep(0);
                 WindowsController.ExitWindows(RestartOptions.Reboot, true);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                EagleLog.Write(ex);
+            }
             return null;
         }
     }

@@ -57,7 +57,10 @@ namespace DalteVik.Task
 
                     if (po.Printer.StartsWith("\\\\"))
                     {
-                        NetworkShare share = new NetworkShare(po.Printer, "PrintShareUser", "PASSWORD_PLACEHOLDER", false);
+                        // The share's account is a setting of the station; without one the service's own credentials are used.
+                        string shareUser = config.Get3appsValue("eConnect", "PrintShareUser", "");
+                        string sharePassword = config.Get3appsValue("eConnect", "PrintSharePassword", "");
+                        NetworkShare share = new NetworkShare(po.Printer, shareUser == "" ? null : shareUser, sharePassword == "" ? null : sharePassword, false);
                     }
 
                     // Send Test Page using GenericCommand

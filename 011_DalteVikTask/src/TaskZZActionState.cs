@@ -128,7 +128,9 @@ namespace DalteVik.Task
                     string actionFile = Path.Combine(curStage, res.file_name);
 
 
-                    if (IsInsideFolder(curStage, actionFile) && File.Exists(actionFile))
+                    // A zip is unpacked from newsoft; every other file runs from cursoft.
+                    bool isZip = Path.GetExtension(res.file_name).ToUpper() == ".ZIP";
+                    if (IsInsideFolder(curStage, actionFile) && File.Exists(isZip ? Path.Combine(newStage, res.file_name) : actionFile))
                     {
                         string extension = Path.GetExtension(res.file_name);
                         string installer = "";
@@ -136,7 +138,8 @@ namespace DalteVik.Task
                         switch (extension.ToUpper())
                         {
                             case ".EXE":
-                                installer = res.installer.Substring(res.installer.IndexOf(' ') + 1, res.installer.Length - (res.installer.IndexOf(' ') + 1));
+                                // The arguments follow the program's name; a name alone has none.
+                                installer = res.installer.IndexOf(' ') < 0 ? "" : res.installer.Substring(res.installer.IndexOf(' ') + 1, res.installer.Length - (res.installer.IndexOf(' ') + 1));
                                 const string SHD = "%SHD%";
                                 if (installer.Contains(SHD))
                                 {
@@ -243,9 +246,10 @@ namespace DalteVik.Task
                                 }
                                 if (gotZip)
                                 {
-                                    var exe = installer = res.installer.Substring(0, res.installer.IndexOf(' ')); ;
+                                    // The installer command is the program's name and then its arguments, if any.
+                                    var exe = installer = res.installer.IndexOf(' ') < 0 ? res.installer : res.installer.Substring(0, res.installer.IndexOf(' '));
                                     actionFile = Path.Combine(unzipFilePath, exe);
-                                    installer = res.installer.Substring(res.installer.IndexOf(' ') + 1, res.installer.Length - (res.installer.IndexOf(' ') + 1));
+                                    installer = res.installer.IndexOf(' ') < 0 ? "" : res.installer.Substring(res.installer.IndexOf(' ') + 1, res.installer.Length - (res.installer.IndexOf(' ') + 1));
                                     if (IsInsideFolder(unzipFilePath, actionFile))
                                     {
                                         ok = RunProcess(actionFile, installer, res.fail_after_minutes);
@@ -326,6 +330,13 @@ namespace DalteVik.Task
                                 }
                             }
                         }
+                    }
+                    else
+                    {
+                        // Nothing to install: the entry fails rather than wait for ever.
+                        EagleLog.Write("SationInstallPost seq " + res.queue_sequence + " file not found " + res.file_name);
+                        zzLog.ErrorLog("SationInstallPost seq " + res.queue_sequence + " file not found " + res.file_name);
+                        ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.Failed);
                     }
                 }
             }
@@ -529,7 +540,7 @@ namespace DalteVik.Task
                     ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.Completed);
                     filePath = targetPath;
 
-                    File.Copy(tempfile, filePath);
+                    File.Copy(tempfile, filePath, true);
                     File.Delete(tempfile);
                 }
                 else
@@ -585,7 +596,7 @@ namespace DalteVik.Task
         /// <param name="filePath">a file path whose drive letter selects the drive</param>
         /// <param name="drive">the drive letter of the particular file system</param>
         /// <param name="FreeSpace">the amount of free space left, in bytes</param>
-        /// <param name="MinimumSpace">the configured minimum free space value</param>
+        /// <param name="MinimumSpace">the configured minimum free space (FreeDiskMinimumGB), in bytes</param>
         public static void GetDiskSpace(string filePath, out string drive, out long FreeSpace, out long MinimumSpace)
         {
             // default the drive to C:\ in case we can't parse the filePath
@@ -620,7 +631,7 @@ namespace DalteVik.Task
             long.TryParse(keyValue, out minimumBase);
 
             FreeSpace = freeSpace;   // out parameter
-            MinimumSpace = minimumBase; // out parameter
+            MinimumSpace = minimumBase * 1024 * 1024 * 1024; // out parameter, gigabytes in bytes
         }
         public static bool DownloadECDState(IZZService zzs, IZZLog zzLog, ECDStationAcquirePostResponse res, string tempFilePath)
         {
@@ -688,6 +699,7 @@ namespace DalteVik.Task
                 string host = new EagleConfiguration().GetFTPHost(default(FileTransferFactory.ConnectTo));
 
                 SftpClient sftp = new SftpClient(host, userName, Password);
+                sftp.HostKeyReceived += (sender, e) => FileTransferFactory.CheckHostKey(host, e);
                 sftp.OperationTimeout = new TimeSpan(0, 0, Convert.ToInt32(ftpTimeoutSeconds));
                 sftp.Connect();
                 string remoteFileName = sourceDirectory + @"/" + sourceFile;

@@ -354,7 +354,7 @@ namespace DalteVik.Task
             }
 
             // The link and session are set up only when no shared link exists; later calls reuse
-            // them as they are. This method never changes isESOAConnected.
+            // them as they are. A link this method drops takes its session with it.
             if (etcp == null)
             {
                 etcp = new EagleTcp();
@@ -370,6 +370,16 @@ namespace DalteVik.Task
                     string esoaSessionConnect = ZZServiceCSOAProvider.GetESOASessionConnect();
 
                     ZZServerResponse response = provider.ProcesssESOAConnection(zzs, zzLog, esoaSessionConnect);
+                    // A refused session is not kept: the link is dropped and the error returned.
+                    string errorMessage;
+                    if (CSOAServiceTranslator.HasError(response.response, out errorMessage))
+                    {
+                        etcp.Disconnect();
+                        etcp = null;
+                        zzLog = null;
+                        zzs = null;
+                        return errorMessage;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -393,6 +403,7 @@ namespace DalteVik.Task
                     etcp = null;
                     zzLog = null;
                     zzs = null;
+                    isESOAConnected = false;
                     RequestIncrement(response.response);
                 }
 

@@ -38,6 +38,23 @@ namespace BackEnd.Tests
             boTaskListEntry entry = new boTaskListEntry { TaskName = "Reboot" };
             Assert.False(new boTaskList().FromString(entry.ToString()));
             Assert.True(new boTaskListEntry().FromString(entry.ToString()));
+            Assert.False(new boParamRobotInterface().FromString(new boParamClientStatus().ToString()));
+        }
+
+        [Fact]
+        public void AnElementThatIsNoItemIsPassedOverAndANullValueComesBackNull()
+        {
+            boTaskListEntry entry = new boTaskListEntry { TaskName = "Reboot", StatusString = null, CustomAction = "kept" };
+            string xml = entry.ToString();
+            int item = xml.IndexOf("<item>");
+            string changed = xml.Substring(0, item) + "<note>not an item</note>" + xml.Substring(item);
+            boTaskListEntry back = new boTaskListEntry();
+            System.Threading.Tasks.Task<bool> read = System.Threading.Tasks.Task.Run(() => back.FromString(changed));
+            Assert.True(read.Wait(10000), "the read did not end");
+            Assert.True(read.Result);
+            Assert.Equal("Reboot", back.TaskName);
+            Assert.Equal("kept", back.CustomAction);
+            Assert.Null(back.StatusString);
         }
     }
 }

@@ -12,7 +12,14 @@ namespace BackEnd.Tests
 {
     public class CsoaToolTests
     {
-        // A relay on the CSOA port that joins the Q-frames of each request and answers it in two R-frames.
+        // The relay's answer to a request: long enough for two R-frames, of 4000 characters and the rest.
+        static string Answer(int requestLength)
+        {
+            return "<R I=\"Y\" P=\"" + new string('p', 4000) + "\">" + requestLength + "</R>";
+        }
+
+        // A relay on the CSOA port that joins the Q-frames of each request and answers it in two R-frames:
+        // to one request the first frame comes in two pieces, to the next both frames come at once.
         static Thread Relay(TcpListener listener, int requests, StringBuilder received)
         {
             Thread relay = new Thread(() =>
@@ -36,15 +43,31 @@ namespace BackEnd.Tests
                             if (frame.Substring(1, 2) == frame.Substring(3, 2)) break;
                         }
                         lock (received) received.AppendLine(request.ToString());
-                        string answer = "<R I=\"Y\">" + request.Length + "</R>";
-                        socket.Send(Encoding.ASCII.GetBytes("R0102" + answer.Substring(0, 5)));
-                        Thread.Sleep(200);
-                        socket.Send(Encoding.ASCII.GetBytes("R0202" + answer.Substring(5)));
+                        string answer = Answer(request.Length);
+                        string frames = "R0102" + answer.Substring(0, 4000) + "R0202" + answer.Substring(4000);
+                        if (r % 2 == 0)
+                        {
+                            socket.Send(Encoding.ASCII.GetBytes(frames.Substring(0, 2000)));
+                            Thread.Sleep(200);
+                            socket.Send(Encoding.ASCII.GetBytes(frames.Substring(2000, 2005)));
+                            Thread.Sleep(200);
+                            socket.Send(Encoding.ASCII.GetBytes(frames.Substring(4005)));
+                        }
+                        else
+                            socket.Send(Encoding.ASCII.GetBytes(frames));
                         Thread.Sleep(200);
                     }
             });
             relay.Start();
             return relay;
+        }
+
+        // A send as the tool makes it, on a thread of its own, so that one that never ends fails the test.
+        static Thread Sending(string request, Action<string> answer)
+        {
+            Thread send = new Thread(() => new ViewCSOA().Send(request, answer)) { IsBackground = true };
+            send.Start();
+            return send;
         }
 
         [Fact]
@@ -58,14 +81,69 @@ namespace BackEnd.Tests
             Thread relay = Relay(listener, 2, received);
             try
             {
-                ViewCSOA view = new ViewCSOA();
                 string request = "<Q>" + new string('x', 4500) + "</Q>";
                 string first = null, second = null;
-                view.Send(request, answer => first = answer);
-                view.Send("<Q>short</Q>", answer => second = answer);
-                Assert.Equal("<R I=\"Y\">" + request.Length + "</R>", first);
-                Assert.Equal("<R I=\"Y\">12</R>", second);
+                Assert.True(Sending(request, answer => first = answer).Join(20000), "the send did not end");
+                Assert.True(Sending("<Q>short</Q>", answer => second = answer).Join(20000), "the send did not end");
+                Assert.Equal(Answer(request.Length), first);
+                Assert.Equal(Answer(12), second);
                 Assert.Contains(request, received.ToString());
+            }
+            finally
+            {
+                relay.Join(5000);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void TwoSendsAtOnceEachGetTheirOwnAnswer()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, new EagleConfiguration().GetCSOAHostPort());
+            listener.Start();
+            Thread relay = Relay(listener, 2, new StringBuilder());
+            try
+            {
+                string first = null, second = null;
+                Thread a = Sending("<Q>aaaa</Q>", answer => first = answer), b = Sending("<Q>bbbbbbbb</Q>", answer => second = answer);
+                Assert.True(a.Join(20000) && b.Join(20000), "a send did not end");
+                Assert.Equal(Answer(11), first);
+                Assert.Equal(Answer(15), second);
+            }
+            finally
+            {
+                relay.Join(5000);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void SendEndsWithAnErrorWhenTheRelayClosesBeforeTheAnswerIsWhole()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, new EagleConfiguration().GetCSOAHostPort());
+            listener.Start();
+            // The relay reads each request and closes: the first time at once, then after a frame that is not the last.
+            Thread relay = new Thread(() =>
+            {
+                for (int r = 0; r < 2; r++)
+                    using (Socket socket = listener.AcceptSocket())
+                    {
+                        socket.Receive(new byte[4005]);
+                        if (r == 1) socket.Send(Encoding.ASCII.GetBytes("R0102" + new string('p', 4000)));
+                        Thread.Sleep(200);
+                    }
+            });
+            relay.Start();
+            try
+            {
+                for (int r = 0; r < 2; r++)
+                {
+                    string answer = null;
+                    Assert.True(Sending("<Q/>", a => answer = a).Join(20000), "the send did not end");
+                    Assert.Contains("connection ended before the answer was complete", answer);
+                }
             }
             finally
             {
@@ -80,6 +158,10 @@ namespace BackEnd.Tests
             Assert.NotNull(Settings.WindowsFolder);
             string answer = null;
             new ViewCSOA().Send("<Q/>", a => answer = a);
+            Assert.Contains("ConnectionRefused", answer);
+            answer = null;
+            using (DalteVik.CSOATest.CSOAService service = new DalteVik.CSOATest.CSOAService())
+                service.send("<Q/>", a => answer = a);
             Assert.Contains("ConnectionRefused", answer);
             string log = Path.Combine(DalteVik.CSOATest.CSOAHelper.GetProductDataPath(), "csoa_" + DateTime.Now.ToString("yyyyMMdd") + ".log");
             Assert.Contains("CSOA Exception", File.ReadAllText(log));
@@ -225,6 +307,13 @@ namespace BackEnd.Tests
                 Assert.Equal("<Q>\r\n  <F I=\"A\">1</F>\r\n</Q>", Box(form, "RequestZZserver").Text.Replace(Environment.NewLine, "\r\n"));
                 Box(form, "RequestZZserver").Text = "<Q><F>";
                 Assert.Equal("<Q><F>", Box(form, "RequestZZserver").Text);
+                // Typing that makes the text well-formed formats it and leaves the caret where it was.
+                System.Windows.Forms.TextBox box = Box(form, "RequestZZserver");
+                box.Text = "<Q><F>1</F>";
+                box.SelectionStart = box.Text.Length;
+                box.SelectedText = "</Q>";
+                Assert.Equal("<Q>\r\n  <F>1</F>\r\n</Q>", box.Text.Replace(Environment.NewLine, "\r\n"));
+                Assert.Equal(15, box.SelectionStart);
                 format.PerformClick();
                 Box(form, "RequestZZserver").Text = "<Q><F I=\"A\">1</F></Q>";
                 Assert.Equal("<Q><F I=\"A\">1</F></Q>", Box(form, "RequestZZserver").Text);

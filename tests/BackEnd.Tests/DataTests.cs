@@ -8,6 +8,7 @@ using DalteVik.CommonLibrary;
 using DalteVik.Helper;
 using DalteVik.Queue;
 using DalteVik.Storage;
+using DalteVik.Task;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -34,8 +35,28 @@ namespace BackEnd.Tests
             Assert.True(status.Load("client", clientId));
             Assert.Equal(Environment.MachineName, status.ClientMachineName);
             Assert.Equal("127.0.0.1", status.EagleServerTCPIPAddress);
-            string[] uploaded = Directory.GetFiles(Path.Combine(_servers.FtpRoot, clientId, "logs"), "logFiles-*.zip");
+            string logs = Path.Combine(_servers.FtpRoot, clientId, "logs");
+            string[] uploaded = Directory.GetFiles(logs, "logFiles-*.zip");
             Assert.NotEmpty(uploaded);
+
+            // Unset, the time between sends stays a day and five logs are kept.
+            EagleConfiguration config = new EagleConfiguration();
+            config.Write3appsValue("eConnect", "SendLogInterval", null);
+            config.Write3appsValue("eConnect", "SendLogMaxFiles", null);
+            try
+            {
+                Thread.Sleep(1100);
+                Assert.True(new ClientStatus().Generate(clientId));
+                Assert.Equal(uploaded.Length, Directory.GetFiles(logs, "logFiles-*.zip").Length);
+                config.Write3appsValue("eConnect", "lastsendlog", DateTime.MinValue.ToString());
+                Assert.True(new ClientStatus().Generate(clientId));
+                Assert.NotEmpty(Directory.GetFiles(logs, "logFiles-*.zip"));
+            }
+            finally
+            {
+                config.Write3appsValue("eConnect", "SendLogInterval", "1440");
+                config.Write3appsValue("eConnect", "SendLogMaxFiles", "5");
+            }
         }
 
         [Theory]
@@ -48,6 +69,11 @@ namespace BackEnd.Tests
             try
             {
                 string queue = "client-" + Guid.NewGuid();
+                // A connection that was closed opens again, as the transfers' retries do.
+                IFileTransfer transfer = FileTransferFactory.GetFileTransferObject();
+                transfer.Disconnect();
+                Assert.True(transfer.Connect());
+                transfer.Disconnect();
                 QueueManager manager = new QueueManager();
                 Assert.True(manager.Connect());
                 Assert.True(manager.SendMessage(queue, QueueObject.Create("sender", "first", 1)));
@@ -76,14 +102,32 @@ namespace BackEnd.Tests
             manager.Disconnect();
         }
 
-        [Fact]
-        public void StorageObjectIsPutListedGotAndDeleted()
+        [Theory]
+        [InlineData("FTP")]
+        [InlineData("SFTP")]
+        public void StorageObjectIsPutListedGotAndDeleted(string protocol)
+        {
+            EagleConfiguration config = new EagleConfiguration();
+            config.Write3appsValue("eConnect", "LastProtocol", protocol);
+            try
+            {
+                StorageObjectIsPutListedGotAndDeletedOver(protocol == "FTP" ? _servers.FtpRoot : "/home/backend");
+            }
+            finally
+            {
+                config.Write3appsValue("eConnect", "LastProtocol", "FTP");
+            }
+        }
+
+        void StorageObjectIsPutListedGotAndDeletedOver(string root)
         {
             string bucket = "client-" + Guid.NewGuid();
             string data = Path.Combine(Run.NewFolder(), "data.bin");
             File.WriteAllText(data, "stored " + Guid.NewGuid());
             StorageManager storage = new StorageManager();
             Assert.True(storage.Connect());
+            // An object of a bucket that is not there is nothing to delete.
+            storage.DeleteStorageObject("client-" + Guid.NewGuid(), "report");
             Assert.True(storage.PutStorageObject(bucket, StorageObject.Create("report", data)));
             List<string> names;
             storage.ListObjectNames(bucket, out names);
@@ -95,9 +139,35 @@ namespace BackEnd.Tests
             storage.DeleteStorageObject(bucket, "report");
             storage.ListObjectNames(bucket, out names);
             Assert.Empty(names);
+            // A file at the top of the bucket goes with it.
+            File.WriteAllText(Path.Combine(root, bucket, "stray.txt"), "stray");
             storage.DeleteBucket(bucket);
-            Assert.False(Directory.Exists(Path.Combine(_servers.FtpRoot, bucket)));
+            Assert.False(Directory.Exists(Path.Combine(root, bucket)));
             storage.Disconnect();
+        }
+
+        [Fact]
+        public void SftpDownloadTrustsTheHostKeyItFirstSawAndNoOther()
+        {
+            string name = "sftp-" + Guid.NewGuid().ToString("N") + ".txt";
+            File.WriteAllText(Path.Combine("/home/backend", name), "over sftp");
+            string known = Path.Combine(PathHelper.GetProductDataPath(), "sftp_known_hosts");
+            string kept = File.Exists(known) ? File.ReadAllText(known) : null;
+            string folder = Run.NewFolder();
+            try
+            {
+                File.Delete(known);
+                Assert.True(TaskZZActionState.AquireSFTP(null, null, "/home/backend", name, "backend", "backend", Path.Combine(folder, "first"), 30));
+                Assert.Equal("over sftp", File.ReadAllText(Path.Combine(folder, "first")));
+                Assert.StartsWith("127.0.0.1 ", File.ReadAllText(known));
+                File.WriteAllText(known, "127.0.0.1 ssh-rsa " + Convert.ToBase64String(new byte[] { 1, 2, 3 }) + "\n");
+                Assert.False(TaskZZActionState.AquireSFTP(null, null, "/home/backend", name, "backend", "backend", Path.Combine(folder, "second"), 30));
+            }
+            finally
+            {
+                if (kept == null) File.Delete(known); else File.WriteAllText(known, kept);
+                File.Delete(Path.Combine("/home/backend", name));
+            }
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "First", "Second" }, config.Get3appKeys("Test").ToArray());
 
             config.Delete3AppsValue("Test", "Second");
-            Assert.Equal("", config.Get3appsValue("Test", "Second", "gone"));
+            Assert.Equal("gone", config.Get3appsValue("Test", "Second", "gone"));
             Assert.Equal(9231, config.GetBeakPort());
         }
 

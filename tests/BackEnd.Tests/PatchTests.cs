@@ -33,7 +33,7 @@ namespace BackEnd.Tests
             File.WriteAllLines(Path.Combine(folder, "command.3ec"), new[]
             {
                 "100|1.0|Test patch|tester|20200101|" + expires + "|0.0|1|9",
-                "1|IN|TEMP|" + key + "/patched.txt|patched.txt|O|" + md5,
+                "1|IN |TEMP|" + key + "/patched.txt|patched.txt|O|" + md5,
                 "2|3A|PatchTest|" + key + "|added",
                 "3|DE|TEMP|" + key + "/old.txt"
             });
@@ -49,12 +49,37 @@ namespace BackEnd.Tests
             Assert.NotNull(Settings.WindowsFolder);
             string key = "k" + Guid.NewGuid().ToString("N");
             PatchExecutor patch = new PatchExecutor(Patch("20991231", key));
+            // An older file stands where IN installs, beside a backup left by an earlier run.
+            string temp = new EagleConfiguration().Get3appsValue("Directories", "Temp", "");
+            File.WriteAllText(Path.Combine(temp, key, "patched.txt"), "older");
+            File.WriteAllText(Path.Combine(temp, key, "patched.txt.temp"), "left by an earlier run");
             Assert.True(patch.ValidateHeader());
             Assert.True(patch.Execute());
-            string temp = new EagleConfiguration().Get3appsValue("Directories", "Temp", "");
             Assert.Equal("patched " + key, File.ReadAllText(Path.Combine(temp, key, "patched.txt")));
+            Assert.False(File.Exists(Path.Combine(temp, key, "patched.txt.temp")));
             Assert.False(File.Exists(Path.Combine(temp, key, "old.txt")));
             Assert.Equal("added", new EagleConfiguration().Get3appsValue("PatchTest", key, ""));
+        }
+
+        [Fact]
+        public void AnEmptyOrShortStepOrACopyThatFailsItsHashFailsThePatch()
+        {
+            Assert.NotNull(Settings.WindowsFolder);
+            string key = "k" + Guid.NewGuid().ToString("N");
+            foreach (string[] steps in new[]
+            {
+                new string[0],
+                new[] { "100|1.0|Test patch|tester|20200101|20991231|0.0|1|9", "1|DE|TEMP" },
+                new[] { "100|1.0|Test patch|tester|20200101|20991231|0.0|1|9", "1|3A|PatchTest|" + key },
+                new[] { "100|1.0|Test patch|tester|20200101|20991231|0.0|1|9", "1|IN |TEMP|" + key + "/hashed.txt|patched.txt|O|0123456789abcdef0123456789abcdef" }
+            })
+            {
+                string folder = Patch("20991231", key);
+                File.WriteAllLines(Path.Combine(folder, "command.3ec"), steps);
+                Assert.False(new PatchExecutor(folder).Execute(), string.Join(" / ", steps));
+            }
+            string temp = new EagleConfiguration().Get3appsValue("Directories", "Temp", "");
+            Assert.False(File.Exists(Path.Combine(temp, key, "hashed.txt")));
         }
 
         [Fact]

@@ -49,6 +49,8 @@ namespace BackEnd.Tests
             });
             GetSettings();
             File.Delete(Path.Combine(PathHelper.GetProductDataPath(), "LocalQueue.json"));
+            // A longer file of the same name left in newsoft is replaced whole.
+            File.WriteAllText(Path.Combine(PathHelper.GetNewSoftPath(), "pos-1.0.msi"), new string('s', 200));
             string outside = Path.Combine(Run.NewFolder(), "outside.log");
             Environment.SetEnvironmentVariable("OUTSIDE_PROGRAM_LOG", outside);
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Run.Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
@@ -149,6 +151,8 @@ namespace BackEnd.Tests
             _servers.SetData(new JObject { ["settings"] = new JObject { ["Long"] = new string('x', 9000) }, ["queue"] = new JArray() });
             EagleTcp tcp = new EagleTcp();
             string status, code, flag;
+            Assert.True(tcp.Connect("127.0.0.1", Servers.QueuePort, false, true, false, out status, out code, out flag), status);
+            // Connecting again keeps the connection and the protocol it agreed.
             Assert.True(tcp.Connect("127.0.0.1", Servers.QueuePort, false, true, false, out status, out code, out flag), status);
             string response, preamble;
             string request = "system_id=test|request=SettingsGET|padding=" + new string('p', 5000);

@@ -133,6 +133,36 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void CommandChannelClosesAClientOnceItsMessageIsIn()
+        {
+            System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            DalteVik.Worker.WorkerLoopSocket channel = new DalteVik.Worker.WorkerLoopSocket(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, port));
+            channel.RunWorkerAsync();
+            try
+            {
+                System.Net.Sockets.TcpClient client = null;
+                for (int i = 0; client == null; i++)
+                {
+                    try { client = new System.Net.Sockets.TcpClient("127.0.0.1", port); }
+                    catch (System.Net.Sockets.SocketException) when (i < 100) { Thread.Sleep(100); }
+                }
+                using (client)
+                {
+                    client.Client.Send(System.Text.Encoding.ASCII.GetBytes("not a task list message\0"));
+                    client.Client.ReceiveTimeout = 10000;
+                    Assert.Equal(0, client.Client.Receive(new byte[16]));
+                }
+            }
+            finally
+            {
+                channel.CancelAsync();
+            }
+        }
+
+        [Fact]
         public void ServiceCapturesThePinPadsDataAtStartFromTheStandInPad()
         {
             // The station's device file names the pad's line settings; the stand-in pad sits on the port.

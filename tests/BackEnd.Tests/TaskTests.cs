@@ -122,6 +122,21 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ARandomDelayCountsFromTheDueTimeAndIsDrawnOnceForIt()
+        {
+            boTaskListSchedule delayed = Every30Minutes();
+            delayed.StartTime = DateTime.Today.AddDays(-100);
+            delayed.RandomDelayEnabled = true;
+            delayed.RandomDelayValue = 145000;
+            DateTime last = DateTime.Now.AddMinutes(-31);
+            for (int i = 0; i < 5; i++)
+            {
+                Assert.Equal(DateTime.MaxValue, Next(delayed, last));
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
+        [Fact]
         public void RunOnceRunsOnceItsStartHasPassedAndNotAgainTheSameDay()
         {
             boTaskListSchedule once = new boTaskListSchedule { ScheduleType = boTaskListSchedule.ScheduleTypeEnum.RunOnce, StartTime = DateTime.Now.AddDays(-1) };
@@ -422,7 +437,48 @@ namespace BackEnd.Tests
             Assert.Contains("queue entry 501 9000", log);
             Assert.Null(state);
             Assert.Contains("queue entry 502 9800", log);
+
+            // Staged again, the file takes the place of the one staged before.
+            File.WriteAllText(Path.Combine(_servers.FtpRoot, "pub", "stage-2.0.msi"), "again " + content);
+            TaskZZActionState.QueueActionStage(104, out staged);
+            Assert.Equal("again " + content, File.ReadAllText(staged));
             File.Delete(staged);
+        }
+
+        [Fact]
+        public void StageIsCancelledWhenItWouldLeaveLessThanTheMinimumFreeSpace()
+        {
+            File.WriteAllText(Path.Combine(_servers.FtpRoot, "pub", "big-2.0.msi"), "big");
+            _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject(), ["queue"] = new Newtonsoft.Json.Linq.JArray(StationEntry(505, "s-stage", 110, "big-2.0.msi")) });
+            EagleConfiguration config = new EagleConfiguration();
+            config.Write3appsValue("eConnect", "FreeDiskMinimumGB", "1000000");
+            try
+            {
+                string staged = "";
+                string log = ServerLogAfter(() => TaskZZActionState.QueueActionStage(110, out staged));
+                Assert.Null(staged);
+                Assert.Contains("queue entry 505 9802", log);
+            }
+            finally
+            {
+                config.Write3appsValue("eConnect", "FreeDiskMinimumGB", null);
+            }
+        }
+
+        [Fact]
+        public void ZipInstallUnpacksTheZipFromNewsoftAndRunsAnInstallerNamedWithoutArguments()
+        {
+            string zip = Path.Combine(PathHelper.GetNewSoftPath(), "zipped-2.0.zip"), folder = Run.NewFolder();
+            File.Copy(Path.Combine(Run.Root, "bin", "eConnectUpdateHelper.exe"), Path.Combine(folder, "setup.exe"));
+            File.Delete(zip);
+            System.IO.Compression.ZipFile.CreateFromDirectory(folder, zip);
+            Newtonsoft.Json.Linq.JObject entry = StationEntry(506, "s-inst", 111, "zipped-2.0.zip");
+            entry["file"]["installer"] = "setup.exe";
+            _servers.SetData(new Newtonsoft.Json.Linq.JObject { ["settings"] = new Newtonsoft.Json.Linq.JObject(), ["queue"] = new Newtonsoft.Json.Linq.JArray(entry) });
+            string log = ServerLogAfter(() => TaskZZActionState.QueueActionInstall(111));
+            Assert.True(File.Exists(Path.Combine(PathHelper.GetCurSoftPath(), "zipped-2.0", "setup.exe")));
+            Assert.False(File.Exists(zip));
+            Assert.Contains("queue entry 506 ", log);
         }
 
         [Fact]

@@ -71,6 +71,10 @@ namespace BackEnd.Tests
                 Call(tray, "miConsole_Click");
                 Assert.True(Pgrep(console), "the console was not started");
                 System.Diagnostics.Process.Start("pkill", "-f " + console).WaitForExit();
+                // Windows shutting down ends the tray.
+                FormClosingEventArgs shutdown = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+                typeof(FormClientTray).GetMethod("FormClientTray_FormClosing", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tray, new object[] { null, shutdown });
+                Assert.False(shutdown.Cancel);
                 tray.Show();
                 Call(tray, "miExit_Click");
                 Assert.True(tray.IsDisposed || !tray.Visible);

@@ -4,7 +4,7 @@
  * each one with BeginSend before waiting on sendDone. It then starts Receive and blocks on
  * receiveDone. ReceiveCallback rebuilds the answer from R-headed frames in serverResponse and
  * hands it to the callback before setting receiveDone. The callback, error holder, answer buffer
- * and events are static, so every instance shares them.
+ * and events belong to the instance, so sends on two instances do not mix.
  */
 namespace DalteVik.CSOATest {
     using System;
@@ -52,18 +52,17 @@ namespace DalteVik.CSOATest {
 
     public class CSOAService : IDisposable {
 
-        static Action<string> callback;
+        Action<string> callback;
         /// <summary>
-        /// Every constructor call replaces this holder, so all instances write errors into the one
-        /// created most recently.
+        /// Each instance writes its errors into its own holder.
         /// </summary>
-        static CSOAResponse response = null;
+        CSOAResponse response = null;
 
         /// <summary>
         /// Gathers payloads across response frames. It is replaced after the last frame so that the
         /// next exchange starts empty.
         /// </summary>
-        private static StringBuilder serverResponse = new StringBuilder();
+        private StringBuilder serverResponse = new StringBuilder();
         /// <summary>
         /// Data characters per frame; with the five-character header, a frame is at most 4005
         /// characters.
@@ -74,11 +73,11 @@ namespace DalteVik.CSOATest {
         IPEndPoint remoteEP = null;
 
         // ManualResetEvent instances signal completion.
-        private static ManualResetEvent connectDone =
+        private ManualResetEvent connectDone =
             new ManualResetEvent(false);
-        private static ManualResetEvent sendDone =
+        private ManualResetEvent sendDone =
             new ManualResetEvent(false);
-        private static ManualResetEvent receiveDone =
+        private ManualResetEvent receiveDone =
             new ManualResetEvent(false);
        
        
@@ -90,7 +89,7 @@ namespace DalteVik.CSOATest {
         }
 
         /// <summary>
-        /// Blocks the caller until the answer is in. updateCallBack is stored in the static
+        /// Blocks the caller until the answer is in. updateCallBack is stored in the instance's
         /// callback and later receives the full response, a session message or error text.
         /// </summary>
         public void send(String data, Action<string> updateCallBack) {
@@ -161,8 +160,8 @@ namespace DalteVik.CSOATest {
                     }
                     sendDone.Reset();
                     Send(client, chunkStr);
-                    // SendCallBack sets sendDone once EndSend completes; if EndSend fails,
-                    // sendDone is not set there.
+                    // SendCallBack sets sendDone once EndSend completes, and so does a failed
+                    // send, whose error the receive then reports.
                     sendDone.WaitOne();
                 }
 
@@ -204,7 +203,7 @@ namespace DalteVik.CSOATest {
         }
 		
 		//Invoke receive function asynchroniously
-        private static void Receive(Socket client)
+        private void Receive(Socket client)
         {
            
             try
@@ -225,11 +224,12 @@ namespace DalteVik.CSOATest {
                 CSOALog.Write(string.Format("CSOA Exception: {0}", e.StackTrace));
 
                 callback(response.EagleException);
+                receiveDone.Set();
             }
         }
 		
 		//Handle received data asynchroniously
-        private static void ReceiveCallback(IAsyncResult ar)
+        private void ReceiveCallback(IAsyncResult ar)
         {
             try
             {
@@ -262,18 +262,28 @@ namespace DalteVik.CSOATest {
 
                     concateReadbleResponce = state.sb.ToString();
                     // A response frame starts with R, then the frame number and frame count as two
-                    // digits each, then data from the sixth character on. For example, R0102abc
-                    // followed by R0202def yields abcdef. A frame shorter than five characters
-                    // makes Substring throw, and the general handler then reports it through the
-                    // callback.
+                    // digits each, then data from the sixth character on. A frame before the last
+                    // carries 4000 characters of data, so R0102 with 4000 characters followed by
+                    // R0202def yields those characters and def.
                     if (concateReadbleResponce.Substring(0, 1) == "R") // Get partially formed next chunk
                     {
-                        int min;
-                        // If a field does not parse, TryParse leaves 0. When both fields fail, 0
-                        // equals 0 and the frame is treated as the last one.
-                        int.TryParse(concateReadbleResponce.Substring(1, 2), out min);
-                        int max;
-                        int.TryParse(concateReadbleResponce.Substring(3, 2), out max);
+                        int min = 0;
+                        int max = 1;
+                        // A read may end inside a frame or hold more than one: each whole frame
+                        // before the last is taken off the front, and a part of one waits for the
+                        // next read. If a field does not parse, TryParse leaves 0. When both fields
+                        // fail, 0 equals 0 and the frame is treated as the last one.
+                        while (concateReadbleResponce.Length >= 5)
+                        {
+                            int.TryParse(concateReadbleResponce.Substring(1, 2), out min);
+                            int.TryParse(concateReadbleResponce.Substring(3, 2), out max);
+                            if (min == max || concateReadbleResponce.Length < StateObject.BufferSize)
+                                break;
+                            serverResponse.Append(concateReadbleResponce.Substring(5, StateObject.BufferSize - 5));
+                            concateReadbleResponce = concateReadbleResponce.Substring(StateObject.BufferSize);
+                            min = 0;
+                            max = 1;
+                        }
                         //Check If the last Chunk came
                         if (min == max)
                         {
@@ -297,12 +307,12 @@ namespace DalteVik.CSOATest {
                         }
                         else//Receive further chunk
                         {
-                            serverResponse.Append(concateReadbleResponce.Substring(5));
                             // Get the rest of the data.
                             state = new StateObject();
-                            // The next frame is read into a new state object, so its header starts
-                            // at position 0 of a fresh accumulator.
+                            // The next read goes into a new state object that starts with the
+                            // part of a frame already in, so the frame's header is at position 0.
                             state.workSocket = clientSocket;
+                            state.sb.Append(concateReadbleResponce);
                             clientSocket.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None,
                             new AsyncCallback(ReceiveCallback), state);
                         }
@@ -326,8 +336,8 @@ namespace DalteVik.CSOATest {
                 else
                 {
                     // Zero bytes means the connection ended or the read failed. The text gathered
-                    // so far is parsed the same way as above. If it is empty or not an R frame,
-                    // nothing more happens and receiveDone is not set.
+                    // so far is parsed the same way as above. If it is empty, not an R frame or
+                    // not the last frame, no answer can come, and that is reported.
                     concateReadbleResponce = state.sb.ToString();
 
                     if (!string.IsNullOrEmpty(concateReadbleResponce) && concateReadbleResponce.Substring(0, 1) == "R") // Get partially formed next chunk
@@ -353,15 +363,15 @@ namespace DalteVik.CSOATest {
 
 
                         }
-                        else//Receive further chunk
+                        else
                         {
-                            serverResponse.Append(concateReadbleResponce.Substring(5));
-                            // Get the rest of the data.
-                            state = new StateObject();
-                            state.workSocket = clientSocket;
-                            clientSocket.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None,
-                            new AsyncCallback(ReceiveCallback), state);
+                            serverResponse = new StringBuilder();
+                            AnswerLost();
                         }
+                    }
+                    else
+                    {
+                        AnswerLost();
                     }
 
 
@@ -373,11 +383,12 @@ namespace DalteVik.CSOATest {
                 
 
                 response.EagleException = e.Message + ". " + e.SocketErrorCode;
-                // This handler records and logs the error only; it neither calls the callback nor
-                // sets receiveDone.
+                // The error ends the wait and goes to the callback.
                 CSOALog.Write(string.Format("CSOA Exception : {0}", e.Message));
                 CSOALog.Write(string.Format("CSOA Exception: {0}", e.StackTrace));
                 CSOALog.Write(string.Format("CSOA Exception: {0}", e.ErrorCode));
+                callback(response.EagleException);
+                receiveDone.Set();
 
             }
             catch (Exception e)
@@ -389,14 +400,24 @@ namespace DalteVik.CSOATest {
                 CSOALog.Write(string.Format("CSOA Exception : {0}", e.Message));
                 CSOALog.Write(string.Format("CSOA Exception : {0}", e.StackTrace));
                 callback(response.EagleException);
+                receiveDone.Set();
 
             }
+        }
+
+        // The connection ended before the answer was whole: the caller is told and the wait ends.
+        private void AnswerLost()
+        {
+            response.EagleException += "The connection ended before the answer was complete. \n";
+            CSOALog.Write("CSOA Exception : The connection ended before the answer was complete.");
+            callback(response.EagleException);
+            receiveDone.Set();
         }
 
 
 
 		//Invoke send function asynchroniously
-        private static void Send(Socket client, String data)
+        private void Send(Socket client, String data)
         {
             // Convert the string data to byte data using ASCII encoding.
             byte[] byteData = Encoding.ASCII.GetBytes(data);
@@ -405,30 +426,30 @@ namespace DalteVik.CSOATest {
             try
             {
                 // Completion arrives in SendCallBack with the socket as state. Errors thrown while
-                // starting the send are only logged, and sendDone is not set for them.
+                // starting the send are logged and kept, and sendDone is set for them too.
                 client.BeginSend(byteData, 0, byteData.Length, 0, new AsyncCallback(SendCallBack), client);
             }
             catch(SocketException e)
             {
                 CSOALog.Write(string.Format("CSOA Exception : {0}", e.Message));
                 CSOALog.Write(string.Format("CSOA Exception : {0}", e.StackTrace));
-                
-                
-                
+                response.EagleException += e.Message + ". \n";
+                sendDone.Set();
             }
                 
             catch(Exception e)
             {
                 CSOALog.Write(string.Format("CSOA Exception : {0}", e.Message));
                 CSOALog.Write(string.Format("CSOA Exception : {0}", e.StackTrace));
-                
+                response.EagleException += e.Message + ". \n";
+                sendDone.Set();
             }
                 
             
 
         }
 
-        private static void SendCallBack(IAsyncResult ar)
+        private void SendCallBack(IAsyncResult ar)
         {
             try
             {
@@ -445,7 +466,7 @@ namespace DalteVik.CSOATest {
                 CSOALog.Write(string.Format("CSOA Exception ; {0}", e.Message));
                 CSOALog.Write(string.Format("CSOA Exception : {0}", e.StackTrace));
                 response.EagleException += e.Message;
-                
+                sendDone.Set();
             }
         }
 
@@ -462,9 +483,10 @@ namespace DalteVik.CSOATest {
                 {
                     if (client != null)
                     {
-                        // Shuts down both directions before closing. The disposed flag makes later
-                        // calls do nothing.
-                        client.Shutdown(SocketShutdown.Both);
+                        // Shuts down both directions of a connected socket before closing. The
+                        // disposed flag makes later calls do nothing.
+                        if (client.Connected)
+                            client.Shutdown(SocketShutdown.Both);
                         client.Close();
                         client.Dispose();
                         client = null;

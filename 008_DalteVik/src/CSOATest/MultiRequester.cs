@@ -68,8 +68,7 @@ namespace DalteVik.CSOATest
             }
 
             
-            // A new service object for each round; its constructor also replaces the shared error
-            // holder.
+            // A new service object for each round, with its own error holder.
             var service = new CSOAService();
             if (TimesToRepeat > 0)
             {

@@ -14,7 +14,7 @@ namespace DalteVik.Helper
     public class IniHelper
     {
         [DllImport("KERNEL32.DLL", EntryPoint = "GetPrivateProfileStringW", ExactSpelling = true, CharSet = CharSet.Unicode, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-        private static extern int GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, string lpReturnString, int nSize, string lpFilename);
+        private static extern int GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, StringBuilder lpReturnString, int nSize, string lpFilename);
 
         [DllImport("KERNEL32.DLL", EntryPoint = "WritePrivateProfileStringW", ExactSpelling = true, CharSet = CharSet.Unicode, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         private static extern bool WritePrivateProfileString(string lpAppName, string lpKeyName, string lpString, string lpFilename);
@@ -24,12 +24,12 @@ namespace DalteVik.Helper
 
 
         /// <summary>
-        /// Writes an empty string as the key's value, through the same path as WriteIniFileString.
+        /// Writes a null value, which removes the key, through the same path as WriteIniFileString.
         /// </summary>
         public static bool DeleteIniFileString(string iniFile, string category, string key)
         {
             IniHelper me = new IniHelper();
-            return me._WriteIniFileString(iniFile, category, key, "");
+            return me._WriteIniFileString(iniFile, category, key, null);
         }
 
         public static string GetIniFileString(string iniFile, string category, string key, string defaultValue)
@@ -46,13 +46,12 @@ namespace DalteVik.Helper
 
         private string _GetIniFileString(string iniFile, string category, string key, string defaultValue)
         {
-            // The API fills this preallocated 1024-character string, and writes the default when
-            // the key is absent. Text after the first null terminator is leftover padding, which
-            // the Split cuts off.
-            string buffer = new string(' ', 1024);
+            // The API fills this 1024-character buffer, and writes the default when the key is
+            // absent. Text after the first null terminator is cut off.
+            StringBuilder buffer = new StringBuilder(1024);
             GetPrivateProfileString(category, key, defaultValue, buffer, 1024, iniFile);
 
-            return buffer.Split('\0')[0];
+            return buffer.ToString().Split('\0')[0];
         }
 
         public static List<string> GetKeys(string iniFile, string category)

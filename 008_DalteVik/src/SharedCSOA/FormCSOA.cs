@@ -198,10 +198,10 @@ namespace DalteVik.SharedCSOA
         /// </summary>
         private void splitContainer_Moved(object sender, SplitterEventArgs e)
         {
-            // The splitter position is stored as a whole percentage of the form width, so it can
-            // be reapplied at another size. For example, SplitX 300 on a 616 wide form gives
-            // 300*100/616 = 48.
-            Split = e.SplitX * 100 / this.Width;
+            // The splitter position is stored as a whole percentage of the split container's
+            // width, so it can be reapplied at another size. For example, SplitX 300 in a 600 wide
+            // container gives 300*100/600 = 50.
+            Split = e.SplitX * 100 / this.splitContainer.Width;
         }
 
         // Write the size to the 3APPS configuration file;
@@ -256,10 +256,11 @@ namespace DalteVik.SharedCSOA
                             return;
                         
                         this.Location = new System.Drawing.Point(cr.X, cr.Y);
-                        // The split percentage is converted back to pixels. For example, 48
-                        // percent on a 616 wide form gives 616*48/100 = 295. A value outside the
-                        // panel minimum sizes throws, and the empty catch swallows it.
-                        this.splitContainer.SplitterDistance = this.Width * int.Parse(setting[4]) / 100;
+                        // The split percentage is converted back to pixels of the container. For
+                        // example, 50 percent of a 600 wide container gives 600*50/100 = 300. A
+                        // value outside the panel minimum sizes throws, and the empty catch
+                        // swallows it.
+                        this.splitContainer.SplitterDistance = this.splitContainer.Width * int.Parse(setting[4]) / 100;
                     }
                 }
             } catch (Exception) {}
@@ -289,9 +290,16 @@ namespace DalteVik.SharedCSOA
 
             if (formatHEXMLToolStripMenuItem.Checked)
             {
-                // Assigning Text here raises TextChanged, which re-enters this handler with the
-                // formatted text.
-                RequestZZserver.Text = FormatHexml(RequestZZserver.Text);
+                // Text already formatted is left alone, so typing in it keeps the caret. New
+                // formatting is written back with the caret kept at its place; assigning Text
+                // raises TextChanged, which re-enters this handler with the formatted text.
+                string formatted = FormatHexml(RequestZZserver.Text);
+                if (formatted != RequestZZserver.Text)
+                {
+                    int caret = RequestZZserver.SelectionStart;
+                    RequestZZserver.Text = formatted;
+                    RequestZZserver.SelectionStart = Math.Min(caret, formatted.Length);
+                }
             }
         }
 
@@ -319,17 +327,18 @@ namespace DalteVik.SharedCSOA
             // callback arrives.
             stopwatch = new Stopwatch();
             stopwatch.Start();
-            // The send runs off the UI thread. Its result comes back through updateCallBack, which
-            // marshals to the UI thread.
-            Task task = new Task(() => viewCSOA.Send(RequestZZserver.Text, updateCallBack));
+            // The send runs off the UI thread, with the request read here on the UI thread. Its
+            // result comes back through updateCallBack, which marshals to the UI thread.
+            string request = RequestZZserver.Text;
+            Task task = new Task(() => viewCSOA.Send(request, updateCallBack));
             task.Start();
 
             sessionStatus.Text = "";
 
             if (formatHEXMLToolStripMenuItem.Checked)
             {
-                // The request is reformatted after the task has started, so the task may read
-                // either the original or the formatted text.
+                // The box is reformatted after the task has started; the task sends the text read
+                // above.
                 RequestZZserver.Text = FormatHexml(RequestZZserver.Text);
             }
 

@@ -144,8 +144,8 @@ namespace DalteVik.Catapult
 				}
             }
 
-            // If I've lost connection, make sure to get back out.
-            if (response.Length < 4)
+            // If I've lost connection, make sure to get back out: the counters need six characters.
+            if (response.Length < 6)
             {
                 return false;
             }
@@ -401,24 +401,24 @@ namespace DalteVik.Catapult
                 }
                 else
                 {
-                    // Of the final-chunk preambles, only the EXE one has XX before the command
-                    // code.
+                    // Every final-chunk preamble has XX before the command code, as all others do.
+                    // A request kind with no CSOA preamble is not sent.
                     switch (request)
                     {
                         case AvailableCommands.EXE:
                             cmd = "ZZSERVERXXEXE0101" + (curChunk + 1).ToString("00") + totalChunks.ToString("00");
                             break;
                         case AvailableCommands.CBQ:
-                            cmd = "ZZSERVERCBQ0101" + (curChunk + 1).ToString("00") + totalChunks.ToString("00");
+                            cmd = "ZZSERVERXXCBQ0101" + (curChunk + 1).ToString("00") + totalChunks.ToString("00");
                             break;
                         case AvailableCommands.CBR:
-                            cmd = "ZZSERVERCBR0101" + (curChunk + 1).ToString("00") + totalChunks.ToString("00");
+                            cmd = "ZZSERVERXXCBR0101" + (curChunk + 1).ToString("00") + totalChunks.ToString("00");
                             break;
                         case AvailableCommands.HEL:
-                            cmd = "ZZSERVERHEL0101" + (curChunk + 1).ToString("00") + totalChunks.ToString("00");
+                            cmd = "ZZSERVERXXHEL0101" + (curChunk + 1).ToString("00") + totalChunks.ToString("00");
                             break;
                         default:
-                            break;
+                            return false;
                     }
                 }
 

@@ -81,14 +81,17 @@ namespace DalteVik.Catapult
                             head = "ZZSERVERXXEXE0101" + (i + 1).ToString("00") + number_of_chunks.ToString("00");
                             break;
                         case AvailableCommands.CBQ:
-                            head = "ZZSERVERCBQ0101" + (i + 1).ToString("00") + number_of_chunks.ToString("00");
+                            head = "ZZSERVERXXCBQ0101" + (i + 1).ToString("00") + number_of_chunks.ToString("00");
                             break;
                         case AvailableCommands.CBR:
-                            head = "ZZSERVERCBR0101" + (i + 1).ToString("00") + number_of_chunks.ToString("00");
+                            head = "ZZSERVERXXCBR0101" + (i + 1).ToString("00") + number_of_chunks.ToString("00");
                             break;
                         case AvailableCommands.HEL:
-                            head = "ZZSERVERHEL0101" + (i + 1).ToString("00") + number_of_chunks.ToString("00");
+                            head = "ZZSERVERXXHEL0101" + (i + 1).ToString("00") + number_of_chunks.ToString("00");
                             break;
+                        default:
+                            // A request kind with no CSOA header is not sent.
+                            return false;
                     }
 
                 }

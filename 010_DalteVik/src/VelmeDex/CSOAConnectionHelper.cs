@@ -17,8 +17,9 @@ namespace DalteVik.VelmeDex
                 if (etcp != null)
                     rc = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DalteVik.Helper.EagleLog.Write(ex);
             }
             return rc;
         }

@@ -393,7 +393,8 @@ namespace DalteVik.VelmeDex
                     {
                         if (s.Contains('='))
                         {
-                            split = s.Split('=');
+                            // Only the first = ends the key; the value may hold more.
+                            split = s.Split(new char[] { '=' }, 2);
                             a.Add(split[0], split[1]);
                         }
                         else

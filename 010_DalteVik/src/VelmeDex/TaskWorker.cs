@@ -394,6 +394,7 @@ namespace DalteVik.VelmeDex
                     using (SftpClient sftp = new SftpClient(host, user, password))
                     using (FileStream stream = File.Create(file))
                     {
+                        sftp.HostKeyReceived += (sender, e) => FileTransferFactory.CheckHostKey(host, e);
                         sftp.Connect();
                         sftp.DownloadFile(remote, stream);
                         sftp.Disconnect();

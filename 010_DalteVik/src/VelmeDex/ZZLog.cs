@@ -168,6 +168,14 @@ namespace DalteVik.VelmeDex
             {
                 EagleLog.Write(ex);
             }
+            finally
+            {
+                // closes the connection.
+                if (etcp != null)
+                {
+                    etcp.Disconnect();
+                }
+            }
         }
     }
 }

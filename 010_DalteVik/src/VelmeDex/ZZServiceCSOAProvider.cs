@@ -11,6 +11,7 @@
 using DalteVik.Catapult;
 using DalteVik.Helper;
 using System;
+using System.Security;
 
 namespace DalteVik.VelmeDex
 {
@@ -127,33 +128,33 @@ namespace DalteVik.VelmeDex
             String computerDescription = DalteVik.Helper.OperatingSystemHelper.ComputerDescription;
             string operatingSystem = DalteVik.Helper.OperatingSystemHelper.OperatingSystemName;
 
-            // Create the session data to send to the server
+            // Create the session data to send to the server; the values are escaped as XML text.
             return "<?xml version=\"1.0\"?><Q I=\"SessionConnectEsoa\">"
                                         + "<F I=\"SESS0005\">" + "ESOA" + "</F>"
                                         + "<F I=\"SESS0006\">" + "<CSOA_APP_KEY>" + "</F>"
-                                        + "<F I=\"SESS0007\">" + userName + "</F>"
-                                        + "<F I=\"SESS0009\">" + password + "</F>"
-                                        + "<F I=\"SESS0012\">" + store + "</F>"
+                                        + "<F I=\"SESS0007\">" + SecurityElement.Escape(userName) + "</F>"
+                                        + "<F I=\"SESS0009\">" + SecurityElement.Escape(password) + "</F>"
+                                        + "<F I=\"SESS0012\">" + SecurityElement.Escape(store) + "</F>"
                                         + "<F I=\"SESS0016\">" + connectionVersion + "</F> "
-                                        + "<F I=\"SESS0101\">" + ApplicationName + "</F>"
+                                        + "<F I=\"SESS0101\">" + SecurityElement.Escape(ApplicationName) + "</F>"
                                         + "<F I=\"SESS0102\">" + connectionVersion + "</F>"
-                                        + "<F I=\"SESS0111\">" + computerName + "</F>"
-                                        + "<F I=\"SESS0112\">" + computerDescription + "</F>"
-                                        + "<F I=\"SESS0113\">" + operatingSystem + "</F>"
+                                        + "<F I=\"SESS0111\">" + SecurityElement.Escape(computerName) + "</F>"
+                                        + "<F I=\"SESS0112\">" + SecurityElement.Escape(computerDescription) + "</F>"
+                                        + "<F I=\"SESS0113\">" + SecurityElement.Escape(operatingSystem) + "</F>"
                                         + "</Q>";
         }
 
         /// <summary>
-        /// Replacements run in order, first the app key, then the user name, then the password, and
-        /// each becomes @. Any other place the user name or password appears in the text, such as
+        /// Replacements run in order, first the app key, then the user name, then the password, each
+        /// as escaped in the request, and each becomes @. Any other place the user name or password appears in the text, such as
         /// inside the computer name, is masked as well.
         /// </summary>
         public static string MaskSessionConnectRequest(string request)
         {
             string response = request;
             return response.Replace("<CSOA_APP_KEY>", "@")
-                .Replace(userName, "@")
-                .Replace(password, "@");
+                .Replace(SecurityElement.Escape(userName), "@")
+                .Replace(SecurityElement.Escape(password), "@");
         }
 
         #endregion

@@ -1090,6 +1090,7 @@ namespace DalteVik.VelmeDex {
                 }
             }
             catch (Exception ex) {
+                EagleLog.Write(ex);
             }
             if (queueGetResponse != null) {
                 eagleConfig.Write3appsValue("eConnect", "LastEC2ConnectionSuccessDateTime", DateTime.Now.ToString());

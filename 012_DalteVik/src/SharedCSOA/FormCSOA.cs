@@ -148,7 +148,7 @@ namespace DalteVik.SharedCSOA
         }
         private void splitContainer_Moved(object sender, SplitterEventArgs e)
         {
-            Split = (e.SplitX * 100) / Width;
+            Split = (e.SplitX * 100) / splitContainer.Width;
 
         }
 
@@ -183,7 +183,7 @@ namespace DalteVik.SharedCSOA
                         if ((valueRect.X < 0) || (valueRect.Y < 0) || (valueRect.X + valueRect.Width > width) ||
                             (valueRect.Y + valueRect.Height > height)) return;
                         Location = new Point(valueRect.X, valueRect.Y);
-                        splitContainer.SplitterDistance = (Width * int.Parse(sa[4])) / 100;
+                        splitContainer.SplitterDistance = (splitContainer.Width * int.Parse(sa[4])) / 100;
                     }
                 }
             }
@@ -212,7 +212,13 @@ namespace DalteVik.SharedCSOA
             labelTimeElapsed.Text = string.Empty;
             if (formatHEXMLToolStripMenuItem.Checked)
             {
-                RequestZZserver.Text = FormatHexml(RequestZZserver.Text);
+                string formatted = FormatHexml(RequestZZserver.Text);
+                if (formatted != RequestZZserver.Text)
+                {
+                    int caret = RequestZZserver.SelectionStart;
+                    RequestZZserver.Text = formatted;
+                    RequestZZserver.SelectionStart = Math.Min(caret, formatted.Length);
+                }
             }
         }
 
@@ -230,7 +236,8 @@ namespace DalteVik.SharedCSOA
             ResponseZZserver.Text = string.Empty;
             stopwatch = new Stopwatch();
             stopwatch.Start();
-            var t = new Task(() => viewCSOA.Send(RequestZZserver.Text, updateCallBack));
+            string request = RequestZZserver.Text;
+            var t = new Task(() => viewCSOA.Send(request, updateCallBack));
             t.Start();
             sessionStatus.Text = "";
             if (formatHEXMLToolStripMenuItem.Checked)

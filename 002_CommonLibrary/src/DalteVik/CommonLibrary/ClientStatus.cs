@@ -156,7 +156,7 @@ namespace DalteVik.CommonLibrary
 
                     int sendlogInterval = 1440; //1 day
                     string sendlogIntervalValue = EagleConfiguration.GetEconnectEffectiveValue("SendLogInterval", out scope, out product, out setting);
-                    int.TryParse(sendlogIntervalValue, out sendlogInterval);
+                    if (!int.TryParse(sendlogIntervalValue, out sendlogInterval)) sendlogInterval = 1440;
 
                     //If the datetime has been set AND:
                     // the last send of logs was less than the interval specified.
@@ -211,7 +211,7 @@ namespace DalteVik.CommonLibrary
                 SortedDictionary<DateTime, string> localLogFiles = new SortedDictionary<DateTime, string>();
                 int localLogFileCount = 5;
                 string localLogFileMaxString = EagleConfiguration.GetEconnectEffectiveValue("SendLogMaxFiles", out scope, out product, out setting);
-                int.TryParse(localLogFileMaxString, out localLogFileCount);
+                if (!int.TryParse(localLogFileMaxString, out localLogFileCount)) localLogFileCount = 5;
 
                 //  1. Enumerate files
                 foreach (string logFile in Directory.EnumerateFiles(localPath, "*logFiles-*"))

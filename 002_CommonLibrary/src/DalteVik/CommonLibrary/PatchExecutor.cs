@@ -249,6 +249,12 @@ namespace DalteVik.CommonLibrary
                 success = false;
             }
 
+            if (success && file.Length == 0)
+            {
+                Log("Command File is empty");
+                success = false;
+            }
+
             if (success)
             {
                 success = ProcessHeader(file[0]);
@@ -590,14 +596,14 @@ namespace DalteVik.CommonLibrary
                     {
                         // A backup of the current target is kept beside it with a ".temp" suffix,
                         // so it can be put back if the new file fails its hash check.
-                        File.Copy(outPath, outPath + ".temp");
+                        File.Copy(outPath, outPath + ".temp", true);
                     }
                     try
                     {
                         // The target folder is created first, so a new subfolder named in the
                         // target path does not make the copy fail.
                         CreateDirectories(outPath);
-                        File.Copy(Path.Combine(this.patchPath, inFile), outPath);
+                        File.Copy(Path.Combine(this.patchPath, inFile), outPath, true);
                     }
                     catch (Exception ex)   //// MEX is allowed here ////
                     {
@@ -622,6 +628,8 @@ namespace DalteVik.CommonLibrary
                             else
                             {
                                 // Put the original file back
+                                Log("IN Failed, " + outPath + " does not match the hash after the copy.");
+                                success = false;
                                 File.Delete(outPath);
                                 if (File.Exists(outPath + ".temp"))
                                 {
@@ -660,7 +668,7 @@ namespace DalteVik.CommonLibrary
             if (parts.Length != 4)
             {
                 Log("DE Invalid number of parameters");
-                success = false;
+                return false;
             }
 
             string tokenPath = parts[2];
@@ -719,7 +727,7 @@ namespace DalteVik.CommonLibrary
             if (parts.Length != 5)
             {
                 Log(insert + " Invalid number of parameters");
-                success = false;
+                return false;
             }
 
             string section = parts[2];
@@ -765,7 +773,7 @@ namespace DalteVik.CommonLibrary
             if (parts.Length != 4)
             {
                 Log("3D Invalid number of parameters");
-                success = false;
+                return false;
             }
 
             string section = parts[2];
@@ -804,14 +812,14 @@ namespace DalteVik.CommonLibrary
 
                 // A command field longer than three characters is cut to its first two, so "IN  "
                 // (four characters) becomes "IN". Fields of three characters or fewer are taken
-                // whole after upper-casing, so "3a" matches "3A".
+                // whole after trimming and upper-casing, so "IN " matches "IN" and "3a" matches "3A".
                 if (parts[1].Length > 3)
                 {
                     opCode = parts[1].Substring(0, 2).ToUpper();
                 }
                 else
                 {
-                    opCode = parts[1].ToUpper();
+                    opCode = parts[1].Trim().ToUpper();
                 }
 
                 switch (opCode)

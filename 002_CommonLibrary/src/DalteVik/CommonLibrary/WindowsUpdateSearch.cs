@@ -88,7 +88,7 @@ namespace DalteVik.CommonLibrary
                                 statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.UpdatesAvailable;
                             else statusCode = boWindowsUpdateStatus.WindowsUpdateStatusCode.Uptodate;
 
-                            int count = wus.downloadedUpdates.Count + wus.mandatoryUpdates.Count + wus.optionalUpdates.Count;
+                            int count = wus.downloadedUpdates.Count + wus.mandatoryUpdates.Count + wus.optionalUpdates.Count + wus.hiddenUpdates.Count;
                             string statusDisplay = string.Format("{0} Update{1}", 
                                 (count == 0) ? "No Windows" : count.ToString(), 
                                 (count == 1) ? "" : "s");
@@ -135,6 +135,11 @@ namespace DalteVik.CommonLibrary
                                 EagleLog.Write(logdesc, EagleLog.LogEntryType.Information);
                                 LastCheckStatus = check;
                             }
+                        }
+                        else
+                        {
+                            boStatus.CheckingUpdates = false.ToString();
+                            boStatus.Save("client", ClientId);
                         }
                     }	// mutex
                 }

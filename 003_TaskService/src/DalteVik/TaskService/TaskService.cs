@@ -98,7 +98,11 @@ namespace DalteVik.TaskService
 				}
 				catch {}
 
-				UserAccountHelper.AddLocalUser("BeakService", "<local-account-password>", "Beak account for accessing shared network resources from a service.");
+				// The account gets a new random password at every start, so no two machines share one.
+				byte[] password = new byte[24];
+				using (System.Security.Cryptography.RandomNumberGenerator random = System.Security.Cryptography.RandomNumberGenerator.Create())
+					random.GetBytes(password);
+				UserAccountHelper.AddLocalUser("BeakService", Convert.ToBase64String(password), "Beak account for accessing shared network resources from a service.");
 				
 				UserAccountHelper.RemoveLocalUserFromAdministratorsGroup("BeakService"); 
 				UserAccountHelper.LockDownLocalUser("BeakService");

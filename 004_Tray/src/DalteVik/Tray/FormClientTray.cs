@@ -72,7 +72,9 @@ namespace DalteVik.Tray
 
 		private void FormClientTray_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			if (_userClose)
+			// Only a close of the window itself is refused: Windows shutting down or the
+			// application exiting ends the tray.
+			if (_userClose || e.CloseReason != CloseReason.UserClosing)
 			{
 				timer.Stop();
 				ServiceCheckTimer.Stop();
@@ -170,7 +172,7 @@ namespace DalteVik.Tray
 
 						//Update the icon
 						System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormClientTray));
-						this.Icon = ((System.Drawing.Icon)(resources.GetObject("econnect-busy.Icon")));
+						notifyIcon1.Icon = ((System.Drawing.Icon)(resources.GetObject("econnect-busy.Icon")));
 
 						notifyIcon1.BalloonTipTitle = "Action Changed";
 						notifyIcon1.BalloonTipText = "Current Action : " + CurrentActionHelper.getCurrentAction();
@@ -187,7 +189,7 @@ namespace DalteVik.Tray
 
 				//Update the icon
 				System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormClientTray));
-				this.Icon = ((System.Drawing.Icon)(resources.GetObject("notifyIcon1.Icon")));
+				notifyIcon1.Icon = ((System.Drawing.Icon)(resources.GetObject("notifyIcon1.Icon")));
 
 				miStatus.Text = "Current Action : Idle ";
 

@@ -142,7 +142,16 @@ namespace DalteVik.Worker
                 ESOASocketStateObject state = new ESOASocketStateObject();
                 state.workSocket = handler;
                 state.stopwatch.Start();
-                handler.BeginReceive(state.buffer, 0, 4005, 0, new AsyncCallback(ReadCallBack), state);
+                // A client whose receive cannot start is dropped; the listener goes on.
+                try
+                {
+                    handler.BeginReceive(state.buffer, 0, 4005, 0, new AsyncCallback(ReadCallBack), state);
+                }
+                catch (Exception ex)
+                {
+                    UpdateStatusException(ex);
+                    handler.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -255,8 +264,7 @@ namespace DalteVik.Worker
                             }
                             else
                             {
-                                // Not all data received. Get more.
-                                state.sb.Append(Encoding.ASCII.GetString(state.buffer, 0, bytesRead));
+                                // Not all data received (it is already in state.sb). Get more.
                                 handler.BeginReceive(state.buffer, 0, 4005, 0,
                                     new AsyncCallback(ReadCallBack), state);
                             }
@@ -264,8 +272,7 @@ namespace DalteVik.Worker
                     }
                     else
                     {
-                        // Not all data received. Get more.
-                        state.sb.Append(Encoding.ASCII.GetString(state.buffer, 0, bytesRead));
+                        // Not all data received (it is already in state.sb). Get more.
                         handler.BeginReceive(state.buffer, 0, 4005, 0,
                             new AsyncCallback(ReadCallBack), state);
                     }

@@ -91,7 +91,16 @@ namespace DalteVik.Worker
                 SocketStateObject state = new SocketStateObject();
                 state.workSocket = handler;
                 state.stopwatch.Start();
-                handler.BeginReceive(state.buffer, 0, SocketStateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
+                // A client whose receive cannot start is dropped; the listener goes on.
+                try
+                {
+                    handler.BeginReceive(state.buffer, 0, SocketStateObject.BufferSize, 0, new AsyncCallback(ReadCallback), state);
+                }
+                catch (Exception ex)
+                {
+                    UpdateStatusException(ex);
+                    handler.Close();
+                }
                 listener.BeginAccept(new AsyncCallback(AcceptCallback), listener);
             }
             catch (Exception ex)
@@ -138,6 +147,9 @@ namespace DalteVik.Worker
                             {
                                 UpdateStatus(String.Format("Exception:\r\n{0}", ex.ToString()));
                             }
+                            // The whole message is in: the client's connection is done with.
+                            handler.Shutdown(SocketShutdown.Both);
+                            handler.Close();
                         }
                         else
                         {

@@ -128,7 +128,8 @@ namespace DalteVik.Worker
 
                 if (!Debugger.IsAttached) { Stop(); }
             }
-            else
+            // A worker that failed has no result, and the service stops rather than restart it.
+            else if (e.Error == null)
             {
                 strStatus += "\r\n" + strWorkerName + " stopped working.";
 

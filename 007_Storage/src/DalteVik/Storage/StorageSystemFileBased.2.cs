@@ -414,6 +414,8 @@ namespace DalteVik.Storage
 
 			List<String> StorageObjectNames;
 			_ft.ListDirectories(ServiceId + "/storage", out StorageObjectNames);
+			if (StorageObjectNames == null)
+				return;
 
 			foreach (String StorageObjectName in StorageObjectNames)
 				if (StorageObjectName.ToLower() == StorageObjectId.ToLower() + ".xml")

@@ -712,6 +712,8 @@ namespace DalteVik.Storage
             // Listed names are compared ignoring case, but each delete uses the path built from
             // StorageObjectId exactly as passed.
             _ft.ListDirectories(ServiceId + @"/storage", out arrFiles);
+            if (arrFiles == null)
+                return;
 
             foreach (string strFile in arrFiles)
             {

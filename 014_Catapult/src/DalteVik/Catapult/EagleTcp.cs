@@ -110,7 +110,6 @@ namespace DalteVik.Catapult
             returnCode = "";
             errorFlag = "";
 
-            _protocol = 0;
             bool newConnection = false;
             if (compress == true)
             {
@@ -147,6 +146,9 @@ namespace DalteVik.Catapult
                 {
                     _tc.Connect(hostIp, port);
                     newConnection = true;
+                    // A new connection starts at protocol 0 until _SetProtocol agrees on one; an
+                    // existing one keeps what it agreed.
+                    _protocol = 0;
                 }
 
                 if (Connected() == true)
