@@ -52,7 +52,7 @@ namespace DalteVik.Helper
 
             GetPrivateProfileString(category, key, defaultValue, str1, 1024, iniFile);
 
-            return str1.ToString().Split(new char[] { '\0' })[0];
+            return str1.ToString();
         }
 
         [DllImport("kernel32.dll")]

@@ -59,14 +59,27 @@ namespace BackEnd.Tests
             }
         }
 
+        // Runs a transfer job over FTP or SFTP, as [eConnect] LastProtocol names it, and goes back to FTP.
+        static void Over(string protocol, Action job)
+        {
+            EagleConfiguration config = new EagleConfiguration();
+            config.Write3appsValue("eConnect", "LastProtocol", protocol);
+            try
+            {
+                job();
+            }
+            finally
+            {
+                config.Write3appsValue("eConnect", "LastProtocol", "FTP");
+            }
+        }
+
         [Theory]
         [InlineData("FTP")]
         [InlineData("SFTP")]
         public void QueueMessagesComeBackInOrder(string protocol)
         {
-            EagleConfiguration config = new EagleConfiguration();
-            config.Write3appsValue("eConnect", "LastProtocol", protocol);
-            try
+            Over(protocol, () =>
             {
                 string queue = "client-" + Guid.NewGuid();
                 // A connection that was closed opens again, as the transfers' retries do.
@@ -82,11 +95,7 @@ namespace BackEnd.Tests
                 Assert.Equal("second", manager.ReceiveMessage(queue).Body);
                 Assert.Null(manager.ReceiveMessage(queue));
                 manager.Disconnect();
-            }
-            finally
-            {
-                config.Write3appsValue("eConnect", "LastProtocol", "FTP");
-            }
+            });
         }
 
         [Fact]
@@ -107,43 +116,33 @@ namespace BackEnd.Tests
         [InlineData("SFTP")]
         public void StorageObjectIsPutListedGotAndDeleted(string protocol)
         {
-            EagleConfiguration config = new EagleConfiguration();
-            config.Write3appsValue("eConnect", "LastProtocol", protocol);
-            try
+            string root = protocol == "FTP" ? _servers.FtpRoot : "/home/backend";
+            Over(protocol, () =>
             {
-                StorageObjectIsPutListedGotAndDeletedOver(protocol == "FTP" ? _servers.FtpRoot : "/home/backend");
-            }
-            finally
-            {
-                config.Write3appsValue("eConnect", "LastProtocol", "FTP");
-            }
-        }
+                string bucket = "client-" + Guid.NewGuid();
+                string data = Path.Combine(Run.NewFolder(), "data.bin");
+                File.WriteAllText(data, "stored " + Guid.NewGuid());
+                StorageManager storage = new StorageManager();
+                Assert.True(storage.Connect());
+                // An object of a bucket that is not there is nothing to delete.
+                storage.DeleteStorageObject("client-" + Guid.NewGuid(), "report");
+                Assert.True(storage.PutStorageObject(bucket, StorageObject.Create("report", data)));
+                List<string> names;
+                storage.ListObjectNames(bucket, out names);
+                Assert.Equal(new[] { "report" }, names.ToArray());
 
-        void StorageObjectIsPutListedGotAndDeletedOver(string root)
-        {
-            string bucket = "client-" + Guid.NewGuid();
-            string data = Path.Combine(Run.NewFolder(), "data.bin");
-            File.WriteAllText(data, "stored " + Guid.NewGuid());
-            StorageManager storage = new StorageManager();
-            Assert.True(storage.Connect());
-            // An object of a bucket that is not there is nothing to delete.
-            storage.DeleteStorageObject("client-" + Guid.NewGuid(), "report");
-            Assert.True(storage.PutStorageObject(bucket, StorageObject.Create("report", data)));
-            List<string> names;
-            storage.ListObjectNames(bucket, out names);
-            Assert.Equal(new[] { "report" }, names.ToArray());
+                StorageObject got = storage.GetStorageObject(bucket, "report");
+                Assert.Equal(File.ReadAllText(data), File.ReadAllText(got.TemporaryFilePath));
 
-            StorageObject got = storage.GetStorageObject(bucket, "report");
-            Assert.Equal(File.ReadAllText(data), File.ReadAllText(got.TemporaryFilePath));
-
-            storage.DeleteStorageObject(bucket, "report");
-            storage.ListObjectNames(bucket, out names);
-            Assert.Empty(names);
-            // A file at the top of the bucket goes with it.
-            File.WriteAllText(Path.Combine(root, bucket, "stray.txt"), "stray");
-            storage.DeleteBucket(bucket);
-            Assert.False(Directory.Exists(Path.Combine(root, bucket)));
-            storage.Disconnect();
+                storage.DeleteStorageObject(bucket, "report");
+                storage.ListObjectNames(bucket, out names);
+                Assert.Empty(names);
+                // A file at the top of the bucket goes with it.
+                File.WriteAllText(Path.Combine(root, bucket, "stray.txt"), "stray");
+                storage.DeleteBucket(bucket);
+                Assert.False(Directory.Exists(Path.Combine(root, bucket)));
+                storage.Disconnect();
+            });
         }
 
         [Fact]

@@ -47,11 +47,11 @@ namespace DalteVik.Helper
         private string _GetIniFileString(string iniFile, string category, string key, string defaultValue)
         {
             // The API fills this 1024-character buffer, and writes the default when the key is
-            // absent. Text after the first null terminator is cut off.
+            // absent; the buffer's text ends at the null terminator.
             StringBuilder buffer = new StringBuilder(1024);
             GetPrivateProfileString(category, key, defaultValue, buffer, 1024, iniFile);
 
-            return buffer.ToString().Split('\0')[0];
+            return buffer.ToString();
         }
 
         public static List<string> GetKeys(string iniFile, string category)

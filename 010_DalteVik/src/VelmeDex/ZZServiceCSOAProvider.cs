@@ -146,8 +146,8 @@ namespace DalteVik.VelmeDex
 
         /// <summary>
         /// Replacements run in order, first the app key, then the user name, then the password, each
-        /// as escaped in the request, and each becomes @. Any other place the user name or password appears in the text, such as
-        /// inside the computer name, is masked as well.
+        /// as escaped in the request, and each becomes @. Any other place the user name or password
+        /// appears in the text, such as inside the computer name, is masked as well.
         /// </summary>
         public static string MaskSessionConnectRequest(string request)
         {
