@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Net.Sockets;
 using System.Threading;
-using System.Diagnostics;
 
 namespace DalteVik.Catapult
 {
@@ -336,7 +335,7 @@ namespace DalteVik.Catapult
                     byte[] newRead = new byte[read];
                     Array.Copy(_read, newRead, read);
                     combined.AddRange(newRead);
-                    _messageAsBytes = combined.GetRange(0, combined.Count).ToArray();
+                    _messageAsBytes = combined.ToArray();
                 }
                 else
                 {
@@ -462,15 +461,10 @@ namespace DalteVik.Catapult
         private byte[] ExecuteTransmitAsBytes(byte[] text, bool allowTimeout)
         {
 
-            // -------- DEBUG ------
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
             _s.Write(text, 0, text.Length);
 
             // handle the acknowledgment
             byte[] receive = ReceiveResponseAsBytes(allowTimeout);
-
-            sw.Stop();
 
             // received a socket exception, we are
             // disconnected
@@ -509,12 +503,12 @@ namespace DalteVik.Catapult
             {
                 _protocol = 0;
                 receive = UnpackFromBytes(ExecuteTransmitAsBytes(PackageAsBytes(_ansiEncoding.GetBytes("ECHO    PROTOCOL 1"), false), testConnection), false, out returnCode, out errorFlag);
-                if (("OKAY" != (errorFlag + returnCode + receive).ToString().Trim()))
+                if (("OKAY" != (errorFlag + returnCode + receive).Trim()))
                 {
                     if (receive == "TERMOK")
                     {
                         receive = UnpackFromBytes(ExecuteTransmitAsBytes(PackageAsBytes(_ansiEncoding.GetBytes("ECHO    PROTOCOL 1"), false), testConnection), false, out returnCode, out errorFlag);
-                        if (("OKAY" != (errorFlag + returnCode + receive).ToString().Trim()))
+                        if (("OKAY" != (errorFlag + returnCode + receive).Trim()))
                         {
                             status = _FormatConnectionError(receive);
                             return false;
@@ -538,12 +532,12 @@ namespace DalteVik.Catapult
                 if (testConnection == true)
                 {
                     receive = UnpackFromBytes(ExecuteTransmitAsBytes(PackageAsBytes(_ansiEncoding.GetBytes("ECHO    PROTOCOL 0"), false), testConnection), false, out returnCode, out errorFlag);
-                    if (("OKAY" != (errorFlag + returnCode + receive).ToString().Trim()))
+                    if (("OKAY" != (errorFlag + returnCode + receive).Trim()))
                     {
                         if (receive == "TERMOK")
                         {
                             receive = UnpackFromBytes(ExecuteTransmitAsBytes(PackageAsBytes(_ansiEncoding.GetBytes("ECHO    PROTOCOL 0"), false), testConnection), false, out returnCode, out errorFlag);
-                            if (("OKAY" != (errorFlag + returnCode + receive).ToString().Trim()))
+                            if (("OKAY" != (errorFlag + returnCode + receive).Trim()))
                             {
                                 status = _FormatConnectionError(receive);
                                 return false;
@@ -706,7 +700,7 @@ namespace DalteVik.Catapult
                 for (int i = 0; i < d.Length; i++)
                 {
                     if (d[i] == 0)
-                        d[i] = (byte)0x20;
+                        d[i] = 0x20;
 
                 }
                 package.Clear();
@@ -715,7 +709,7 @@ namespace DalteVik.Catapult
 
             if (_protocol == 0)
             {
-                package.Add((byte)(10));
+                package.Add(10);
             }
             else
             {
@@ -748,7 +742,6 @@ namespace DalteVik.Catapult
                         }
 
                 }
-                encrypt = ((int)_encryptionOptions).ToString("0");
                 byte[] preamble = _ansiEncoding.GetBytes(size.ToString("0000") + compress + encrypt);
 
                 for (int i = preamble.Length - 1; i >= 0; i--)
@@ -795,7 +788,7 @@ namespace DalteVik.Catapult
             }
             else
             {
-                value = value.PadRight(3, Convert.ToChar(" "));
+                value = value.PadRight(3, ' ');
 
                 errorFlag = value.Substring(0, 1);
                 returnCode = value.Substring(1, 2);

@@ -153,8 +153,7 @@ namespace DalteVik.Catapult {
 				}
 			}
 
-			foreach (string key2 in Fields.Keys) {
-			   string key = key2;
+			foreach (string key in Fields.Keys) {
 			   request.Append("<F I=\"" + XmlEncodeValue(key) + "\">");
 			   request.Append(XmlEncodeValue(Fields[key]));
 			   request.Append("</F>");
@@ -163,8 +162,7 @@ namespace DalteVik.Catapult {
 			if (FieldList.Count > 0) {
 				request.Append("<L>");
 				string tempList = "";
-				foreach (string substitutedKey in FieldList) {
-					string key = substitutedKey;
+				foreach (string key in FieldList) {
 					tempList += XmlEncodeValue(key) + " ";
 				}
 				request.Append(tempList.Trim());
@@ -174,8 +172,7 @@ namespace DalteVik.Catapult {
 			if (ServiceList.Count > 0) {
 				request.Append("<S>");
 				string tempList = "";
-				foreach (string substitutedKey in ServiceList) {
-					string key = substitutedKey;
+				foreach (string key in ServiceList) {
 					tempList += XmlEncodeValue(key) + " ";
 				}
 				request.Append(tempList.Trim());
