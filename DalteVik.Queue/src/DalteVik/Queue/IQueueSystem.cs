@@ -7,7 +7,7 @@ namespace DalteVik.Queue
         bool Connect();
         bool Disconnect();
 
-        void ListQueues(out System.Collections.Generic.List<string> QueueNames, string QueueNamePrefix);
+        void ListQueues(out List<string> QueueNames, string QueueNamePrefix);
         void CreateQueue(string QueueName);
         void DeleteQueue(string QueueName);
 
