@@ -31,8 +31,6 @@ namespace DalteVik.Storage
         /// </summary>
         public StorageManager()
         {
-            bool tmpRcvSvcOn = false;
-
             // This is the only backing system used, and _ss is never reassigned afterwards, so it
             // stays non-null for the object's lifetime.
             _ss = new StorageSystemFileBased();

@@ -316,7 +316,6 @@ namespace DalteVik.Storage
                             // digits. tsp[2] is therefore the time text handed to
                             // PathHelper.ParseTimeStamp.
                             string[] tsp = filename.Split('~');
-                            string op = tsp[0].ToLower();
                             
                             KeyValuePair<string, DateTime> ts = new KeyValuePair<string, DateTime>(filename, PathHelper.ParseTimeStamp(tsp[2]));
 

@@ -66,12 +66,12 @@ namespace DalteVik.Storage
 
                 System.Xml.Serialization.XmlSerializer Deserializer = new System.Xml.Serialization.XmlSerializer(typeof(StorageObject));
 
-                StorageObject conObj = (StorageObject)Deserializer.Deserialize(xmlRead);
+                StorageObject so = (StorageObject)Deserializer.Deserialize(xmlRead);
 
                 xmlRead.Close();
                 strRead.Close();
 
-                return conObj;
+                return so;
             }
             catch
             {
