@@ -8,7 +8,7 @@ namespace DalteVik.Tray
 {
 	class Program
 	{
-		[System.STAThreadAttribute()]
+		[STAThread]
 		static void Main(string[] args)
 		{
 
@@ -44,7 +44,7 @@ namespace DalteVik.Tray
 				Thread.CurrentThread.Name = "TrayMain";
 
 				// At this point we want to log the startup.
-				EagleLog.Write($@"Startup", EagleLog.LogEntryType.Information);
+				EagleLog.Write("Startup", EagleLog.LogEntryType.Information);
 
 				// Configure the signal listening events
 				SignalHelper.ListenForShutdown();

@@ -225,10 +225,9 @@ namespace DalteVik.Tray
 			{
 				if (sc.ServiceName == "DalteVik.TaskService")
 				{
-					string LastServiceCheck = sc.Status.ToString();
 					if (sc.Status == ServiceControllerStatus.Stopped)
 					{
-						EagleLog.Write($@"%%% eConnect Task Service is not running %%%", EagleLog.LogEntryType.Information);
+						EagleLog.Write("%%% eConnect Task Service is not running %%%", EagleLog.LogEntryType.Information);
 					}
 				}
 			}
