@@ -73,7 +73,6 @@ namespace DalteVik.TaskService
 			String eConnect3_Directory = Path.Combine(eConnectBasePath,  "manager");
 			Directory.Delete(eConnect3_Directory, true);
 
-			eConnectBasePath = PathHelper.GetProductBasePath();
 			eConnect3_Directory = Path.Combine(eConnectBasePath, "client", "manager");
 			Directory.Delete(eConnect3_Directory, true);
 
@@ -140,9 +139,6 @@ namespace DalteVik.TaskService
 			catch (Exception ex)
 			{
 				EagleLog.Write(ex.ToString());
-			}
-			finally
-			{
 			}
 		}
 		
@@ -256,7 +252,7 @@ namespace DalteVik.TaskService
 				Stopwatch sw = new Stopwatch();
 				sw.Start();
 				if (System.Diagnostics.Debugger.IsAttached == false)
-					this.RequestAdditionalTime((int)10000);
+					this.RequestAdditionalTime(10000);
 				while (this._workerLoopTaskList.IsBusy)
 				{
 					//10 seconds - 500 ms as our max wait to leave extra time for other services to complete
