@@ -80,7 +80,6 @@ namespace DalteVik.Worker
                     {
                         var mbo = new boMothership();
                         mbo.Load("client", "manager");
-                        string value = ec.Get3appsValue("PCO", "BuildVersion", "");
                         ServiceStatus.EnforceServiceEnabled();
                     }
                     catch (Exception ex)
@@ -170,7 +169,7 @@ namespace DalteVik.Worker
 
         private void UpdateStatus(string Status)
         {
-            ReportProgress(00, string.Format("{0:yyyy-MM-dd HH:mm:ss.ff}\t{1}\t{2}", DateTime.Now, GetType().Name, Status));
+            ReportProgress(0, string.Format("{0:yyyy-MM-dd HH:mm:ss.ff}\t{1}\t{2}", DateTime.Now, GetType().Name, Status));
         }
 
         private void UpdateStatusException(Exception ex)

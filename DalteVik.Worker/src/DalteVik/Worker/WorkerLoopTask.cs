@@ -46,7 +46,7 @@ namespace DalteVik.Worker
 
         private void UpdateStatus(string Status)
         {
-            ReportProgress(00, string.Format("{0:yyyy-MM-dd HH:mm:ss.ff}\t{1}\t{2}", DateTime.Now, GetType().Name, Status));
+            ReportProgress(0, string.Format("{0:yyyy-MM-dd HH:mm:ss.ff}\t{1}\t{2}", DateTime.Now, GetType().Name, Status));
         }
 
         private void UpdateStatusException(Exception ex)

@@ -145,7 +145,7 @@ namespace DalteVik.Worker
                 // A client whose receive cannot start is dropped; the listener goes on.
                 try
                 {
-                    handler.BeginReceive(state.buffer, 0, 4005, 0, new AsyncCallback(ReadCallBack), state);
+                    handler.BeginReceive(state.buffer, 0, ESOASocketStateObject.BufferSize, 0, new AsyncCallback(ReadCallBack), state);
                 }
                 catch (Exception ex)
                 {
@@ -224,14 +224,7 @@ namespace DalteVik.Worker
                                     length = _MAX_CHUNK_SIZE;
                                 }
                                 eSOAOutMessageChunked = eSOAOutMessage.Substring(y * _MAX_CHUNK_SIZE, length);
-                                if (y + 1 < intChunks)
-                                {
-                                    eSOAStatusMesage = "R" + (y + 1).ToString("00") + intChunks.ToString("00");
-                                }
-                                else
-                                {
-                                    eSOAStatusMesage = "R" + (y + 1).ToString("00") + intChunks.ToString("00");
-                                }
+                                eSOAStatusMesage = "R" + (y + 1).ToString("00") + intChunks.ToString("00");
                                 if (intChunks == 1)
                                 {
                                     CSOALog.Write(String.Format("T{1}:Response = {0}", eSOAOutMessage.Replace("\r\n", ""), NumberORequestProcessing));
@@ -259,13 +252,13 @@ namespace DalteVik.Worker
                                 // Get the rest of the data.
                                 state = new ESOASocketStateObject();
                                 state.workSocket = handler;
-                                handler.BeginReceive(state.buffer, 0, 4005, 0,
+                                handler.BeginReceive(state.buffer, 0, ESOASocketStateObject.BufferSize, 0,
                                     new AsyncCallback(ReadCallBack), state);
                             }
                             else
                             {
                                 // Not all data received (it is already in state.sb). Get more.
-                                handler.BeginReceive(state.buffer, 0, 4005, 0,
+                                handler.BeginReceive(state.buffer, 0, ESOASocketStateObject.BufferSize, 0,
                                     new AsyncCallback(ReadCallBack), state);
                             }
                         }
@@ -273,7 +266,7 @@ namespace DalteVik.Worker
                     else
                     {
                         // Not all data received (it is already in state.sb). Get more.
-                        handler.BeginReceive(state.buffer, 0, 4005, 0,
+                        handler.BeginReceive(state.buffer, 0, ESOASocketStateObject.BufferSize, 0,
                             new AsyncCallback(ReadCallBack), state);
                     }
                 }

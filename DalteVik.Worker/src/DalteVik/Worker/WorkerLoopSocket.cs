@@ -23,7 +23,6 @@ namespace DalteVik.Worker
             Socket listenerSocket = null;
             try
             {
-                byte[] bytes = new byte[1024];
                 listenerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 Exception last = null;
                 int retries = 3;

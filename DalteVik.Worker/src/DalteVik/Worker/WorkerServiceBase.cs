@@ -37,12 +37,6 @@ namespace DalteVik.Worker
 
         public void RunBackgroundWorker(BackgroundWorker WorkerBackgroundWorkerBase)
         {
-            string strStatus = "Computer Id = " + _serviceId;
-
-            string strWorkerName = WorkerBackgroundWorkerBase.GetType().Name;
-
-            strStatus += "\r\n" + strWorkerName + " is being started.";
-
             WorkerBackgroundWorkerBase.ProgressChanged += new ProgressChangedEventHandler(WorkerBackgroundWorkerBase_ProgressChanged);
 
             WorkerBackgroundWorkerBase.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkerBackgroundWorkerBase_RunWorkerCompleted);
@@ -62,9 +56,6 @@ namespace DalteVik.Worker
             {
                 EagleLog.Write("Worker has reported an error: " + (string)e.UserState, EagleLog.LogEntryType.Exception);
                 EventLog.WriteEntry(ServiceName, "Worker has reported an error: " + (string)e.UserState, EventLogEntryType.FailureAudit);
-            }
-            else
-            { 
             }
 
             UpdateStatus((string)e.UserState);
