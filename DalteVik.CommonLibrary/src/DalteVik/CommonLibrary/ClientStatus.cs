@@ -216,7 +216,6 @@ namespace DalteVik.CommonLibrary
                 //  1. Enumerate files
                 foreach (string logFile in Directory.EnumerateFiles(localPath, "*logFiles-*"))
                 {
-                    File.GetLastWriteTime(logFile);
                     localLogFiles.Add(File.GetLastWriteTime(logFile), logFile);
                 }
 
