@@ -66,7 +66,6 @@ namespace DalteVik.Task
         public bool GetPinPadConfig()
         {
             bool Result = false;
-            DalteVik.Helper.IniHelper oIniHelper = new Helper.IniHelper();
             DalteVik.Helper.EagleConfiguration oConfig = new Helper.EagleConfiguration();
             bool correctDeviceConfigured = false;
             try

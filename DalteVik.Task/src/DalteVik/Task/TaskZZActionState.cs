@@ -76,16 +76,14 @@ namespace DalteVik.Task
                 IZZService zzService = ServiceFactory.GetService(zzServerConnection);
                 IZZLog zzLog = new ZZLog(zzService);
 
-                StationInstallPostResponse resInst = ZZServiceProvider.StationInstallPost(zzService, zzLog, action, product_id);
-                if (resInst.error)
+                StationInstallPostResponse res = ZZServiceProvider.StationInstallPost(zzService, zzLog, action, product_id);
+                if (res.error)
                 {
-                    EagleLog.Write("Unable to install ECD " + product_id + " Error message: " + resInst.error_message);
-                    MessageBox.Show(resInst.error_message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    EagleLog.Write("Unable to install ECD " + product_id + " Error message: " + res.error_message);
+                    MessageBox.Show(res.error_message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
 
-
-                var res = resInst;
                 string version = Path.GetFileNameWithoutExtension(res.file_name).Split(new[] { "-" }, StringSplitOptions.None)[1];
 
                 boWindowsUpdateStatus.WindowsUpdateStatusCode windowsUpdate = boWindowsUpdateStatus.WindowsUpdateStatusCode.Disabled;
@@ -99,7 +97,7 @@ namespace DalteVik.Task
                     ZZServiceProvider.QueueRebootingPost(zzService, zzLog, res.queue_sequence);
                     Reboot(zzLog, "before installing " + res.file_name);
                 }
-                else if ((int)windowsUpdate >= 824)
+                else if (windowsUpdate >= boWindowsUpdateStatus.WindowsUpdateStatusCode.InstallingUpdates)
                 {
                     ZZServiceProvider.QueueCompletePost(zzService, zzLog, res.queue_sequence, QueueEntryStatus.FailedRunWinUpdate);
                 }
