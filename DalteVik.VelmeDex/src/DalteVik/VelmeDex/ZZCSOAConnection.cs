@@ -27,7 +27,7 @@ namespace DalteVik.VelmeDex
 
                 EagleTcp tmpTcp = new EagleTcp();
 
-                string status, Ysc, zzHdr;
+                string status, errorFlag, zzHdr;
 
                 int terminal = eCfg.GetDhcpTerminal();
                 string guid = eCfg.GetDhcpGuid(terminal);
@@ -43,7 +43,7 @@ namespace DalteVik.VelmeDex
                 tmpTcp.EagleServerConnectionSettings.DynamicTerminal = eSoa;
                 tmpTcp.EagleServerConnectionSettings.Transient = isTransient;
 
-                if (tmpTcp.Connect(false, out status, out zzHdr, out Ysc))
+                if (tmpTcp.Connect(false, out status, out zzHdr, out errorFlag))
                 {
                     et = tmpTcp;
                 }
@@ -51,7 +51,7 @@ namespace DalteVik.VelmeDex
                 {
                     // Only a failure whose out values are Y and SA is shown as the current error;
                     // every failure is still logged below.
-                    if (Ysc == "Y" && zzHdr == "SA")
+                    if (errorFlag == "Y" && zzHdr == "SA")
                         CurrentActionHelper.WriteCurrentError(status);
 
 

@@ -121,13 +121,10 @@ namespace DalteVik.VelmeDex {
         }
 
         public static QueueRebootingPostResponse QueueRebootingPost(IZZService zzs, IZZLog zzLog, int queue_sequence) {
-            const string requestAPI = "QueueRebootingPOST";
             QueueRebootingPostResponse queueRebootingPostResponse = null;
             try {
-                boClientStatus clientInfo = new boClientStatus();
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("request=QueueRebootingPOST|");
                 request.Append("system_id=");
                 request.Append(system_id);
@@ -149,13 +146,10 @@ namespace DalteVik.VelmeDex {
 
 
         public static SettingsGetResponse SettingsGet(IZZService zzs, IZZLog zzLog) {
-            const string requestAPI = "SettingsGET";
             SettingsGetResponse settingsGetResponse = null;
             try {
-                boClientStatus clientInfo = new boClientStatus();
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=SettingsGET");
@@ -173,13 +167,10 @@ namespace DalteVik.VelmeDex {
         }
 
         public static BaseResponse StationResetIdPost(IZZService zzs, IZZLog zzLog, string dhcp_guid, string new_system_id ) {
-            const string requestAPI = "StationResetIdPOST";
             BaseResponse settingsGetResponse = null;
             try {
-                boClientStatus clientInfo = new boClientStatus();
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=StationResetIdPOST");
@@ -198,7 +189,6 @@ namespace DalteVik.VelmeDex {
 
 
         public static BaseResponse ProgramErrorGet(IZZService zzs, IZZLog zzLog) {
-            const string requestAPI = "ProgramErrorGET";
             BaseResponse response = null;
             try {
                 string system_id = PathHelper.GetClientId().Substring(7);
@@ -564,13 +554,10 @@ namespace DalteVik.VelmeDex {
         }
 
         public static ProductSetGetResponse ProductSetGet(IZZService zzs, IZZLog zzLog) {
-            const string requestAPI = "ProductSetGET";
             ProductSetGetResponse queueGetResponse = null;
             try {
-                boClientStatus clientInfo = new boClientStatus();
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=");
@@ -633,10 +620,8 @@ namespace DalteVik.VelmeDex {
             const string requestAPI = "QueueGET";
             QueueGetResponse queueGetResponse = null;
             try {
-                boClientStatus clientInfo = new boClientStatus();
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=");
@@ -668,7 +653,6 @@ namespace DalteVik.VelmeDex {
             try {
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|queue_sequence=");
@@ -697,12 +681,10 @@ namespace DalteVik.VelmeDex {
         }
 
         public static ECDStationAcquirePostResponse ECDStationAcquirePost(IZZService zzs, IZZLog zzLog, string queue_action, string protocols, int product_id) {
-            const string requestAPI = "ECDStationAcquirePost";
             ECDStationAcquirePostResponse ecEcdFileAcquirePostResponse = null;
             try {
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=StationAcquirePOST");
@@ -766,7 +748,6 @@ namespace DalteVik.VelmeDex {
             try {
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=");
@@ -804,7 +785,6 @@ namespace DalteVik.VelmeDex {
             try {
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=");
@@ -837,10 +817,8 @@ namespace DalteVik.VelmeDex {
             const string requestAPI = "QueueCompletePOST";
             QueueCompletePostResponse queueCompletePostResponse = null;
             try {
-                boClientStatus clientInfo = new boClientStatus();
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=");
@@ -872,7 +850,6 @@ namespace DalteVik.VelmeDex {
             try {
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=");
@@ -901,7 +878,6 @@ namespace DalteVik.VelmeDex {
             try {
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=");
@@ -928,10 +904,8 @@ namespace DalteVik.VelmeDex {
         public static QueueAcceptPostResponse QueueAcceptPost(IZZService zzs, IZZLog zzLog, int queue_sequence, bool inProcess) {
             QueueAcceptPostResponse queueAcceptPostResponse = null;
             try {
-                boClientStatus clientInfo = new boClientStatus();
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=");
@@ -963,10 +937,8 @@ namespace DalteVik.VelmeDex {
             const string requestAPI = "DirectoryListPUT";
             DirectoryListPutResponse directoryListPutResponse = null;
             try {
-                boClientStatus clientInfo = new boClientStatus();
                 string system_id = PathHelper.GetClientId().Substring(7);
                 StringBuilder request = new StringBuilder();
-                ManifestHelper manifestHelper = new ManifestHelper();
                 request.Append("system_id=");
                 request.Append(system_id);
                 request.Append("|request=");

@@ -78,7 +78,7 @@ namespace DalteVik.Catapult
             response = "";
             rawPreamble = "";
 
-            string zzSystems = "", Ysc = "";
+            string systemResponseCode = "", errorFlag = "";
             string chunk = "", cmd;
             int msgLength = message.Length, curChunk = 0, totalChunks = ((msgLength + (_MAX_CHUNK_SIZE - 1)) / _MAX_CHUNK_SIZE);
             if (totalChunks > 10)
@@ -134,11 +134,11 @@ namespace DalteVik.Catapult
                 cmd += chunk;
 
 				// Send the fully assembled chunk.
-				if (!eagleTCP.Transmit(cmd, out response, out zzSystems, out Ysc, binary))
+				if (!eagleTCP.Transmit(cmd, out response, out systemResponseCode, out errorFlag, binary))
 				{
                     // When a send fails and the out values are Y and SA, the response text is
                     // written as the current error before giving up.
-                    if (Ysc == "Y" && zzSystems == "SA")
+                    if (errorFlag == "Y" && systemResponseCode == "SA")
                         DalteVik.Helper.CurrentActionHelper.WriteCurrentError(response);
 					return false;
 				}
@@ -168,18 +168,18 @@ namespace DalteVik.Catapult
                 cmd = ("ZZE2C   XXQUE0000" + curChunk.ToString("000") + totalChunks.ToString("000"));
 
                 // Send the command to sql.
-                if (!eagleTCP.Transmit(cmd, out chunk, out zzSystems, out Ysc, binary))
+                if (!eagleTCP.Transmit(cmd, out chunk, out systemResponseCode, out errorFlag, binary))
                 {
                     // As on the send side, Y with SA writes the current error; the text written
                     // here is the response assembled so far.
-                    if (Ysc == "Y" && zzSystems == "SA")
+                    if (errorFlag == "Y" && systemResponseCode == "SA")
                         DalteVik.Helper.CurrentActionHelper.WriteCurrentError(response);
                     return false;
                 }
 
                 // The listed codes skip this part: nothing is appended and the loop moves on to
                 // the next part number, so the method still returns true.
-                switch (zzSystems)
+                switch (systemResponseCode)
                 {
                     case "BD":
                         // BD == 'Bad Data'.
@@ -366,7 +366,7 @@ namespace DalteVik.Catapult
         public bool Transmit(string message, out string response, bool binary, AvailableCommands request, out string rawPreamble)
         {
             string systemResponseCode = "";
-            string Ysc = "";
+            string errorFlag = "";
             response = "";
             rawPreamble = "";
 
@@ -426,7 +426,7 @@ namespace DalteVik.Catapult
                 cmd += chunk;
 
                 // Send the fully assembled chunk.
-                if (!eagleTcp.Transmit(cmd, out response, out systemResponseCode, out Ysc, binary))
+                if (!eagleTcp.Transmit(cmd, out response, out systemResponseCode, out errorFlag, binary))
                 {
                     return false;
                 }
@@ -480,7 +480,7 @@ namespace DalteVik.Catapult
 
 
                 // Send the command to sql.
-                if (!eagleTcp.Transmit(cmd, out chunk, out systemResponseCode, out Ysc, binary))
+                if (!eagleTcp.Transmit(cmd, out chunk, out systemResponseCode, out errorFlag, binary))
                 {
                     return false;
                 }

@@ -26,7 +26,7 @@ namespace DalteVik.VelmeDex
 
                 EagleTcp tmpTcp = new EagleTcp();
 
-                string status, Ysc, zzHdr;
+                string status, errorFlag, zzHdr;
 
                 int terminal = eCfg.GetDhcpTerminal();
                 // The GUID is looked up for the same terminal number that goes into the settings,
@@ -38,13 +38,13 @@ namespace DalteVik.VelmeDex
                     = new EagleServerConnectionSettings(6, "description", eCfg.GetEagleHost(), eCfg.GetEaglePort(), terminal,
                     guid, false, false, false, false, "eConnect", "eConnect", "4.x");
 
-                if (tmpTcp.Connect(false, out status, out zzHdr, out Ysc))
+                if (tmpTcp.Connect(false, out status, out zzHdr, out errorFlag))
                 {
                     et = tmpTcp;
                 }
                 else
                 {
-                    if (Ysc == "Y" && zzHdr == "SA")
+                    if (errorFlag == "Y" && zzHdr == "SA")
                         CurrentActionHelper.WriteCurrentError(status);
 
          
