@@ -53,7 +53,7 @@ namespace DalteVik.Helper
         {
             byte[] toStreamArray = Encoding.Default.GetBytes(ReadString);
             MemoryStream msWrite = new MemoryStream(toStreamArray);
-            return (Stream)msWrite;
+            return msWrite;
         }
     }
 }

@@ -206,7 +206,7 @@ namespace DalteVik.Helper
             IntPtr hDeskThread = WindowHelper.GetThreadDesktop(WindowHelper.GetCurrentThreadId());
             String sDesktopName = GetDesktopName(hDeskThread);
 
-            IntPtr hDesk = WindowHelper.OpenDesktop(sDesktopName, (UInt32)0, false, WindowHelper.ACCESS_MASK.DESKTOP_ENUMERATE);
+            IntPtr hDesk = WindowHelper.OpenDesktop(sDesktopName, 0, false, WindowHelper.ACCESS_MASK.DESKTOP_ENUMERATE);
             List<IntPtr> listDWindows = WindowHelper.GetDesktopWindows(hDesk);
 
             if (listDWindows.Count > 0)

@@ -140,7 +140,7 @@ namespace DalteVik.Helper
                         if (!(attr.OwnerCanExecute && attr.OwnerCanRead && attr.OwnerCanWrite && attr.GroupCanExecute && !attr.GroupCanWrite && attr.GroupCanRead && attr.OthersCanExecute && !attr.OthersCanWrite && attr.OthersCanRead)) throw exps;
                     }
                 }
-                catch (Exception expc)
+                catch (Exception)
                 {
                     Disconnect();
                     System.Threading.Thread.Sleep(1000);
@@ -193,7 +193,7 @@ namespace DalteVik.Helper
                         directories = _sftp.ListDirectory(HostPath);
                     }
                 }
-                catch(Exception expc)
+                catch(Exception)
                 {
                     Disconnect();
                     System.Threading.Thread.Sleep(1000);
@@ -262,7 +262,7 @@ namespace DalteVik.Helper
                 {
                     _sftp.DeleteDirectory(HostPath);
                 }
-                catch (Exception expc)
+                catch (Exception)
                 {
                     Disconnect();
                     System.Threading.Thread.Sleep(1000);
@@ -304,7 +304,7 @@ namespace DalteVik.Helper
                         _sftp.DeleteFile(HostPath);
                     }
                 }
-                catch (Exception expc)
+                catch (Exception)
                 {
                     Disconnect();
                     System.Threading.Thread.Sleep(1000);
@@ -343,7 +343,7 @@ namespace DalteVik.Helper
                 {
                     _sftp.RenameFile(HostPath + OldHostFile, HostPath + NewHostFile);
                 }
-                catch (Exception expc2)
+                catch (Exception)
                 {
                     Disconnect();
                     System.Threading.Thread.Sleep(1000);
@@ -388,7 +388,7 @@ namespace DalteVik.Helper
                         _sftp.UploadFile(fileStream, HostPath);
                     }
                 }
-                catch (Exception uex)
+                catch (Exception)
                 {
                     Disconnect();
                     System.Threading.Thread.Sleep(1000);
@@ -433,7 +433,7 @@ namespace DalteVik.Helper
                         _sftp.DownloadFile(HostPath, fileStream);
                     }
                 }
-                catch (Exception expc)
+                catch (Exception)
                 {
                     Disconnect();
                     System.Threading.Thread.Sleep(1000);

@@ -48,11 +48,11 @@ namespace DalteVik.Helper
         /// </summary>
         private string _GetIniFileString(string iniFile, string category, string key, string defaultValue)
         {
-            StringBuilder str1 = new StringBuilder(1024);
+            StringBuilder returnString = new StringBuilder(1024);
 
-            GetPrivateProfileString(category, key, defaultValue, str1, 1024, iniFile);
+            GetPrivateProfileString(category, key, defaultValue, returnString, 1024, iniFile);
 
-            return str1.ToString();
+            return returnString.ToString();
         }
 
         [DllImport("kernel32.dll")]
