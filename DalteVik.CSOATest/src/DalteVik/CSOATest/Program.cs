@@ -6,7 +6,7 @@ namespace DalteVik.CSOATest
 {
 	class Program
 	{
-		[System.STAThreadAttribute()]
+		[STAThread]
 		static void Main(string[] args)
 		{
 			Application.EnableVisualStyles();

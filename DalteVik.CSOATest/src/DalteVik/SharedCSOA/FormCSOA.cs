@@ -212,8 +212,6 @@ namespace DalteVik.SharedCSOA
                 return;
 
             // write the screen coordinates at exit
-            Screen maxscreen = Screen.FromControl(this);
-
             // The five comma separated fields are X, Y, width, height and split percent.
             // RePositionScreen rejects any value that does not have exactly five fields.
             var value = string.Format("{0},{1},{2},{3},{4}", this.Location.X, this.Location.Y, this.Width, this.Height, Split);

@@ -16,7 +16,6 @@ namespace DalteVik.CSOATest {
         public static string GetVersion()
         {
             var version = Assembly.GetAssembly(typeof(CSOAService)).GetName().Version;
-            version = Assembly.GetAssembly(typeof(CSOAService)).GetName().Version;
             return string.Format("{0}.{1}.{2}", version.Major, version.Minor, version.Build);
         }
 
