@@ -5,7 +5,7 @@ namespace DalteVik.Console
 {
 	class Program
 	{
-		[System.STAThreadAttribute()]
+		[STAThread]
 		static void Main(string[] args)
 		{
 			Application.EnableVisualStyles();
