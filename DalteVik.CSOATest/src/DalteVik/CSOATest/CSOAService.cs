@@ -153,7 +153,7 @@ namespace DalteVik.CSOATest {
                     if(client != null && !client.Connected){
 
                         // This is only logged; the send below is still attempted.
-                        CSOALog.Write((string.Format("CSOA: Client socket is not connected while sending")));
+                        CSOALog.Write("CSOA: Client socket is not connected while sending");
 
                         
                         
@@ -172,7 +172,7 @@ namespace DalteVik.CSOATest {
                 {
 
                     // This is only logged; the receive below is still started.
-                    CSOALog.Write((string.Format("CSOA: Client socket is not connected while receiving")));
+                    CSOALog.Write("CSOA: Client socket is not connected while receiving");
 
 
 
