@@ -562,7 +562,7 @@ namespace DalteVik.Catapult
         {
             if (string.IsNullOrEmpty(ErrorCode))
             {
-                return string.Format("Connection Error - No response.");
+                return "Connection Error - No response.";
             }
             else
             {
