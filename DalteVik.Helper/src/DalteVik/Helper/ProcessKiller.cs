@@ -212,7 +212,7 @@ namespace DalteVik.Helper
             if (listDWindows.Count > 0)
             {
                 StringBuilder sbWindow = new StringBuilder();
-                sbWindow.Append(string.Format("Desktop Windows:\r\n"));
+                sbWindow.Append("Desktop Windows:\r\n");
 
                 foreach (IntPtr ptr in listDWindows)
                 {
