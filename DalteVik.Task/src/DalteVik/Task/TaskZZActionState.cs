@@ -169,7 +169,7 @@ namespace DalteVik.Task
                                     {
                                         EagleLog.Write(ex);
                                         EagleLog.Write("Unable to Log exe installation");
-                                        parameters = string.Format("ALLUSERS=1 /norestart");
+                                        parameters = "ALLUSERS=1 /norestart";
                                     }
 
                                     installer = installer.Replace(CPS, parameters);
@@ -654,7 +654,7 @@ namespace DalteVik.Task
             bool fileExists = false;
             try
             {
-                string host = new EagleConfiguration().GetFTPHost(default(FileTransferFactory.ConnectTo));
+                string host = new EagleConfiguration().GetFTPHost(FileTransferFactory.ConnectTo.Eagle);
                 WebRequest.DefaultWebProxy = null;
                 string url = "ftp://" + host + sourceDirectory + "/" + sourceFile;
 
@@ -694,7 +694,7 @@ namespace DalteVik.Task
             bool fileExists = false;
             try
             {
-                string host = new EagleConfiguration().GetFTPHost(default(FileTransferFactory.ConnectTo));
+                string host = new EagleConfiguration().GetFTPHost(FileTransferFactory.ConnectTo.Eagle);
 
                 SftpClient sftp = new SftpClient(host, userName, Password);
                 sftp.HostKeyReceived += (sender, e) => FileTransferFactory.CheckHostKey(host, e);

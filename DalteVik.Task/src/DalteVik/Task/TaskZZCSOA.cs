@@ -425,19 +425,19 @@ namespace DalteVik.Task
                 // on its next call.
                 if (etcp != null)
                 {
-                    Helper.CSOALog.Write(string.Format("Closing current connection"));
+                    Helper.CSOALog.Write("Closing current connection");
                     if (etcp.Connected())
                     {
                         etcp.Disconnect();
                         etcp = null;
                         isESOAConnected = false;
 
-                        Helper.CSOALog.Write(string.Format("Closed current connection."));
+                        Helper.CSOALog.Write("Closed current connection.");
                     }
                 }
                 else
                 {
-                    Helper.CSOALog.Write(string.Format("No connections active."));
+                    Helper.CSOALog.Write("No connections active.");
                     return "Closed";
                 }
                 return "Closed";
