@@ -346,7 +346,7 @@ namespace DalteVik.VelmeDex {
                     sw.WriteLine(boClientStatus.ToString());
                     sw.Close();
                 }
-                catch (Exception ex) { }
+                catch (Exception) { }
 
                 request.Append(dictString);
                 request.Append("|");
@@ -397,7 +397,7 @@ namespace DalteVik.VelmeDex {
                                     throw new Exception("Bad JSON");
                                 }
                             }
-                            catch (Exception ex) {
+                            catch (Exception) {
                                 EagleLog.Write("Eagle returned an unknown response: " + response, EagleLog.LogEntryType.Warning);
                             }
 
