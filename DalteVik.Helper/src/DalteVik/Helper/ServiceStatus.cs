@@ -90,13 +90,13 @@ namespace DalteVik.Helper
         public bool GetListenerStatus()
         {
             EagleConfiguration configuration = new EagleConfiguration();
-            bool flag = false;
+            bool enabled = false;
             string str = configuration.Get3appsValue("eConnect", "eListener", bool.FalseString);
             if (!(((str != bool.TrueString) && !str.ToLower().StartsWith("t")) && !str.StartsWith("1")) && !str.ToLower().StartsWith("y"))
             {
-                flag = true;
+                enabled = true;
             }
-            return flag;
+            return enabled;
         }
 
         public void SetEnabled(bool Enabled)
