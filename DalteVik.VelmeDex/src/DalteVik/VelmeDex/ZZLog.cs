@@ -55,8 +55,8 @@ namespace DalteVik.VelmeDex
 
                     string rp_start;
                     string errorMessage;
-                    bool flag = ConnectionHelper.Transmit(zzs, sbm.ToString(), out response, false, DalteVik.Catapult.AvailableCommands.Queue, out rp_start, out errorMessage);
-                    if (flag)
+                    bool sent = ConnectionHelper.Transmit(zzs, sbm.ToString(), out response, false, DalteVik.Catapult.AvailableCommands.Queue, out rp_start, out errorMessage);
+                    if (sent)
                         EagleLog.Write("LogAuditPUT Response = " + response.ToString());
                     else
                         //show error message as log message
@@ -121,9 +121,9 @@ namespace DalteVik.VelmeDex
 
                     string rp_start;
                     string errorMessage;
-                    bool flag = ConnectionHelper.Transmit(zzs, sbm.ToString(), out response, false, DalteVik.Catapult.AvailableCommands.Queue, out rp_start, out errorMessage);
+                    bool sent = ConnectionHelper.Transmit(zzs, sbm.ToString(), out response, false, DalteVik.Catapult.AvailableCommands.Queue, out rp_start, out errorMessage);
 
-                    if (flag)
+                    if (sent)
                         EagleLog.Write("LogErrorPUT Response = " + response.ToString());
                     else
                         //show error message as log message
